@@ -1,0 +1,45 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace JPush
+{
+	/// <summary>
+	/// JsonUtility cannot handle a top-level array, so arrays travel wrapped in an object. The JSON
+	/// looks like {"Items":[...]}.
+	/// </summary>
+	public static class JsonHelper
+	{
+		public static T[] FromJson<T>(string json)
+		{
+			Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>>(json);
+			return wrapper.Items;
+		}
+		
+		public static string ToJson<T>(T[] array)
+		{
+			Wrapper<T> wrapper = new Wrapper<T>();
+			wrapper.Items = array;
+			return JsonUtility.ToJson(wrapper);
+		}
+		
+		public static string ToJson<T>(List<T> list)
+		{
+			Wrapper<T> wrapper = new Wrapper<T>();
+			wrapper.Items = list.ToArray();
+			return JsonUtility.ToJson(wrapper);
+		}
+		
+		public static string ToJson<T>(T[] array, bool prettyPrint)
+		{
+			Wrapper<T> wrapper = new Wrapper<T>();
+			wrapper.Items = array;
+			return JsonUtility.ToJson(wrapper, prettyPrint);
+		}
+		
+		[System.Serializable]
+		private class Wrapper<T>
+		{
+			public T[] Items;
+		}
+	}
+}
