@@ -6,15 +6,8 @@ using UnityEngine.UI;
 using System.Xml;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
-using ICSharpCode.SharpZipLib.Zip;
-using PinchZoomListVertical;
-using zxing;
-using zxing.common;
-using zxing.qrcode;
-using UnityLiveSupport;
 using System.Security.Cryptography; //引用MD5命名空间 
 using System.Text; //引用编码
-using Mono.Data.Sqlite;
 using UnityEngine.EventSystems;
 
 public class AppUpdate : MonoBehaviour
@@ -119,7 +112,7 @@ public class AppUpdate : MonoBehaviour
             UguiMessageBox.Show("Message", "For new versions available, please update.\n" + "<color=red> The latest version of：" + serverVersion + "\n" + updateText + "</color>", new string[] { "To update", "Not updated" }, UguiMessageButtonStyle.Ok,
                  new UguiMessageBox.MessageBoxButtonEventArgs(Ubtn =>
                  {
-                     if (Ubtn == UguiMessageButton.OK)
+                     if (Ubtn == UguiMessageButton.Ok)
                      {
                          Application.OpenURL(Url);
                          Application.Quit();
@@ -132,7 +125,7 @@ public class AppUpdate : MonoBehaviour
             UguiMessageBox.Show("Message", "For new versions available, please update.\n" + "<color=red> The latest version of：" + serverVersion + "\n" + updateText + "</color>", new string[] { "To update", "Not updated" }, UguiMessageButtonStyle.OkAndCanel,
                    new UguiMessageBox.MessageBoxButtonEventArgs(Ubtn =>
                    {
-                       if (Ubtn == UguiMessageButton.OK)
+                       if (Ubtn == UguiMessageButton.Ok)
                        {
                            Application.OpenURL(Url);
                            Application.Quit();

@@ -2,12 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
-using ICSharpCode.SharpZipLib.Zip;
-using PinchZoomListVertical;
-using zxing;
-using zxing.common;
-using zxing.qrcode;
-using Mono.Data.Sqlite;
 
 public class ButtonClick : MonoBehaviour
 {

@@ -2,11 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Security.Cryptography;
-using zxing;
-using zxing.common;
-using zxing.qrcode;
-using PinchZoomListVertical;
-using Mono.Data.Sqlite;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 

@@ -24,7 +24,7 @@ public class HelpController : MonoBehaviour
             {
                 // Converts native screen pixels to the 1024-high reference layout; left and right
                 // are then the margins that centre a square area as wide as the screen is high.
-                float ScaleHeight = 1024f / UICanvesScaler.GetScaleHeight();
+                float ScaleHeight = 1024f / GlobalClass.GetScaleSceneHeight();
                 int ScreenHeight = Mathf.FloorToInt(UniWebViewHelper.screenHeight * ScaleHeight);
                 // Example: a 1920 wide, 1080 high screen with a scale height of 1024 gives
                 // ScreenHeight 1080 and left = (1920 - 1080) / 2 = 420.
@@ -58,7 +58,7 @@ public class HelpController : MonoBehaviour
             HelpWindows.name = "HelpCanvas";
             HelpWindows.GetComponent<HelpController>().Window.DOLocalMoveY(0f, 0.2f).OnComplete(() =>
             {
-                float ScaleHeight = 1024f / UICanvesScaler.GetScaleHeight();
+                float ScaleHeight = 1024f / GlobalClass.GetScaleSceneHeight();
                 int ScreenHeight = Mathf.FloorToInt(UniWebViewHelper.screenHeight * ScaleHeight);
                 int left = Mathf.FloorToInt((UniWebViewHelper.screenWidth - ScreenHeight) / 2f);
                 if (left < 0)
@@ -110,7 +110,7 @@ public class HelpController : MonoBehaviour
         // The web view is closed before the slide-out so it does not stay on screen while the
         // panel moves away.
         WebViewController.Close( WebViewObject );
-        Window.DOLocalMoveY(UICanvesScaler.GetScaleHeight(), 0.2f).OnComplete(() =>
+        Window.DOLocalMoveY(GlobalClass.GetScaleSceneHeight(), 0.2f).OnComplete(() =>
         {
             Destroy(this.gameObject);
         });

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 using System;
 using System.IO;
 using System.Threading;

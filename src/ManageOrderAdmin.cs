@@ -174,9 +174,7 @@ public class ManageOrderAdmin : MonoBehaviour {
     //Get data after change order state
     public void UpdateDate()
     {
-        // Started by name, which only works as a coroutine if GetNetOrder is an IEnumerator;
-        // otherwise nothing runs.
-        StartCoroutine("GetNetOrder");
+        GetNetOrder();
     }
     
     /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Lays children left to right in rows of fixed height, each child as wide as its LayoutElement

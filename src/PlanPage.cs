@@ -22,7 +22,7 @@ public class PlanPage : PageListBase
         // Example: with scale height 1080 and offsets 100 and 60, the height is 1080 - 100 - 60 -
         // 80 = 840, so 8 items of 100 fit. With padding 10 top and bottom, spacing is (840 - 800 -
         // 20) / 7, about 2.86.
-        float ListHeight = UICanvesScaler.GetScaleHeight() - Mathf.Abs(GetComponent<RectTransform>().offsetMax.y) - Mathf.Abs(GetComponent<RectTransform>().offsetMin.y) - 80;
+        float ListHeight = GlobalClass.GetScaleSceneHeight() - Mathf.Abs(GetComponent<RectTransform>().offsetMax.y) - Mathf.Abs(GetComponent<RectTransform>().offsetMin.y) - 80;
         // The height is raised to one item's height so at least one item fits on a page.
         if (ListHeight < ItemHeight)
         {

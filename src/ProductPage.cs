@@ -62,7 +62,7 @@ public class ProductPage : PageListBase
         GridLayoutGroup GridLayout = List.GetComponent<GridLayoutGroup>();
         // The 60 units are kept back from the height taken from the screen minus this panel's
         // offsets.
-        float tabH = (UICanvesScaler.GetScaleHeight() - Mathf.Abs(GetComponent<RectTransform>().offsetMax.y) - Mathf.Abs(GetComponent<RectTransform>().offsetMin.y) - 60);
+        float tabH = (GlobalClass.GetScaleSceneHeight() - Mathf.Abs(GetComponent<RectTransform>().offsetMax.y) - Mathf.Abs(GetComponent<RectTransform>().offsetMin.y) - 60);
         if (tabH < GridLayout.cellSize.y)
         {
             tabH = GridLayout.cellSize.y;

@@ -1,3 +1,0 @@
-using UnityEngine;
-using UnityEngine.UI;
-using DG.Tweening;
