@@ -1,0 +1,245 @@
+// Stand-in for UnityEngine.Transform and RectTransform: the hierarchy and the UI rectangle of every object.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        internal Transform m_Parent;
+        internal readonly List<Transform> children = new List<Transform>();
+        Vector3 m_LocalPosition, m_LocalScale = Vector3.one, m_LocalEuler;
+
+        internal Transform() { }
+
+        public Transform parent { get => m_Parent; set => SetParent(value, true); }
+        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
+        public int childCount => children.Count;
+        public Transform GetChild(int index)
+        {
+            if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
+            return children[index];
+        }
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        /// <summary>worldPositionStays is not applied: the local placement is kept either way.</summary>
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (ReferenceEquals(p, m_Parent)) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("SetParent: a transform cannot be parented to its own child"); return; }
+            bool wasActive = gameObject.activeInHierarchy;
+            var old = m_Parent;
+            old?.children.Remove(this);
+            m_Parent = p;
+            p?.children.Add(this);
+            bool nowActive = gameObject.activeInHierarchy;
+            if (wasActive != nowActive) StandIn.ActivationChanged(gameObject, nowActive);
+            if (old != null) RectTransform.RaiseChildrenChanged(old);
+            if (p != null) RectTransform.RaiseChildrenChanged(p);
+        }
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            var list = m_Parent.children;
+            list.Remove(this);
+            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
+            RectTransform.RaiseChildrenChanged(m_Parent);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        /// <summary>Direct-child path lookup ("A/B"); on a placeholder object missing children are created.</summary>
+        public Transform Find(string n) => FindPath(n, gameObject.lenient);
+        [Obsolete] public Transform FindChild(string n) => Find(n);
+        internal Transform FindPath(string path, bool grow)
+        {
+            var t = this;
+            foreach (var part in path.Split('/'))
+            {
+                if (part.Length == 0) continue;
+                Transform next = null;
+                foreach (var c in t.children) if (c.gameObject.name == part && !c.gameObject.destroyed) { next = c; break; }
+                if (next == null)
+                {
+                    if (!grow || !t.gameObject.lenient) return null;
+                    next = StandIn.NewPlaceholderChild(t.gameObject, part).transform;
+                }
+                t = next;
+            }
+            return t;
+        }
+        /// <summary>Depth-first, this object first; inactive subtrees skipped unless includeInactive.</summary>
+        internal IEnumerable<GameObject> Walk(bool includeInactive)
+        {
+            if (!includeInactive && !gameObject.activeInHierarchy) yield break;
+            var stack = new Stack<Transform>();
+            stack.Push(this);
+            while (stack.Count > 0)
+            {
+                var t = stack.Pop();
+                if (t.gameObject.destroyed) continue;
+                yield return t.gameObject;
+                for (int i = t.children.Count - 1; i >= 0; i--)
+                    if (includeInactive || t.children[i].gameObject.activeSelf) stack.Push(t.children[i]);
+            }
+        }
+
+        public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Vector3 position
+        {
+            get => m_Parent == null ? localPosition : m_Parent.position + Vector3.Scale(m_Parent.lossyScale, localPosition);
+            set
+            {
+                if (m_Parent == null) { localPosition = value; return; }
+                var s = m_Parent.lossyScale; var d = value - m_Parent.position;
+                localPosition = new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
+            }
+        }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; Changed(); } }
+        public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
+        public Vector3 localEulerAngles { get => m_LocalEuler; set => m_LocalEuler = value; }
+        public Vector3 eulerAngles { get => m_Parent == null ? m_LocalEuler : m_Parent.eulerAngles + m_LocalEuler; set => m_LocalEuler = m_Parent == null ? value : value - m_Parent.eulerAngles; }
+        public Quaternion localRotation { get => Quaternion.Euler(m_LocalEuler); set => m_LocalEuler = value.eulerAngles; }
+        public Quaternion rotation { get => Quaternion.Euler(eulerAngles); set => eulerAngles = value.eulerAngles; }
+        public void Rotate(Vector3 eulers) => m_LocalEuler += eulers;
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void Translate(Vector3 t) => localPosition += t;
+        public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
+        public Vector3 InverseTransformPoint(Vector3 p) { var s = lossyScale; var d = p - position; return new Vector3(d.x / s.x, d.y / s.y, d.z / s.z); }
+        internal virtual void Changed() { }
+
+        internal void CopyPlacementFrom(Transform o)
+        {
+            m_LocalPosition = o.m_LocalPosition; m_LocalScale = o.m_LocalScale; m_LocalEuler = o.m_LocalEuler;
+            if (this is RectTransform r && o is RectTransform s) r.CopyRect(s);
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        /// <summary>Layout hooks for E2's layout pass. ChildrenChanged(t): t's children were added, removed,
+        /// reordered, (de)activated. GeometryChanged(rt): rt's own anchors/pivot/size/position/scale were set.
+        /// OnTransformChildrenChanged is also sent to t's components, as in Unity.</summary>
+        internal static event Action<Transform> ChildrenChanged;
+        internal static event Action<RectTransform> GeometryChanged;
+        internal static void RaiseChildrenChanged(Transform t)
+        {
+            if (t.gameObject == null || t.gameObject.destroyed) return;
+            ChildrenChanged?.Invoke(t);
+            foreach (var c in t.gameObject.components.ToArray()) StandIn.SendMessageTo(c, "OnTransformChildrenChanged");
+        }
+
+        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+
+        Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pos, m_Size = new Vector2(100, 100), m_Pivot = new Vector2(0.5f, 0.5f);
+        float m_Z;
+
+        internal RectTransform() { }
+
+        void Set(ref Vector2 field, Vector2 value) { if (field.x == value.x && field.y == value.y) return; field = value; Changed(); }
+        internal override void Changed() { if (gameObject != null) GeometryChanged?.Invoke(this); }
+        internal void CopyRect(RectTransform o) { m_AnchorMin = o.m_AnchorMin; m_AnchorMax = o.m_AnchorMax; m_Pos = o.m_Pos; m_Size = o.m_Size; m_Pivot = o.m_Pivot; m_Z = o.m_Z; }
+
+        public Vector2 anchorMin { get => m_AnchorMin; set => Set(ref m_AnchorMin, value); }
+        public Vector2 anchorMax { get => m_AnchorMax; set => Set(ref m_AnchorMax, value); }
+        public Vector2 anchoredPosition { get => m_Pos; set => Set(ref m_Pos, value); }
+        public Vector3 anchoredPosition3D { get => new Vector3(m_Pos.x, m_Pos.y, m_Z); set { m_Z = value.z; anchoredPosition = value; } }
+        public Vector2 sizeDelta { get => m_Size; set => Set(ref m_Size, value); }
+        public Vector2 pivot { get => m_Pivot; set => Set(ref m_Pivot, value); }
+        public Vector2 offsetMin
+        {
+            get => m_Pos - Vector2.Scale(m_Size, m_Pivot);
+            set { var d = value - offsetMin; sizeDelta = m_Size - d; anchoredPosition = m_Pos + Vector2.Scale(d, Vector2.one - m_Pivot); }
+        }
+        public Vector2 offsetMax
+        {
+            get => m_Pos + Vector2.Scale(m_Size, Vector2.one - m_Pivot);
+            set { var d = value - offsetMax; sizeDelta = m_Size + d; anchoredPosition = m_Pos + Vector2.Scale(d, m_Pivot); }
+        }
+
+        Rect ParentRect => m_Parent is RectTransform p ? p.rect : new Rect(-Screen.width / 2f, -Screen.height / 2f, Screen.width, Screen.height);
+        /// <summary>In the object's own space, relative to its pivot; the size comes from the parent's rect, anchors and sizeDelta.</summary>
+        public Rect rect
+        {
+            get
+            {
+                var ps = ParentRect.size;
+                var size = Vector2.Scale(ps, m_AnchorMax - m_AnchorMin) + m_Size;
+                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
+            }
+        }
+        Vector2 AnchorReference
+        {
+            get
+            {
+                var pr = ParentRect;
+                var areaMin = pr.min + Vector2.Scale(pr.size, m_AnchorMin);
+                var areaSize = Vector2.Scale(pr.size, m_AnchorMax - m_AnchorMin);
+                return areaMin + Vector2.Scale(areaSize, m_Pivot);
+            }
+        }
+        public override Vector3 localPosition
+        {
+            get { var p = m_Parent == null ? m_Pos : AnchorReference + m_Pos; return new Vector3(p.x, p.y, m_Z); }
+            set { m_Z = value.z; anchoredPosition = m_Parent == null ? (Vector2)value : (Vector2)value - AnchorReference; }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis; var s = m_Size;
+            s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
+            sizeDelta = s;
+        }
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            Vector2 amin = m_AnchorMin, amax = m_AnchorMax, sd = m_Size, pos = m_Pos;
+            amin[axis] = amax[axis] = end ? 1 : 0;
+            sd[axis] = size;
+            pos[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
+            anchorMin = amin; anchorMax = amax; sizeDelta = sd; anchoredPosition = pos;
+        }
+        public void GetLocalCorners(Vector3[] corners)
+        {
+            var r = rect;
+            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
+            corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
+        }
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            GetLocalCorners(corners);
+            for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
+        }
+        public void ForceUpdateRectTransforms() { }
+    }
+
+    [Flags]
+    public enum DrivenTransformProperties
+    {
+        None = 0, All = -1, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchoredPositionZ = 8, Rotation = 16,
+        ScaleX = 32, ScaleY = 64, ScaleZ = 128, AnchorMinX = 256, AnchorMinY = 512, AnchorMaxX = 1024, AnchorMaxY = 2048,
+        SizeDeltaX = 4096, SizeDeltaY = 8192, PivotX = 16384, PivotY = 32768,
+        AnchoredPosition = 6, AnchoredPosition3D = 14, Scale = 224, AnchorMin = 768, AnchorMax = 3072, Anchors = 3840,
+        SizeDelta = 12288, Pivot = 49152
+    }
+
+    /// <summary>Editor bookkeeping only in Unity; nothing to do here.</summary>
+    public struct DrivenRectTransformTracker
+    {
+        public void Add(Object driver, RectTransform rectTransform, DrivenTransformProperties drivenProperties) { }
+        public void Clear() { }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException() { }
+        public UnityException(string message) : base(message) { }
+    }
+}
