@@ -111,10 +111,10 @@ public class HXShare : MonoBehaviour {
 						break;
 					}
 				}
-
-				// Only scenes that found a saved view remain to be submitted.
-				SceneList=tempList;
 			}
+
+			// Only scenes that found a saved view remain to be submitted.
+			SceneList=tempList;
 		}
 	}
 	public void Submit()

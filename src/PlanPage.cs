@@ -377,6 +377,7 @@ public class PlanPage : PageListBase
                 }
                 else
                 {
+                    UguiWaitingBox.Close();
                     UguiMessageBox.Show("Message", "The scenario file has been updated and cannot be restored");
                 }
             }

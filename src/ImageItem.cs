@@ -1,0 +1,42 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// 设置 ImagePath 后加载图片到 ImageBase
+/// </summary>
+public class ImageItem : MonoBehaviour
+{
+    public Image ImageBase;
+    private string imagePath = string.Empty;
+
+    public string ImagePath
+    {
+        get { return imagePath; }
+        set
+        {
+            imagePath = value;
+            StartCoroutine(LoadImage(value));
+        }
+    }
+
+    IEnumerator LoadImage(string path)
+    {
+        WWW Www = new WWW(path);
+        yield return Www;
+        // 加载期间路径已改变则丢弃
+        if (path != imagePath)
+        {
+            yield break;
+        }
+        if (string.IsNullOrEmpty(Www.error))
+        {
+            Texture2D Tex = Www.texture;
+            ImageBase.sprite = Sprite.Create(Tex, new Rect(0, 0, Tex.width, Tex.height), new Vector2(0.5f, 0.5f));
+        }
+        else
+        {
+            Debug.Log(Www.error);
+        }
+    }
+}
