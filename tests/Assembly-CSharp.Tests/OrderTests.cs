@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Microsoft.Data.Sqlite;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ZXing;
+
+/// <summary>Placing an order: for one product (ItemOrderController) and for a saved plan (ManageOrderController, OrderController).</summary>
+public class OrderTests : AppTest
+{
+    const string Item = "ItemOrderCanvas/OrderWindows/", Plan = "ManageOrderController/OrderWindows/", Order = "OrderController/OrderWindows/";
+    const string List = "Product/ProductPanel/Viewport/List/", Editor = "Other/Address/AddressEditor/";
+    /// <summary>101, 102 (twice), the user's own upload 201, an unknown 999.</summary>
+    const string Paving = "<note><xml objectname=\"Floor_01\" pavingname=\"常规铺贴\" pavingnum=\"cg001\" productnames=\"101$102\"/>"
+        + "<xml objectname=\"Wall_01\" pavingname=\"组合铺贴\" pavingnum=\"zh001\" productnames=\"102$201$\"/>"
+        + "<xml objectname=\"Wall_02\" pavingname=\"背景墙\" pavingnum=\"bj01\" productnames=\"999\"/></note>";
+
+    string Boxes => string.Join(" | ", OpenBoxes);
+    string Text(string path) => Find<Text>(path).text;
+    Server.Order Submitted()
+    {
+        Frames(2);
+        Assert.Contains("Order submission success\\nNo.：" + BackEnd.Orders.Last().OrderId, Boxes);
+        return BackEnd.Orders.Last();
+    }
+    /// <summary>The names of the children (a placeholder's Find would make a missing one).</summary>
+    string[] Names(string path)
+    {
+        var list = Find(path).transform;
+        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name).ToArray();
+    }
+
+    /// <summary>A plan as the 3D designer leaves it: a row of the plan table and its folder.</summary>
+    string MakePlan(string name, string scene)
+    {
+        UserDataHelper.CreatUserSceneDataBase();
+        using (var db = new SqliteConnection("Data Source=" + GlobalClass.GetUser_FilePath() + "/plan.db"))
+        {
+            db.Open();
+            var cmd = db.CreateCommand();
+            cmd.CommandText = "INSERT INTO plan (plan_name, scene_number, plan_time) VALUES ($n, $s, '2026-12-10 10:00')";
+            cmd.Parameters.AddWithValue("$n", name);
+            cmd.Parameters.AddWithValue("$s", scene);
+            cmd.ExecuteNonQuery();
+        }
+        string dir = GlobalClass.GetUserPlan_Path() + "/" + name;
+        Directory.CreateDirectory(dir);
+        File.WriteAllBytes(dir + "/SceneImage.jpg", new Texture2D(80, 60).EncodeToJPG());
+        File.WriteAllText(dir + "/paving.xml", Paving);
+        return dir;
+    }
+
+    /// <summary>The business user opens product 101 and orders it.</summary>
+    void OpenItemOrder()
+    {
+        EnterAppAs("bizuser", "biz123456");
+        StandIn.Pointer(Find("Product/PPage/List/101"), "click");
+        Frames(2);
+        Call("Product", "Product.AddOrder");
+        Frames(3);
+    }
+
+    /// <summary>The order form of OrderController for a new plan, as the designer opens it.</summary>
+    string OpenPlanOrder()
+    {
+        EnterAppAs("bizuser", "biz123456");
+        string dir = MakePlan("PlanB", "SCN02");
+        Call("OrderController", "OrderController.SetNetInformation", GlobalClass.NetworkUrl + "/front/?a=address&code=none");
+        Call("OrderController", "OrderController.SetOrderInformation", "PlanB", "SCN02", dir);
+        Frames(5);
+        return dir;
+    }
+
+    /// <summary>The QR code's text; texture rows start at the bottom, ZXing reads from the top.</summary>
+    static string Decode(Texture2D tex)
+    {
+        var px = tex.GetPixels32();
+        var gray = Enumerable.Range(0, px.Length).Select(i => px[(tex.height - 1 - i / tex.width) * tex.width + i % tex.width].g).ToArray();
+        var source = new RGBLuminanceSource(gray, tex.width, tex.height, RGBLuminanceSource.BitmapFormat.Gray8);
+        return new BarcodeReaderGeneric { Options = { TryHarder = true } }.Decode(source)?.Text;
+    }
+
+    [Fact]
+    public void ProductOrder_TypedCustomerIsStoredAndOrderSubmitted()
+    {
+        OpenItemOrder();
+        Assert.StartsWith(GlobalClass.NetworkUrl + "/front/?a=address&code=", Find<ItemOrderController>("ItemOrderCanvas").NetAddressUrl);
+        Assert.Equal("No.：FT-6001\nSize：600X600mm", Text(Item + List + "101/ProductText"));
+        Assert.NotNull(Find<Image>(Item + List + "101/ProductImage").sprite);
+        Set(Item + List + "101/PriceInputField", "12.5");
+        foreach (var button in new[] { "Minus", "Add" }) StandIn.Pointer(Find(Item + List + "101/" + button), "click");   // at least 1
+        Set(Item + "Other/Expenses/ExpensesInputField", "3");
+        Assert.Equal("28.00", Text(Item + "Other/Total/TotalText"));
+        Set(Item + Editor + "NameInputField", "Ann");
+        Set(Item + Editor + "PhoneInputField", "13700000001");
+        Set(Item + Editor + "AddressInputField", "1 Bay Road");
+        Call("ItemOrderCanvas", "ItemOrderController.AddCustomer");
+        AnswerBox("OK");
+        Frames(2);
+        Assert.Contains("Customer add success", Boxes);
+        AnswerBox("OK");
+        Assert.Contains(BackEnd.Customers, c => c.User == "bizuser" && c.Name == "Ann" && c.Address == "1 Bay Road");
+        Call("ItemOrderCanvas", "ItemOrderController.Sumbit");
+        var order = Submitted();
+        Assert.Equal(("101*12.5*2*", "28.00", "3", "Ann"), (order.Pro, order.Total, order.Other, order.SName));
+        Assert.Equal(File.ReadAllBytes(GlobalClass.Products["101"].BigPath), File.ReadAllBytes(order.PostFile));
+        Assert.False(SceneLoaded("ItemOrderCanvas"));
+    }
+
+    [Fact]
+    public void PlanOrder_FromPlanList_AddressFromCustomersPhone()
+    {
+        EnterAppAs("bizuser", "biz123456");
+        string dir = MakePlan("PlanA", "SCN01");
+        Call("ManagePaving", "ManagePaving.GetLocalPlan");
+        StandIn.Pointer(Find("ManagePaving/PlanPanel/Mask/List/1*PlanA/Sumbit"), "click");
+        Frames(5);
+        Assert.Equal(new[] { "101", "102" }, Names(Plan + "Product/ProductPanel/Viewport/List"));
+        Assert.NotNull(Find<Image>(Plan + "Product/SceneImage").sprite);
+        Call("ManageOrderController", "ManageOrderController.Add_Address");
+        string url = Find<ManageOrderController>("ManageOrderController").NetAddressUrl;
+        Assert.Equal(url, Decode((Texture2D)Find<RawImage>("QRCodeValidationView/QRImage").texture));
+        var form = new Dictionary<string, string> { ["name"] = "Ann", ["tel"] = "137", ["address"] = "1 Bay Road", ["rem"] = "Ring twice" };
+        new HttpClient().PostAsync(BackEnd.Origin + new Uri(url).PathAndQuery, new FormUrlEncodedContent(form)).Wait();
+        Assert.True(RunUntil(() => !SceneLoaded("QRCodeValidationView"), 5));
+        Assert.Equal("Name：Ann    Tel：137\nAddress：1 Bay Road", Text(Plan + "Other/Address/AddressInformation/AddressText"));
+        Assert.Equal("Ring twice", Find<InputField>(Plan + "Other/NoteInputField").text);
+        Call("ManageOrderController", "ManageOrderController.Sumbit");
+        AnswerBox("OK");
+        var order = Submitted();
+        Assert.Equal(("101*0*1*$102*0*1*", "0.00", "Ring twice"), (order.Pro, order.Total, order.Remaks));
+        Assert.Equal(Paving, File.ReadAllText(order.PavingFile));
+        Assert.False(Find(Plan).activeSelf);
+        Assert.True(Find("ManagePaving/PlanPanel").activeInHierarchy);
+    }
+
+    [Fact]
+    public void PlanOrder_ProductsAddedAndDeleted_CustomerPicked()
+    {
+        OpenPlanOrder();
+        Call("OrderController", "OrderController.ShowAddProduct");
+        Assert.DoesNotContain(Names("ProductViewer/List"), id => id == "101" || id == "102" || id == "201");
+        Set("ProductViewer/List/103", "on");
+        Call("ProductViewer", "ProductViewer.Confirm_Click");
+        Frames(2);
+        Set(Order + "Product/ProductEditor/DeleteProductBtn", "on");
+        StandIn.Pointer(Find(Order + List + "102/DeletePanel/DeleteBtn"), "click");
+        Frames(1);
+        AnswerBox("OK");
+        Set(Order + List + "101/PriceInputField", "9.5");
+        Set(Order + List + "101/SumInputField", "2");
+        Set(Order + List + "101/NoteInputField", "gift*wrap");
+        Call("OrderController", "OrderController.SelectCustomer");
+        StandIn.Pointer(Find("CustomerViewer/List/1"), "click");
+        Frames(1);
+        Assert.Equal("Name：Dora Wang    Tel：13900000012\nAddress：88 Garden Street", Text(Order + "Other/Address/AddressInformation/AddressText"));
+        Call("OrderController", "OrderController.Sumbit");
+        var order = Submitted();
+        Assert.Equal(("101*9.5*2*giftwrap$103*0*1*", "19.00", "Dora Wang"), (order.Pro, order.Total, order.SName));
+        Assert.False(Find("OrderController/OrderUI").activeSelf);
+    }
+
+    [Fact]
+    public void PlanOrder_ScenePicturePavingsAndGallery()
+    {
+        string dir = OpenPlanOrder();
+        Call("OrderController", "OrderController.ShowSceneImage");
+        Assert.Equal("No.：SCN02", Text("uguiShowProduct/CaptionText"));
+        Assert.Equal(80, Find<Image>("uguiShowProduct/ShowImage").sprite.texture.width);
+        Call("uguiShowProduct", "uguiShowProduct.Close_Click");
+        Call("OrderController", "OrderController.ShowPaving");
+        Run(1);
+        string pavings = Show("OrderController/PavingInit");
+        Assert.Contains("PavingText \"Regular\\nCG001\"", pavings);
+        Assert.Contains("PavingText \"Combination\\nZH001\"", pavings);
+        Assert.Equal("The product has been off the shelf", Text("OrderController/PavingInit/PackageWindows/PavingList/bj01/Message"));
+        Assert.Equal("FT-6002", Text("OrderController/PavingInit/PackageWindows/PavingList/zh001/ProductList/102/ProductName"));
+        Assert.False(Find(Order).activeSelf);
+        Call("OrderController/PavingInit", "OrderPaving.BackOrderWindows");
+        Assert.True(Find(Order).activeSelf);
+        Call("OrderController", "OrderController.SaveToPicture");
+        Assert.Contains("The picture has been saved in the album.", Boxes);
+        Assert.Equal(File.ReadAllBytes(dir + "/SceneImage.jpg"), File.ReadAllBytes(Path.Combine(DataRoot, "device", "gallery", "PlanBSceneImage.jpg")));
+    }
+
+    [Theory]
+    [InlineData("12.5", "2", "3", "28.00")]
+    [InlineData("10.5", "3", "0", "31.50")]
+    [InlineData("", "0", "", "0.00")]
+    [InlineData("0.75", "", "1.5", "2.25")]
+    public void CalculateTotal_PriceTimesQuantityPlusOther(string price, string quantity, string other, string total)
+    {
+        OpenItemOrder();
+        Set(Item + List + "101/PriceInputField", price);
+        Set(Item + List + "101/SumInputField", quantity);
+        Set(Item + "Other/Expenses/ExpensesInputField", other);
+        Assert.Equal(total, Text(Item + "Other/Total/TotalText"));
+        Assert.Equal(quantity == "" || quantity == "0" ? "1" : quantity, Find<InputField>(Item + List + "101/SumInputField").text);
+    }
+
+    [Theory]
+    [InlineData("101/PriceInputField", "12.345", "12.34")]
+    [InlineData("101/PriceInputField", "05", "5")]
+    [InlineData("101/PriceInputField", "0.5", "0.5")]
+    [InlineData("101/SumInputField", "07", "7")]
+    [InlineData("Other/Expenses/ExpensesInputField", "3.999", "3.99")]
+    public void TypedAmounts_KeepTwoDecimalsAndDropALeadingZero(string field, string typed, string kept)
+    {
+        OpenItemOrder();
+        var input = Find<InputField>(Item + (field.StartsWith("Other/") ? "" : List) + field);
+        input.text = typed;
+        Assert.Equal(kept, input.text);
+    }
+
+    [Fact]
+    public void Submit_ChecksRecipientThenProductsThenZeroTotal()
+    {
+        OpenItemOrder();
+        Call("ItemOrderCanvas", "ItemOrderController.Sumbit");
+        Assert.Contains("Please confirm receipt information", Boxes);
+        AnswerBox("OK");
+        Call("ItemOrderCanvas", "ItemOrderController.SetAddress", "Ann", "137", "1 Bay Road");
+        Call("ItemOrderCanvas", "ItemOrderController.Sumbit");
+        Assert.Contains("The total is 0. Are you sure you want to submit it?", Boxes);
+        AnswerBox("Cancel");
+        Call("ItemOrderCanvas", "ItemOrderController.EditAddress");
+        Assert.True(Find(Item + "Other/Address/AddressEditor").activeSelf);
+        Call("ItemOrderCanvas", "ItemOrderController.SetAddress", "Ann", "137", "1 Bay Road");
+        Set(Item + "Product/ProductEditor/DeleteProductBtn", "on");
+        StandIn.Pointer(Find(Item + List + "101/DeletePanel/DeleteBtn"), "click");
+        AnswerBox("OK");
+        Call("ItemOrderCanvas", "ItemOrderController.Sumbit");
+        Assert.Contains("Please select at least one product", Boxes);
+        Assert.Equal(3, BackEnd.Orders.Count);
+    }
+
+    [Theory]
+    [InlineData("", "137", "1 Bay Road", "Please enter name.")]
+    [InlineData("Ann", "", "1 Bay Road", "Please enter the telephone number.")]
+    [InlineData("Ann", "137", "", "Please enter your address.")]
+    public void AddCustomer_AsksForEachMissingField(string name, string phone, string address, string message)
+    {
+        OpenItemOrder();
+        Set(Item + Editor + "NameInputField", name);
+        Set(Item + Editor + "PhoneInputField", phone);
+        Set(Item + Editor + "AddressInputField", address);
+        Call("ItemOrderCanvas", "ItemOrderController.AddCustomer");
+        Assert.Equal("[UguiMessageBox] \"Message\" \"" + message + "\" <OkButton \"OK\">", Boxes);
+    }
+
+    [Fact]
+    public void ScannedProduct_AddedOnce_OtherSitesIgnored()
+    {
+        OpenPlanOrder();
+        foreach (var code in new[] { "https://other.example/?id=105", GlobalClass.NetworkUrl + "/front/?a=product&id=104&brandid=brand01", GlobalClass.NetworkUrl + "/front/?a=product&id=104" })
+        {
+            StandIn.WebCamFrame = QRTool.CreatQRTextureForString(code, true);
+            Call("OrderController", "OrderController.QRAddProduct");
+            Run(1);
+        }
+        Assert.Contains("The product is already on the list.", Boxes);
+        Assert.Equal(new[] { "101", "102", "104" }, Names(Order + "Product/ProductPanel/Viewport/List"));
+    }
+}
