@@ -47,14 +47,17 @@ namespace Player
             order.OrderWindows.gameObject.SetActive(false);
             order.OrderUI.gameObject.SetActive(false);
             PavingWindows(order.PavingInit, order.OrderWindows.gameObject);
+            // The detail's product list and each paving list sit inside the window that shows them.
             admin.ProductList.SetParent(admin.OrderInformation.transform.Find("OrderPanel/Product"), false);
             admin.OrderInformation.SetActive(false);
             admin.NullText.GetComponent<Text>().text = "There is no order";
             admin.NullText.SetActive(false);
             PavingWindows(admin.PavingInit, admin.OrderInformation);
+            // Ending an edit of the search field searches; the rows' delete button and the detail's paving button are Buttons.
             Bind<InputField>(admin.transform, admin.SelectInput.name, admin, null, "Select");
             var rows = (GameObject)typeof(PageListBase).GetField("ItemBase", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(admin.OPage);
             rows.transform.Find("Edit/DeleteBtn").GetComponent<Button>();
+            admin.OrderInformation.transform.Find("OrderPanel/Product/PavingBtn").GetComponent<Button>();
         }
 
         /// <summary>The order form that ItemOrderController, ManageOrderController and OrderController share.</summary>

@@ -184,7 +184,7 @@ public class RegistrationTests : AppTest
         FillRegist(user, password, second, code);
         Set(Reg + "PhoneNumInputField", tel);
         Assert.Contains("\"" + message + "\"", Submit("RegistSumbit_Click"));
-        Assert.Empty(BackEnd.Requests.Where(r => r.EndsWith("m_reg")));
+        Assert.DoesNotContain(BackEnd.Requests, r => r.EndsWith("m_reg"));
     }
 
     [Fact]
