@@ -195,6 +195,19 @@ public class LoginTests : AppTest
     }
 
     [Theory]
+    [InlineData("2020-01-01", "This account has expired")]
+    [InlineData("", "Local records expire, please log on Online")]
+    public void OfflineLogin_ExpiredOrUndatedRecord_IsRefused(string expiry, string message)
+    {
+        RecordThenGoOffline("bizuser", "biz123456");
+        var r = DataHelper.GetUserInformation("bizuser");   // the record as an online login long ago left it
+        DataHelper.SetUserInformation("bizuser", r[0], r[1], r[2], r[3], expiry, r[5], r[6]);
+        LoginAs("bizuser", "biz123456");
+        Assert.Contains(message, Box);
+        Assert.False(SceneLoaded("MenuController"));
+    }
+
+    [Theory]
     [InlineData("010002", 2)]
     [InlineData("010000", 0)]
     [InlineData("", 3)]
