@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Microsoft.Data.Sqlite;
 using Player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,8 +27,8 @@ public abstract class AppTest : IDisposable
     protected string DataRoot => Path.Combine(Temp, "Data");
     /// <summary>The server stand-in of this test (its state: users, orders, requests…).</summary>
     protected readonly Server.BackEnd BackEnd;
-    /// <summary>What the commands printed (errors, call results, show).</summary>
-    protected readonly StringWriter Output = new StringWriter();
+    /// <summary>The share link of product 101 (its QR codes and labels carry it).</summary>
+    protected const string Url101 = "https://app.vendor.example/front/?a=product&id=101&brandid=brand01";
 
     protected AppTest()
     {
@@ -110,14 +111,13 @@ public abstract class AppTest : IDisposable
         Frames(1);
         return result;
     }
-    /// <summary>Runs a Player command line; returns what it printed.</summary>
-    protected string Command(string line)
-    {
-        var output = new StringWriter();
-        Commands.Execute(line, output);
-        Output.Write(output);
-        return output.ToString();
-    }
+    /// <summary>Clicks the object at that path (its button, toggle or pointer handlers) and runs some frames.</summary>
+    protected void Click(string path, int frames = 3) { StandIn.Pointer(Find(path), "click"); Frames(frames); }
+    protected string Text(string path) => Find<Text>(path).text;
+    /// <summary>Opens a product of the PeiZhuan scene's product page.</summary>
+    protected void OpenProduct(string id) => Click("Product/PPage/List/" + id);
+    /// <summary>The names of the active children of the object at that path.</summary>
+    protected string[] Children(string path) => Find(path).transform.Cast<Transform>().Where(c => c.gameObject.activeSelf).Select(c => c.name).ToArray();
     protected string Show(string path = null) => Commands.Show(path);
     protected void Run(float seconds) => StandIn.Run(seconds);
     protected void Frames(int n) { for (int i = 0; i < n; i++) StandIn.Frame(); }
@@ -127,8 +127,9 @@ public abstract class AppTest : IDisposable
         return condition();
     }
 
-    /// <summary>The open message, waiting and notice boxes, one line each (as the Player's show lists them).</summary>
+    /// <summary>The open message, waiting and notice boxes, one line each (as the Player's show lists them); Boxes joins them.</summary>
     protected string[] OpenBoxes => Commands.OpenBoxes().ToArray();
+    protected string Boxes => string.Join(" | ", OpenBoxes);
 
     /// <summary>Clicks the button with that caption on the newest open message box.</summary>
     protected void AnswerBox(string buttonCaption)
@@ -137,7 +138,7 @@ public abstract class AppTest : IDisposable
             ?? throw new InvalidOperationException("no message box is open");
         var button = box.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.gameObject.activeInHierarchy
             && b.GetComponentsInChildren<Text>(true).Any(t => t.text == buttonCaption))
-            ?? throw new InvalidOperationException("no button " + buttonCaption + " on " + string.Join(" | ", OpenBoxes));
+            ?? throw new InvalidOperationException("no button " + buttonCaption + " on " + Boxes);
         StandIn.Pointer(button.gameObject, "click");
         Frames(1);
     }
@@ -160,8 +161,46 @@ public abstract class AppTest : IDisposable
         LoginAs(user, password);
         if (!SceneLoaded("MenuController")) AnswerBox("Download");
         if (!RunUntil(() => SceneLoaded("MenuController"), 120))
-            throw new InvalidOperationException("PeiZhuan not loaded: " + string.Join(" | ", OpenBoxes));
+            throw new InvalidOperationException("PeiZhuan not loaded: " + Boxes);
         Frames(5);
+    }
+
+    /// <summary>Types the digits drawn in the open captcha box (read from the server unless given) and sends them;
+    /// runs until the box closes or a message opens.</summary>
+    protected void AnswerCaptcha(string captchaKey, string digits = null)
+    {
+        Assert.True(RunUntil(() => Find<RawImage>("ImageCodeCanvas/CodeImage").texture != null, 10));
+        Set("ImageCodeCanvas/CodeInputField", digits ?? BackEnd.Captchas[captchaKey]);
+        Call("ImageCodeCanvas", "ImageCodeView.Sumbit");
+        RunUntil(() => !SceneLoaded("ImageCodeCanvas") || UguiMessageBox.IsShow, 10);
+    }
+
+    /// <summary>A plan as the 3D designer leaves it: its row in the user's plan.db and its folder with SceneImage.jpg and paving.xml.</summary>
+    protected static string AddPlan(string name, string scene, string paving, string time = "2026-12-10 10:00")
+    {
+        UserDataHelper.CreatUserSceneDataBase();
+        using (var db = new SqliteConnection("Data Source=" + GlobalClass.GetUser_FilePath() + "/plan.db;Pooling=false"))
+        {
+            db.Open();
+            var insert = db.CreateCommand();
+            insert.CommandText = "INSERT INTO plan (plan_name, scene_number, plan_time) VALUES ($n, $s, $t)";
+            insert.Parameters.AddWithValue("$n", name);
+            insert.Parameters.AddWithValue("$s", scene);
+            insert.Parameters.AddWithValue("$t", time);
+            insert.ExecuteNonQuery();
+        }
+        string dir = Path.Combine(GlobalClass.GetUserPlan_Path(), name);
+        Directory.CreateDirectory(dir);
+        File.WriteAllBytes(Path.Combine(dir, "SceneImage.jpg"), new Texture2D(80, 60).EncodeToJPG());
+        File.WriteAllText(Path.Combine(dir, "paving.xml"), paving);
+        return dir;
+    }
+
+    /// <summary>The picture in that file, or null when it does not decode.</summary>
+    protected static Texture2D Picture(string file)
+    {
+        var tex = new Texture2D(2, 2);
+        return tex.LoadImage(File.ReadAllBytes(file)) ? tex : null;
     }
 
     /// <summary>The text of the QR code in the picture (ZXing), or null.</summary>

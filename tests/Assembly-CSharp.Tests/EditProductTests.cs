@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Player;
 using Plugins.Devices;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,15 +27,13 @@ public class EditProductTests : AppTest
         XDocument.Load(Xml(file)).Root.Elements("xml").FirstOrDefault(x => (string)(x.Attribute("tid") ?? x.Attribute("cid")) == id);
     static XElement Product(string title) =>
         XDocument.Load(Xml("products_content.xml")).Root.Elements("xml").FirstOrDefault(x => (string)x.Attribute("title") == title);
-    static string Text(string path) => Commands.Find(path).GetComponent<Text>().text;
     /// <summary>"WxH" of the picture in the product folder, null when it is gone.</summary>
     static string Size(string file)
     {
-        var t = new Texture2D(2, 2);
         string path = Path.Combine(GlobalClass.GetProduct_Path(), file);
-        return File.Exists(path) && t.LoadImage(File.ReadAllBytes(path)) ? t.width + "x" + t.height : null;
+        var t = File.Exists(path) ? Picture(path) : null;
+        return t == null ? null : t.width + "x" + t.height;
     }
-    void Click(string path) { StandIn.Pointer(Find(path), "click"); Frames(1); }
 
     /// <summary>A picture of w x h pixels for the picker stand-in's next pick.</summary>
     void PickNext(int w, int h)
@@ -85,7 +82,7 @@ public class EditProductTests : AppTest
         Assert.Equal(new[] { "Slate", "1", "beijingqiang" }, new[] { "title", "prodiy", "protype" }.Select(a => (string)changed.Attribute(a)));
         Assert.Equal("Slate", Text(E + "/MenuList/16/Text"));
         AddType("Slate", "Default", false);
-        Assert.Contains("Type name already exists", string.Join(" ", OpenBoxes));
+        Assert.Contains("Type name already exists", Boxes);
         AnswerBox("OK");
 
         Click(E + "/MenuGridView/Content/14/DeleteBtn");
@@ -140,7 +137,7 @@ public class EditProductTests : AppTest
         PickNext(80, 300);
         Call(E, "EditProduct.OpenImage", Find(E));
         Call(E, "EditProduct.OpenCut");
-        Assert.Contains("Picture size does not meet cutting requirements", string.Join(" ", OpenBoxes));
+        Assert.Contains("Picture size does not meet cutting requirements", Boxes);
         Assert.False(Find(E + "/CutPanel").activeSelf);
     }
 
@@ -166,7 +163,7 @@ public class EditProductTests : AppTest
     {
         OpenEditor();
         AddType(name, "Default", false);
-        Assert.Contains(message, string.Join(" ", OpenBoxes));
+        Assert.Contains(message, Boxes);
         Assert.Equal(4, XDocument.Load(Xml("products_menu.xml")).Root.Elements().Count());
     }
 
@@ -180,7 +177,7 @@ public class EditProductTests : AppTest
         OpenEditor();
         NewProduct("13", 200, 200, number, width, height);
         Call(E, "EditProduct.AddProduct");
-        Assert.Contains(message, string.Join(" ", OpenBoxes));
+        Assert.Contains(message, Boxes);
         Assert.Equal("113", (string)XDocument.Load(Xml("products_content.xml")).Root.Attribute("index"));
     }
 

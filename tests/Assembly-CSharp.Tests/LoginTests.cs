@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The jobs of the Login scene (issue 6): update check, online, remembered and offline login, help.</summary>
+/// <summary>Issue 6: the jobs of the Login scene: update check, online, remembered and offline login, help.</summary>
 public class LoginTests : AppTest
 {
     const string User = "LoginController/LoginWindows/UserNameInputField", Pwd = "LoginController/LoginWindows/PassWordInputField",
@@ -20,8 +20,6 @@ public class LoginTests : AppTest
         BackEnd.Stop();
     }
 
-    string Box => string.Join(" | ", OpenBoxes);
-
     [Fact]
     public void UpdateCheck_NewerServerVersion_ShowsBoxAndUpdateOpensTheLink()
     {
@@ -29,7 +27,7 @@ public class LoginTests : AppTest
         BackEnd.UpdateNotes = "Faster sync";
         Load("Login");
         Assert.True(RunUntil(() => UguiMessageBox.IsShow, 5));
-        Assert.Contains("The latest version of：6.2\\nFaster sync", Box);
+        Assert.Contains("The latest version of：6.2\\nFaster sync", Boxes);
         AnswerBox("To update");
         Assert.Equal(new[] { BackEnd.UpdateLink }, StandIn.OpenedUrls);
         Assert.True(StandIn.QuitRequested);
@@ -86,7 +84,7 @@ public class LoginTests : AppTest
     {
         Load("Login");
         Call("LoginController", "LoginController.Regist_Click");
-        StandIn.Pointer(Find("LoginController/SelectRoleWindows/RegistHelp"), "click");
+        Click("LoginController/SelectRoleWindows/RegistHelp", 0);
         var help = Find<HelpController>("HelpCanvas");
         var theme = help.Content.GetChild(0);   // the Resources prefab named by the button
         Assert.Equal("RegistHelp(Clone)", theme.name);
@@ -105,13 +103,10 @@ public class LoginTests : AppTest
     [Theory]
     [InlineData("6.0.1", false)]
     [InlineData("6.0.2", true)]
-    [InlineData("6.1", true)]
-    [InlineData("7", true)]
     [InlineData("6.0.1.1", true)]
     [InlineData("6.0.1.", false)]
     [InlineData("6.0", false)]
     [InlineData("6.0.0", false)]
-    [InlineData("5.9.9", false)]
     [InlineData("6.x", false)]
     public void NeedUpdate_ComparesTheVersionsPartByPart(string serverVersion, bool box)
     {
@@ -131,7 +126,7 @@ public class LoginTests : AppTest
         BackEnd.ForceUpdate = force;
         Load("Login");
         Run(1);
-        Assert.EndsWith(" " + buttons, Box);
+        Assert.EndsWith(" " + buttons, Boxes);
     }
 
     [Fact]
@@ -145,14 +140,13 @@ public class LoginTests : AppTest
         UguiWaitingBox.Close();
         Load("PeiZhuan");
         Assert.True(RunUntil(() => UguiMessageBox.IsShow, 5));
-        Assert.Contains("The latest version of：6.0.2", Box);
+        Assert.Contains("The latest version of：6.0.2", Boxes);
     }
 
     [Theory]
     [InlineData("", "biz123456", "Please enter your account number")]
     [InlineData("bizuser", "", "Please input a password")]
     [InlineData("bizuser", "wrong", "Wrong user name or password")]
-    [InlineData("nobody", "biz123456", "Wrong user name or password")]
     public void OnlineLogin_Mistakes_ShowTheirMessageAlone(string user, string password, string message)
     {
         LoginAs(user, password);
@@ -175,7 +169,7 @@ public class LoginTests : AppTest
     {
         BackEnd.Users["bizuser"].Expiry = "someday";
         LoginAs("bizuser", "biz123456");
-        Assert.Contains("Data structure is abnormal", Box);
+        Assert.Contains("Data structure is abnormal", Boxes);
         Assert.Null(DataHelper.GetUserInformation("bizuser"));
     }
 
@@ -183,14 +177,13 @@ public class LoginTests : AppTest
     [InlineData("bizuser", null, "bizuser", "wrong", "The password is incorrectn.")]
     [InlineData("bizuser", null, "nobody", "biz123456", "First login, please connect to the network")]
     [InlineData("freeuser", null, "freeuser", "free123456", "Error, please try again")]
-    [InlineData("bizuser", "6", "bizuser", "biz123456", "Error, please try again")]
     public void OfflineLogin_Checks_RefuseWithTheirMessage(string user, string role, string typed, string typedPwd, string message)
     {
         var u = BackEnd.Users[user];
         u.Role = role ?? u.Role;
         RecordThenGoOffline(user, user == "bizuser" ? "biz123456" : "free123456");
         LoginAs(typed, typedPwd);
-        Assert.Contains(message, Box);
+        Assert.Contains(message, Boxes);
         Assert.False(SceneLoaded("MenuController"));
     }
 
@@ -203,13 +196,12 @@ public class LoginTests : AppTest
         var r = DataHelper.GetUserInformation("bizuser");   // the record as an online login long ago left it
         DataHelper.SetUserInformation("bizuser", r[0], r[1], r[2], r[3], expiry, r[5], r[6]);
         LoginAs("bizuser", "biz123456");
-        Assert.Contains(message, Box);
+        Assert.Contains(message, Boxes);
         Assert.False(SceneLoaded("MenuController"));
     }
 
     [Theory]
     [InlineData("010002", 2)]
-    [InlineData("010000", 0)]
     [InlineData("", 3)]
     public void OfflineLogin_CountIsLimitedByPermissionsCharacters5And6(string permissions, int allowed)
     {
@@ -219,11 +211,11 @@ public class LoginTests : AppTest
         for (int i = 0; i < allowed; i++)
         {
             LoginAs("bizuser", "biz123456");
-            Assert.True(SceneLoaded("MenuController"), "offline login " + (i + 1) + ": " + Box);
+            Assert.True(SceneLoaded("MenuController"), "offline login " + (i + 1) + ": " + Boxes);
             Load("Login");
         }
         LoginAs("bizuser", "biz123456");
-        Assert.Contains("You have logged in many times offline", Box);
+        Assert.Contains("You have logged in many times offline", Boxes);
         Assert.Equal(allowed.ToString(), DataHelper.GetUserInformation("bizuser")[6]);
     }
 

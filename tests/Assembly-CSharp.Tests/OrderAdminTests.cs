@@ -5,14 +5,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Administering orders (ManageOrderAdmin): the list by state, search, the detail with its pavings.</summary>
+/// <summary>Issue 15: administering orders (ManageOrderAdmin): the list by state, search, the detail with its pavings.</summary>
 public class OrderAdminTests : AppTest
 {
     const string Page = "ManageOrderAdmin/OPage/List/", Detail = "ManageOrderAdmin/OrderInformation/OrderPanel/";
     const string Paving = "<note><xml objectname=\"Floor_01\" pavingname=\"常规铺贴\" pavingnum=\"cg001\" productnames=\"101$102\"/></note>";
 
-    string Boxes => string.Join(" | ", OpenBoxes);
-    string Text(string path) => Find<Text>(path).text;
     int OrderLists => BackEnd.Requests.Count(r => r.EndsWith("a=orderlist"));
 
     /// <summary>The business user in the app, with a fourth order (picture, paving file, an unknown product 999) placed as the order jobs do.</summary>
@@ -34,11 +32,7 @@ public class OrderAdminTests : AppTest
         Frames(3);
     }
 
-    string[] Rows()
-    {
-        var list = Find("ManageOrderAdmin/OPage/List").transform;
-        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).gameObject).Where(g => g.activeSelf).Select(g => g.name).ToArray();
-    }
+    string[] Rows() => Children("ManageOrderAdmin/OPage/List");
 
     [Fact]
     public void ListByState_RowsInPages_EmptyText()
@@ -59,7 +53,7 @@ public class OrderAdminTests : AppTest
         Assert.False(Find("ManageOrderAdmin/NullText").activeSelf);
         GetOrder("5");
         Assert.Empty(Rows());
-        Assert.Equal("There is no order", Find<Text>("ManageOrderAdmin/NullText").text);
+        Assert.Equal("There is no order", Text("ManageOrderAdmin/NullText"));
         Assert.True(Find("ManageOrderAdmin/NullText").activeSelf);
     }
 
@@ -89,8 +83,7 @@ public class OrderAdminTests : AppTest
     {
         EnterWithOrder();
         GetOrder("all");
-        StandIn.Pointer(Find(Page + "4"), "click");
-        Frames(3);
+        Click(Page + "4");
         Assert.Equal((false, true), (Find("ManageOrderAdmin/OrderWindows").activeSelf, Find("ManageOrderAdmin/OrderInformation").activeSelf));
         Assert.Equal(("No.：20261213-0004", "Name：Gina       Tel：137", "Other：15", "Remarks：Call first"),
             (Text(Detail + "Other/NumberText"), Text(Detail + "Other/NameAndPhoneText"), Text(Detail + "Other/OtherExpensesText"), Text(Detail + "Other/NoteText")));
@@ -98,8 +91,7 @@ public class OrderAdminTests : AppTest
         Assert.Equal(1, Find(products).transform.childCount);
         Assert.Equal(("200", "3", "corner"), (Text(products + "105/PeiceText"), Text(products + "105/SumText"), Text(products + "105/NoteText")));
         Assert.True(Find(Detail + "Product/PavingBtn").activeSelf);
-        StandIn.Pointer(Find(products + "105/ProductImage"), "click");
-        Frames(2);
+        Click(products + "105/ProductImage", 2);
         Assert.Equal("No.：WT-3002        Size：300X600mm", Text("uguiShowProduct/CaptionText"));
         Call("uguiShowProduct", "uguiShowProduct.Close_Click");
         Call("ManageOrderAdmin", "ManageOrderAdmin.ShowBigImage");
@@ -114,8 +106,7 @@ public class OrderAdminTests : AppTest
         Call("ManageOrderAdmin/PavingInit", "ManageOrderPaving.BackOrderWindows");
         Call("ManageOrderAdmin", "ManageOrderAdmin.CloseInformation");
         Assert.Equal(("", 0), (Text(Detail + "Other/NumberText"), Find(products).transform.childCount));
-        StandIn.Pointer(Find(Page + "2"), "click");
-        Frames(3);
+        Click(Page + "2");
         Assert.Equal("98", Text(products + "102/PeiceText"));
         Assert.False(Find(Detail + "Product/PavingBtn").activeSelf);
     }
@@ -137,8 +128,7 @@ public class OrderAdminTests : AppTest
         GetOrder(state);
         Assert.Equal(("State：" + label, "State：" + label), (Text("ManageOrderAdmin/TypeText"), Text(Page + "1/Information/StateText")));
         Assert.Equal(deletable, Find(Page + "1/Edit/DeleteBtn").activeSelf);
-        StandIn.Pointer(Find(Page + "1"), "click");
-        Frames(3);
+        Click(Page + "1");
         Assert.Equal("State：" + label, Text(Detail + "Other/StateText"));
     }
 

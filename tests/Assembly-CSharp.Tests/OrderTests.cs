@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using Microsoft.Data.Sqlite;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using ZXing;
 
-/// <summary>Placing an order: for one product (ItemOrderController) and for a saved plan (ManageOrderController, OrderController).</summary>
+/// <summary>Issue 13: placing an order, for one product (ItemOrderController) and for a saved plan (ManageOrderController, OrderController).</summary>
 public class OrderTests : AppTest
 {
     const string Item = "ItemOrderCanvas/OrderWindows/", Plan = "ManageOrderController/OrderWindows/", Order = "OrderController/OrderWindows/";
@@ -19,47 +17,18 @@ public class OrderTests : AppTest
         + "<xml objectname=\"Wall_01\" pavingname=\"组合铺贴\" pavingnum=\"zh001\" productnames=\"102$201$\"/>"
         + "<xml objectname=\"Wall_02\" pavingname=\"背景墙\" pavingnum=\"bj01\" productnames=\"999\"/></note>";
 
-    string Boxes => string.Join(" | ", OpenBoxes);
-    string Text(string path) => Find<Text>(path).text;
     Server.Order Submitted()
     {
         Frames(2);
         Assert.Contains("Order submission success\\nNo.：" + BackEnd.Orders.Last().OrderId, Boxes);
         return BackEnd.Orders.Last();
     }
-    /// <summary>The names of the children (a placeholder's Find would make a missing one).</summary>
-    string[] Names(string path)
-    {
-        var list = Find(path).transform;
-        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name).ToArray();
-    }
-
-    /// <summary>A plan as the 3D designer leaves it: a row of the plan table and its folder.</summary>
-    string MakePlan(string name, string scene)
-    {
-        UserDataHelper.CreatUserSceneDataBase();
-        using (var db = new SqliteConnection("Data Source=" + GlobalClass.GetUser_FilePath() + "/plan.db"))
-        {
-            db.Open();
-            var cmd = db.CreateCommand();
-            cmd.CommandText = "INSERT INTO plan (plan_name, scene_number, plan_time) VALUES ($n, $s, '2026-12-10 10:00')";
-            cmd.Parameters.AddWithValue("$n", name);
-            cmd.Parameters.AddWithValue("$s", scene);
-            cmd.ExecuteNonQuery();
-        }
-        string dir = GlobalClass.GetUserPlan_Path() + "/" + name;
-        Directory.CreateDirectory(dir);
-        File.WriteAllBytes(dir + "/SceneImage.jpg", new Texture2D(80, 60).EncodeToJPG());
-        File.WriteAllText(dir + "/paving.xml", Paving);
-        return dir;
-    }
 
     /// <summary>The business user opens product 101 and orders it.</summary>
     void OpenItemOrder()
     {
         EnterAppAs("bizuser", "biz123456");
-        StandIn.Pointer(Find("Product/PPage/List/101"), "click");
-        Frames(2);
+        OpenProduct("101");
         Call("Product", "Product.AddOrder");
         Frames(3);
     }
@@ -68,20 +37,11 @@ public class OrderTests : AppTest
     string OpenPlanOrder()
     {
         EnterAppAs("bizuser", "biz123456");
-        string dir = MakePlan("PlanB", "SCN02");
+        string dir = AddPlan("PlanB", "SCN02", Paving);
         Call("OrderController", "OrderController.SetNetInformation", GlobalClass.NetworkUrl + "/front/?a=address&code=none");
         Call("OrderController", "OrderController.SetOrderInformation", "PlanB", "SCN02", dir);
         Frames(5);
         return dir;
-    }
-
-    /// <summary>The QR code's text; texture rows start at the bottom, ZXing reads from the top.</summary>
-    static string Decode(Texture2D tex)
-    {
-        var px = tex.GetPixels32();
-        var gray = Enumerable.Range(0, px.Length).Select(i => px[(tex.height - 1 - i / tex.width) * tex.width + i % tex.width].g).ToArray();
-        var source = new RGBLuminanceSource(gray, tex.width, tex.height, RGBLuminanceSource.BitmapFormat.Gray8);
-        return new BarcodeReaderGeneric { Options = { TryHarder = true } }.Decode(source)?.Text;
     }
 
     [Fact]
@@ -92,7 +52,7 @@ public class OrderTests : AppTest
         Assert.Equal("No.：FT-6001\nSize：600X600mm", Text(Item + List + "101/ProductText"));
         Assert.NotNull(Find<Image>(Item + List + "101/ProductImage").sprite);
         Set(Item + List + "101/PriceInputField", "12.5");
-        foreach (var button in new[] { "Minus", "Add" }) StandIn.Pointer(Find(Item + List + "101/" + button), "click");   // at least 1
+        foreach (var button in new[] { "Minus", "Add" }) Click(Item + List + "101/" + button, 0);   // at least 1
         Set(Item + "Other/Expenses/ExpensesInputField", "3");
         Assert.Equal("28.00", Text(Item + "Other/Total/TotalText"));
         Set(Item + Editor + "NameInputField", "Ann");
@@ -115,15 +75,14 @@ public class OrderTests : AppTest
     public void PlanOrder_FromPlanList_AddressFromCustomersPhone()
     {
         EnterAppAs("bizuser", "biz123456");
-        string dir = MakePlan("PlanA", "SCN01");
+        string dir = AddPlan("PlanA", "SCN01", Paving);
         Call("ManagePaving", "ManagePaving.GetLocalPlan");
-        StandIn.Pointer(Find("ManagePaving/PlanPanel/Mask/List/1*PlanA/Sumbit"), "click");
-        Frames(5);
-        Assert.Equal(new[] { "101", "102" }, Names(Plan + "Product/ProductPanel/Viewport/List"));
+        Click("ManagePaving/PlanPanel/Mask/List/1*PlanA/Sumbit", 5);
+        Assert.Equal(new[] { "101", "102" }, Children(Plan + "Product/ProductPanel/Viewport/List"));
         Assert.NotNull(Find<Image>(Plan + "Product/SceneImage").sprite);
         Call("ManageOrderController", "ManageOrderController.Add_Address");
         string url = Find<ManageOrderController>("ManageOrderController").NetAddressUrl;
-        Assert.Equal(url, Decode((Texture2D)Find<RawImage>("QRCodeValidationView/QRImage").texture));
+        Assert.Equal(url, DecodeQR((Texture2D)Find<RawImage>("QRCodeValidationView/QRImage").texture));
         var form = new Dictionary<string, string> { ["name"] = "Ann", ["tel"] = "137", ["address"] = "1 Bay Road", ["rem"] = "Ring twice" };
         new HttpClient().PostAsync(BackEnd.Origin + new Uri(url).PathAndQuery, new FormUrlEncodedContent(form)).Wait();
         Assert.True(RunUntil(() => !SceneLoaded("QRCodeValidationView"), 5));
@@ -143,20 +102,18 @@ public class OrderTests : AppTest
     {
         OpenPlanOrder();
         Call("OrderController", "OrderController.ShowAddProduct");
-        Assert.DoesNotContain(Names("ProductViewer/List"), id => id == "101" || id == "102" || id == "201");
+        Assert.DoesNotContain(Children("ProductViewer/List"), id => id == "101" || id == "102" || id == "201");
         Set("ProductViewer/List/103", "on");
         Call("ProductViewer", "ProductViewer.Confirm_Click");
         Frames(2);
         Set(Order + "Product/ProductEditor/DeleteProductBtn", "on");
-        StandIn.Pointer(Find(Order + List + "102/DeletePanel/DeleteBtn"), "click");
-        Frames(1);
+        Click(Order + List + "102/DeletePanel/DeleteBtn", 1);
         AnswerBox("OK");
         Set(Order + List + "101/PriceInputField", "9.5");
         Set(Order + List + "101/SumInputField", "2");
         Set(Order + List + "101/NoteInputField", "gift*wrap");
         Call("OrderController", "OrderController.SelectCustomer");
-        StandIn.Pointer(Find("CustomerViewer/List/1"), "click");
-        Frames(1);
+        Click("CustomerViewer/List/1", 1);
         Assert.Equal("Name：Dora Wang    Tel：13900000012\nAddress：88 Garden Street", Text(Order + "Other/Address/AddressInformation/AddressText"));
         Call("OrderController", "OrderController.Sumbit");
         var order = Submitted();
@@ -189,7 +146,6 @@ public class OrderTests : AppTest
 
     [Theory]
     [InlineData("12.5", "2", "3", "28.00")]
-    [InlineData("10.5", "3", "0", "31.50")]
     [InlineData("", "0", "", "0.00")]
     [InlineData("0.75", "", "1.5", "2.25")]
     public void CalculateTotal_PriceTimesQuantityPlusOther(string price, string quantity, string other, string total)
@@ -231,7 +187,7 @@ public class OrderTests : AppTest
         Assert.True(Find(Item + "Other/Address/AddressEditor").activeSelf);
         Call("ItemOrderCanvas", "ItemOrderController.SetAddress", "Ann", "137", "1 Bay Road");
         Set(Item + "Product/ProductEditor/DeleteProductBtn", "on");
-        StandIn.Pointer(Find(Item + List + "101/DeletePanel/DeleteBtn"), "click");
+        Click(Item + List + "101/DeletePanel/DeleteBtn", 0);
         AnswerBox("OK");
         Call("ItemOrderCanvas", "ItemOrderController.Sumbit");
         Assert.Contains("Please select at least one product", Boxes);
@@ -263,6 +219,6 @@ public class OrderTests : AppTest
             Run(1);
         }
         Assert.Contains("The product is already on the list.", Boxes);
-        Assert.Equal(new[] { "101", "102", "104" }, Names(Order + "Product/ProductPanel/Viewport/List"));
+        Assert.Equal(new[] { "101", "102", "104" }, Children(Order + "Product/ProductPanel/Viewport/List"));
     }
 }

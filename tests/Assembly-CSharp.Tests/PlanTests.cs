@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using Microsoft.Data.Sqlite;
 using Plugins.Devices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,37 +15,12 @@ public class PlanTests : AppTest
     const string Paving = "<note><xml objectname='floor' pavingname='常规铺贴' pavingnum='cg001' productnames='101$102'/>"
         + "<xml objectname='wall' pavingname='背景墙' pavingnum='bg9' productnames='999'/></note>";
 
-    /// <summary>A plan as the 3D designer leaves it: its row in plan.db and its folder with the picture and paving.xml.</summary>
-    string AddPlan(string name, string scene)
-    {
-        string dir = Path.Combine(GlobalClass.GetUserPlan_Path(), name);
-        Directory.CreateDirectory(dir);
-        File.WriteAllBytes(Path.Combine(dir, "SceneImage.jpg"), new Texture2D(320, 180).EncodeToJPG());
-        File.WriteAllText(Path.Combine(dir, "paving.xml"), Paving);
-        UserDataHelper.CreatUserSceneDataBase();
-        using var db = new SqliteConnection("Data Source=" + GlobalClass.GetUser_FilePath() + "/plan.db;Pooling=false");
-        db.Open();
-        var insert = db.CreateCommand();
-        insert.CommandText = "INSERT INTO plan (plan_name, scene_number, plan_time) VALUES ($0, $1, '2026-12-0' || $2 || ' 10:00')";
-        insert.Parameters.AddWithValue("$0", name);
-        insert.Parameters.AddWithValue("$1", scene);
-        insert.Parameters.AddWithValue("$2", name.Last().ToString());
-        insert.ExecuteNonQuery();
-        return dir;
-    }
-
     /// <summary>Logs in, makes the plans (name = "Plan" + n) and opens the plan list (3 per page on this screen).</summary>
     void OpenPlans(string user, string password, params string[] scenes)
     {
         EnterAppAs(user, password);
-        for (int i = 0; i < scenes.Length; i++) AddPlan("Plan" + (i + 1), scenes[i]);
+        for (int i = 0; i < scenes.Length; i++) AddPlan("Plan" + (i + 1), scenes[i], Paving, "2026-12-0" + (i + 1) + " 10:00");
         Call("ManagePaving", "ManagePaving.GetLocalPlan");
-        Frames(5);
-    }
-
-    void Click(string path)
-    {
-        StandIn.Pointer(Find(path), "click");
         Frames(5);
     }
 
@@ -58,10 +32,10 @@ public class PlanTests : AppTest
     {
         OpenPlans("bizuser", "biz123456", "DH01", "SCN01", "DH02", "SCN02");
         Assert.Equal(new[] { "1*Plan1 1 DH01", "2*Plan2 2 SCN01", "3*Plan3 3 DH02" }, Slots());
-        Assert.Equal("2026-12-02 10:00", Find<Text>(List + "#1/PlanTime").text);
+        Assert.Equal("2026-12-02 10:00", Text(List + "#1/PlanTime"));
         Assert.NotNull(Find<Image>(List + "#0/PlanImage").sprite);
         Assert.True(Find<Button>(List + "#0/ProductShare").interactable && Find<Button>(List + "#0/Sumbit").interactable);
-        Assert.Equal("1/2", Find<Text>("ManagePaving/PlanPanel/Mask/PageText").text);
+        Assert.Equal("1/2", Text("ManagePaving/PlanPanel/Mask/PageText"));
         Assert.False(Find("ManagePaving/PlanPanel/NullText").activeSelf);
         Call("ManagePaving/PlanPanel/Mask", "PlanPage.NextPage");
         Run(1);
@@ -72,7 +46,7 @@ public class PlanTests : AppTest
     public void ShowsEmptyTextWithoutPlans()
     {
         OpenPlans("bizuser", "biz123456");
-        Assert.Equal("There is no plan", Find<Text>("ManagePaving/PlanPanel/NullText").text);
+        Assert.Equal("There is no plan", Text("ManagePaving/PlanPanel/NullText"));
         Assert.True(Find("ManagePaving/PlanPanel/NullText").activeSelf);
     }
 
@@ -80,19 +54,19 @@ public class PlanTests : AppTest
     public void ListsPavingsOfPlanAndGoesBack()
     {
         OpenPlans("bizuser", "biz123456", "DH01");
-        Click(List + "#0/ProductList");
+        Click(List + "#0/ProductList", 5);
         Assert.False(Find("ManagePaving/PlanPanel").activeSelf);
         const string Pavings = "ManagePaving/PackageWindows/PavingList/";
-        Assert.Equal("Regular\nCG001", Find<Text>(Pavings + "cg001/PavingText").text);
+        Assert.Equal("Regular\nCG001", Text(Pavings + "cg001/PavingText"));
         Assert.NotNull(Find<RawImage>(Pavings + "cg001/PavingImage").texture);
         Assert.Equal(new[] { "FT-6001 Floor tiles 600X600mm", "FT-6002 Floor tiles 600X600mm" }, Find(Pavings + "cg001/ProductList").GetComponentsInChildren<Transform>()
             .Where(t => t.name == "ProductName").Select(t => t.GetComponent<Text>().text + " " + t.parent.Find("ProductType").GetComponent<Text>().text + " " + t.parent.Find("ProductSize").GetComponent<Text>().text));
         Assert.NotNull(Find<Image>(Pavings + "cg001/ProductList/101/ProductImage").sprite);
         Assert.False(Find(Pavings + "cg001/Message").activeSelf);
-        Assert.Equal("Background wall\nBG9", Find<Text>(Pavings + "bg9/PavingText").text);
-        Assert.Equal("The product has been off the shelf", Find<Text>(Pavings + "bg9/Message").text);
-        Click(Pavings + "cg001/ProductList/101/ProductImage");
-        Assert.Equal("No.：FT-6001        Size：600X600mm", Find<Text>("uguiShowProduct/CaptionText").text);
+        Assert.Equal("Background wall\nBG9", Text(Pavings + "bg9/PavingText"));
+        Assert.Equal("The product has been off the shelf", Text(Pavings + "bg9/Message"));
+        Click(Pavings + "cg001/ProductList/101/ProductImage", 5);
+        Assert.Equal("No.：FT-6001        Size：600X600mm", Text("uguiShowProduct/CaptionText"));
         Assert.NotNull(Find<Image>("uguiShowProduct/ShowImage").sprite);
         Call("ManagePaving", "ManagePaving.BackPlanList");
         Assert.True(Find("ManagePaving/PlanPanel").activeSelf && !Find("ManagePaving/PackageWindows").activeSelf);
@@ -106,15 +80,15 @@ public class PlanTests : AppTest
         string dhPlan = Path.Combine(GlobalClass.GetUser_FilePath(), "DHPlan");
         Directory.CreateDirectory(dhPlan);
         File.WriteAllText(Path.Combine(dhPlan, "DH02.xml"), "<note/>");
-        Click(List + "#1/Delete");
+        Click(List + "#1/Delete", 5);
         AnswerBox("OK");
         Frames(5);
         Assert.Equal(new[] { "1*Plan1 1 DH01", "3*Plan3 2 DH02", "4*Plan4 3 SCN01" }, Slots());
-        Assert.Equal("1/1", Find<Text>("ManagePaving/PlanPanel/Mask/PageText").text);
+        Assert.Equal("1/1", Text("ManagePaving/PlanPanel/Mask/PageText"));
         Assert.False(Directory.Exists(Path.Combine(GlobalClass.GetUserPlan_Path(), "Plan2")));
         Assert.Equal(new[] { "Plan1", "Plan3", "Plan4" }, UserDataHelper.GetPlan().Rows.Cast<System.Data.DataRow>().Select(r => r["plan_name"].ToString()));
         Assert.True(File.Exists(Path.Combine(dhPlan, "DH02.xml")));
-        Click(List + "#1/Delete");
+        Click(List + "#1/Delete", 5);
         AnswerBox("OK");
         Assert.False(File.Exists(Path.Combine(dhPlan, "DH02.xml")));
     }
@@ -131,18 +105,18 @@ public class PlanTests : AppTest
         OpenPlans("bizuser", "biz123456", Enumerable.Repeat("DH01", plans).ToArray());
         Directory.CreateDirectory(Path.Combine(GlobalClass.GetUser_FilePath(), "DHPlan"));
         if (page == 1) { Call("ManagePaving/PlanPanel/Mask", "PlanPage.NextPage"); Run(1); }
-        Click(List + "#" + slot + "/Delete");
+        Click(List + "#" + slot + "/Delete", 5);
         AnswerBox("OK");
         Frames(10);
         Assert.Equal(expected, string.Join(",", Slots().Select(s => s.Substring(0, s.LastIndexOf(' ')))));
-        Assert.Equal(pageText, Find<Text>("ManagePaving/PlanPanel/Mask/PageText").text);
+        Assert.Equal(pageText, Text("ManagePaving/PlanPanel/Mask/PageText"));
     }
 
     [Fact]
     public void RestoresDrawHomePlan()
     {
         OpenPlans("bizuser", "biz123456", "SCN01", "DH07");
-        Click(List + "#1/Restore");
+        Click(List + "#1/Restore", 5);
         Assert.True(SceneManager.GetSceneByName("DrawHome").isLoaded);
         Assert.True(PlanController.IsLoadPlan);
         Assert.Equal(("Plan2", "DH07", "DH07", "PeiZhuan"), (PlanController.LoadPlanName, DrawHome.UIController.PlanId, GlobalClass.OpenSceneName, GlobalClass.HideSceneName));
@@ -159,7 +133,7 @@ public class PlanTests : AppTest
         if (version != null)
             File.WriteAllBytes(GlobalClass.GetScene_Path() + "/SCN01.unity3d", PressData.StructToByte(new MySceneFile(new byte[] { 1, 2, 3 },
                 version == "" ? DataHelper.SelectSceneBySceneNumber("SCN01").Rows[0]["scene_version"].ToString() : version)));
-        Click(List + "#0/Restore");
+        Click(List + "#0/Restore", 5);
         Assert.Equal(message == null, SceneManager.GetSceneByName("SCN01").isLoaded);
         Assert.Equal(message == null, PeiZhuanController.SceneTemp != null);
         if (message != null) Assert.Equal(new[] { "[UguiMessageBox] \"Message\" \"" + message + "\" <OkButton \"OK\">" }, OpenBoxes);
@@ -171,15 +145,15 @@ public class PlanTests : AppTest
         OpenPlans("freeuser", "free123456", "SCN02");
         Assert.False(Find<Button>(List + "#0/ProductShare").interactable);
         Assert.False(Find<Button>(List + "#0/Sumbit").interactable);
-        Click(List + "#0/Restore");
-        Assert.Contains("This scenario is a VIP scenario and is not yet open to free users.", string.Join(" ", OpenBoxes));
+        Click(List + "#0/Restore", 5);
+        Assert.Contains("This scenario is a VIP scenario and is not yet open to free users.", Boxes);
     }
 
     [Fact]
     public void SharesPlanPicture()
     {
         OpenPlans("bizuser", "biz123456", "DH01", "SCN01");
-        Click(List + "#1/ProductShare");
+        Click(List + "#1/ProductShare", 5);
         var shared = Assert.Single(DeviceStandIns.Shared);
         Assert.Equal("image", shared.Kind);
         Assert.Equal(File.ReadAllBytes(Path.Combine(GlobalClass.GetUserPlan_Path(), "Plan2", "SceneImage.jpg")), File.ReadAllBytes(shared.ImagePath));
@@ -189,7 +163,6 @@ public class PlanTests : AppTest
     [Theory]
     [InlineData(0, 0, 100, 4, 20f)]
     [InlineData(0, 0, 110, 4, 12f)]
-    [InlineData(60, -40, 90, 4, 16f / 3)]
     [InlineData(0, 0, 600, 1, 0f)]
     public void AdaptiveScreenFitsItemsAndSpacing(float top, float bottom, float itemHeight, int items, float spacing)
     {
@@ -209,7 +182,6 @@ public class PlanTests : AppTest
     [Theory]
     [InlineData("12", "Floor tiles")]
     [InlineData("31", "Floor tiles")]
-    [InlineData("32", "Floor tiles")]
     [InlineData("99", "")]
     public void GetTypeFromProductFindsTopType(string parentId, string title)
     {

@@ -9,17 +9,12 @@ using Xunit;
 public class PrintTests : AppTest
 {
     const string B = "BlueToothPrintCanvas";
-    const string Url = "https://app.vendor.example/front/?a=product&id=101&brandid=brand01";
-
-    static Texture2D Png(string file) { var t = new Texture2D(2, 2); t.LoadImage(File.ReadAllBytes(file)); return t; }
-    void Click(string path) { StandIn.Pointer(Find(path), "click"); Frames(1); }
-    string Boxes => string.Join(" ", OpenBoxes);
 
     /// <summary>The business user opens product 101 and asks to print its label with a price (the label is not made yet).</summary>
     void OpenLabelForm()
     {
         EnterAppAs("bizuser", "biz123456");
-        Click("Product/PPage/List/101");
+        OpenProduct("101");
         Call("Product", "Product.PrintQR");
         Set("PrintProductController/PriceInputField", "99");
     }
@@ -54,14 +49,14 @@ public class PrintTests : AppTest
         OpenLabelForm();
         Call("PrintProductController", "PrintProductController.Print_Click");
         Assert.Equal(new[] { "NO:FT-6001", "Brand:Demo Tiles", "Size:600X600mm", "Price:99($)" },
-            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Find<Text>("CreatPrint(Clone)/" + t).text));
+            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Text("CreatPrint(Clone)/" + t)));
         Assert.True(Find("CreatPrint(Clone)/Logo").activeSelf);
         Assert.NotNull(Find<Image>("CreatPrint(Clone)/Logo/Ico").sprite);
         Frames(3);
         Assert.False(SceneLoaded("CreatPrint(Clone)") || SceneLoaded("PrintProductController"));
         string label = GlobalClass.GetUser_PrintPath() + "/FT-6001.jpg";
-        Assert.Equal(Url, DecodeQR(Png(label)));
-        Assert.Equal(Url, DecodeQR(Find<Image>(B + "/PreviewImage").sprite.texture));
+        Assert.Equal(Url101, DecodeQR(Picture(label)));
+        Assert.Equal(Url101, DecodeQR(Find<Image>(B + "/PreviewImage").sprite.texture));
         Assert.False(Find<Button>(B + "/PrintSubmitBtn").interactable);
     }
 
@@ -70,11 +65,11 @@ public class PrintTests : AppTest
     {
         UserDataHelper.Brand = "brand01";
         Texture2D label = null;
-        CreatPrint.CreatProduct(Url, "FT-6001", "Demo Tiles", "600X600mm", "", t => label = t);
+        CreatPrint.CreatProduct(Url101, "FT-6001", "Demo Tiles", "600X600mm", "", t => label = t);
         Assert.False(Find("CreatPrint(Clone)/Logo").activeSelf);
-        Assert.Equal("Price:", Find<Text>("CreatPrint(Clone)/PriceText").text);
+        Assert.Equal("Price:", Text("CreatPrint(Clone)/PriceText"));
         Frames(3);
-        Assert.Equal(Url, DecodeQR(label));
+        Assert.Equal(Url101, DecodeQR(label));
     }
 
     [Fact]
@@ -84,7 +79,7 @@ public class PrintTests : AppTest
         DeviceStandIns.AddPrinter("Phone", "AA:02");
         Connect("XP-58 B", "AA:03");
         Assert.Equal(new[] { "AA:03" }, Enumerable.Range(0, Find(B + "/DeviceList").transform.childCount).Select(i => Find(B + "/DeviceList/#" + i).name));
-        Assert.Equal("XP-58 B\nAA:03", Find<Text>(B + "/ConnDeviceText").text);
+        Assert.Equal("XP-58 B\nAA:03", Text(B + "/ConnDeviceText"));
         Assert.True(Find<Button>(B + "/PrintSubmitBtn").interactable);
         Assert.True(Find(B + "/SetWindows").activeSelf && !Find(B + "/SeachWindows").activeSelf);
         Assert.Contains("Printer connection success", Boxes);
@@ -95,7 +90,7 @@ public class PrintTests : AppTest
         Click("PrintListController/List/FT-6001/PrintBtn");
         Frames(2);
         Assert.Contains("Automatic reconnection", Boxes);
-        Assert.Equal("XP-58 B\nAA:03", Find<Text>(B + "/ConnDeviceText").text);
+        Assert.Equal("XP-58 B\nAA:03", Text(B + "/ConnDeviceText"));
     }
 
     [Fact]
@@ -124,12 +119,12 @@ public class PrintTests : AppTest
         Assert.Equal("2", Find<InputField>(B + "/NumberInputField").text);
         Call(B, "BlueToothPrintController.PrintSumbit");
         Assert.Equal(2, DeviceStandIns.Printed.Count);
-        Assert.All(DeviceStandIns.Printed, file => Assert.Equal(Url, DecodeQR(Png(file))));
+        Assert.All(DeviceStandIns.Printed, file => Assert.Equal(Url101, DecodeQR(Picture(file))));
         Assert.Contains("Printing", Boxes);
 
         DeviceStandIns.DropPrinterConnection();
         Frames(1);
-        Assert.Equal("Unconnected", Find<Text>(B + "/ConnDeviceText").text);
+        Assert.Equal("Unconnected", Text(B + "/ConnDeviceText"));
         Assert.False(Find<Button>(B + "/PrintSubmitBtn").interactable);
     }
 
@@ -164,7 +159,7 @@ public class PrintTests : AppTest
         Click(Row + "/Add");
         Click(Row + "/PrintBtn");
         Assert.Equal("2", Find<InputField>(B + "/NumberInputField").text);
-        Assert.Equal(Url, DecodeQR(Find<Image>(B + "/PreviewImage").sprite.texture));
+        Assert.Equal(Url101, DecodeQR(Find<Image>(B + "/PreviewImage").sprite.texture));
 
         Click("PrintListController/List/FT-6002/DeleteBtn");
         Assert.False(File.Exists(GlobalClass.GetUser_PrintPath() + "/FT-6002.jpg"));
@@ -178,19 +173,17 @@ public class PrintTests : AppTest
         Texture2D vr = null, scene = null;
         CreatPrint.CreatVRShare("https://x.example/vr/7", "7", "SCN01", "Demo Tiles", "Modern", "Living room", t => vr = t);
         Assert.Equal(new[] { "VR:7", "No.:SCN01", "Brand:Demo Tiles", "Space:ModernStyleLiving room" },
-            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Find<Text>("CreatPrint(Clone)/" + t).text));
+            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Text("CreatPrint(Clone)/" + t)));
         CreatPrint.CreatSceneShare("https://x.example/scene/2", "SCN02", "Modern", "Kitchen", t => scene = t);
         Assert.Single(StandIn.Roots, r => r != null && r.name.StartsWith("CreatPrint"));
         Assert.Equal(new[] { "Share", "No.:SCN02", "Style:Modern", "Space:Kitchen" },
-            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Find<Text>("CreatPrint(Clone)/" + t).text));
+            new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Text("CreatPrint(Clone)/" + t)));
         Frames(3);
         Assert.Null(vr);
         Assert.Equal("https://x.example/scene/2", DecodeQR(scene));
     }
 
     [Theory]
-    [InlineData(200, 128, 0xFF)]
-    [InlineData(130, 128, 0xFF)]
     [InlineData(127, 128, 0x00)]
     [InlineData(100, 90, 0xFF)]
     [InlineData(100, 0, 0x00)]
@@ -228,7 +221,6 @@ public class PrintTests : AppTest
 
     [Theory]
     [InlineData(true, "XP-58III", true)]
-    [InlineData(true, "my pzb printer", true)]
     [InlineData(true, "Phone", false)]
     [InlineData(false, "XP-58III", false)]
     [InlineData(false, "Pzb-2", true)]

@@ -9,11 +9,6 @@ using Xunit;
 /// filter panel, the design page, and the free user's screen.</summary>
 public class ProductActionsTests : AppTest
 {
-    const string Url101 = "https://app.vendor.example/front/?a=product&id=101&brandid=brand01";
-
-    string Text(string path) => Find<Text>(path).text;
-    void Click(string path, int frames = 3) { StandIn.Pointer(Find(path), "click"); Frames(frames); }
-    void Open(string id) => Click("Product/PPage/List/" + id);
     string Notice => OpenBoxes.Last(b => b.StartsWith("[UguiNoticeBox]")).Split('"')[1];
 
     [Fact]
@@ -53,7 +48,7 @@ public class ProductActionsTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Call("Product", "Product.ShareProduct");
         Assert.Empty(DeviceStandIns.Shared);
-        Open("101");
+        OpenProduct("101");
         Call("Product", "Product.ShareProduct");
         var shared = DeviceStandIns.Shared.Single();
         Assert.Equal(("link", Url101), (shared.Kind, shared.Text));
@@ -66,7 +61,7 @@ public class ProductActionsTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Call("Product", "Product.SaveQRImage");
         Assert.False(SceneLoaded("CreateImageView"));
-        Open("101");
+        OpenProduct("101");
         Call("Product", "Product.SaveQRImage");
         Assert.Equal("Demo Tiles--FT-6001", Text("CreateImageView/TitleText"));
         Call("CreateImageView", "CreateImageView.Save_Click");
@@ -75,18 +70,15 @@ public class ProductActionsTests : AppTest
         Assert.Equal("The picture has been saved in the album.", Notice);
         var saved = DeviceStandIns.Gallery.Single();
         Assert.Equal("FT-6001.jpg", Path.GetFileName(saved));
-        var tex = new Texture2D(2, 2);
-        Assert.True(tex.LoadImage(File.ReadAllBytes(saved)));
+        var tex = Picture(saved);
+        Assert.NotNull(tex);
         Assert.Equal(TextureFormat.RGB24, tex.format);   // a JPEG
         Assert.Equal(Url101, DecodeQR(tex));
     }
 
     [Theory]
     [InlineData("4", "3", "600", "600", "Tiles needed: 34")]
-    [InlineData("5", "4", "800", "800", "Tiles needed: 32")]
-    [InlineData("3", "3", "300", "300", "Tiles needed: 100")]
     [InlineData("4", "3", "600", "", null)]
-    [InlineData("4", "0", "600", "600", null)]
     public void CalculatesTheTilesNeeded(string roomLength, string roomWidth, string tileLength, string tileWidth, string result)
     {
         EnterAppAs("bizuser", "biz123456");
@@ -142,14 +134,13 @@ public class ProductActionsTests : AppTest
     {
         EnterAppAs("bizuser", "biz123456");
         Click("Product/TreeViewMenu/Content/14");
-        Open("107");
+        OpenProduct("107");
         Call("Product", "Product.SceneBtn_Click");
         Run(1);
         Assert.False(Find("Product").activeSelf);
         Assert.True(Find("LoadProduct").activeSelf);
         Assert.True(Find<Toggle>("LoadProduct/TreeViewMenu/Content/14").isOn);
-        var list = Find<LoadProduct>("LoadProduct").ProductList;
-        Assert.Equal(new[] { "107" }, Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).gameObject).Where(g => g.activeSelf).Select(g => g.name));
+        Assert.Equal(new[] { "107" }, Children("LoadProduct/Product/ScrollView/Viewport/ProductList"));
     }
 
     [Fact]

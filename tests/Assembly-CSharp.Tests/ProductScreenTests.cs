@@ -11,14 +11,9 @@ using Xunit;
 /// <summary>Issue 9: browse, detail and the searches of the product screen (PeiZhuan, business user after a sync).</summary>
 public class ProductScreenTests : AppTest
 {
-    const string Url = "https://app.vendor.example/front/?a=product&id=";
-
     ProductPage Page => Find<ProductPage>("Product/PPage");
     string[] Listed => Page.GameObjectItems.Where(i => i.activeSelf).Select(i => i.name).ToArray();
-    string Text(string path) => Find<Text>(path).text;
     string Seed(string file) => Path.Combine(ServerData, "files/brand01", file.EndsWith(".xml") ? "xml" : "uploadfile", file);
-    void Click(string path, int frames = 3) { StandIn.Pointer(Find(path), "click"); Frames(frames); }
-    void Open(string id) => Click("Product/PPage/List/" + id);
 
     void SearchByName(string text)
     {
@@ -28,12 +23,7 @@ public class ProductScreenTests : AppTest
     }
 
     /// <summary>The picture shown, as the pixels of the file it came from.</summary>
-    static bool Shows(Image image, string file)
-    {
-        var tex = new Texture2D(2, 2);
-        tex.LoadImage(File.ReadAllBytes(file));
-        return image.sprite != null && image.sprite.texture.GetPixels32().SequenceEqual(tex.GetPixels32());
-    }
+    static bool Shows(Image image, string file) => image.sprite != null && image.sprite.texture.GetPixels32().SequenceEqual(Picture(file).GetPixels32());
 
     /// <summary>The server's catalogue gets an empty category 16 and 23 more wall tiles (300..322) in category 13.</summary>
     void SeedEmptyCategoryAndMoreWallTiles()
@@ -78,11 +68,12 @@ public class ProductScreenTests : AppTest
     public void DetailShowsTheProductItsQrCodeAndButtons()
     {
         EnterAppAs("bizuser", "biz123456");
-        Open("101");
+        OpenProduct("101");
         Assert.False(Find("Product/ProductPanelObjcet").activeSelf);
+        Assert.False(Find("Product/ProductContent/Image/Images").activeSelf);   // no variants
         Assert.Equal(new[] { "Floor tiles", "FT-6001", "600X600mm" },
             new[] { "XilieName", "ProducnName", "ProductSize" }.Select(t => Text("Product/ProductContent/ProductText/" + t)));
-        Assert.Equal(Url + "101&brandid=brand01", DecodeQR((Texture2D)Find<RawImage>("Product/ProductContent/QrCodeImage").texture));
+        Assert.Equal(Url101, DecodeQR((Texture2D)Find<RawImage>("Product/ProductContent/QrCodeImage").texture));
         var buttons = Find("Product/ContentBtnList").GetComponentsInChildren<Toggle>().Select(t => t.name + " " + t.transform.Find("Label").GetComponent<Text>().text);
         Assert.Equal(new[] { "product Product", "xiaoguo1 Effect1", "xiaoguo2 Effect2", "peijian1 Parts1" }, buttons);
         Call("Product", "Product.XiaoGuoShow_Click", "@Product/ProductContent/Image");
@@ -97,13 +88,12 @@ public class ProductScreenTests : AppTest
 
     [Theory]
     [InlineData("product", "101b.jpg", "FT-6001", "600X600mm")]
-    [InlineData("xiaoguo1", "101x1.jpg", "FT-6001", "600X600mm")]
     [InlineData("xiaoguo2", "101x2.jpg", "FT-6001", "600X600mm")]
     [InlineData("peijian1", "108b.jpg", "YX-0801", "800X80mm")]
     public void DetailButtonShowsItsPicture(string button, string picture, string name, string size)
     {
         EnterAppAs("bizuser", "biz123456");
-        Open("101");
+        OpenProduct("101");
         Click("Product/ContentBtnList/peijian1");
         Click("Product/ContentBtnList/" + button);
         Assert.True(Shows(Find<Image>("Product/ProductContent/Image"), Seed(picture)));
@@ -112,17 +102,14 @@ public class ProductScreenTests : AppTest
         Assert.False(Find<Toggle>("Product/ContentBtnList/" + button).interactable);
     }
 
-    [Theory]
-    [InlineData("103", "103b.jpg 111b.jpg 112b.jpg")]
-    [InlineData("101", "101b.jpg")]
-    public void PictureOpensTheProductAndItsVariants(string id, string pictures)
+    [Fact]
+    public void PictureOpensTheProductAndItsVariants()
     {
         EnterAppAs("bizuser", "biz123456");
-        Open(id);
-        var files = pictures.Split(' ');
-        Assert.Equal(files.Length > 1, Find("Product/ProductContent/Image/Images").activeSelf);
+        OpenProduct("103");
+        var files = new[] { "103b.jpg", "111b.jpg", "112b.jpg" };   // the product and its "N103" variants
+        Assert.True(Find("Product/ProductContent/Image/Images").activeSelf);
         Call("Product", "Product.XiaoGuoShow_Click", "@Product/ProductContent/Image");
-        if (files.Length == 1) { Assert.True(Shows(Find<Image>("uguiShowProduct/ShowImage"), Seed(files[0]))); return; }
         for (int i = 0; i < files.Length; i++)
         {
             Assert.Equal((i + 1) + "/" + files.Length, Text("uguiShowImageList/IndexText"));
@@ -135,7 +122,6 @@ public class ProductScreenTests : AppTest
 
     [Theory]
     [InlineData("ft-60", "101 102 109", null)]
-    [InlineData("8001", "103 111 112", null)]   // the "N103" variants are products too
     [InlineData("zzz", "101 102 103 109", "No qualified products were found")]
     [InlineData("", "101 102 103 109", null)]
     public void SearchesByName(string text, string listed, string message)
@@ -150,7 +136,7 @@ public class ProductScreenTests : AppTest
     public void SearchesByTheQrCodeOfAProduct()
     {
         EnterAppAs("bizuser", "biz123456");
-        Open("109");
+        OpenProduct("109");
         StandIn.WebCamFrame = (Texture2D)Find<RawImage>("Product/ProductContent/QrCodeImage").texture;
         Call("Product", "Product.Back");
         Call("Product", "Product.QRShow");

@@ -15,19 +15,16 @@ public class RegistrationTests : AppTest
         Load("Login");
         Call("LoginController", "LoginController.Regist_Click");
         Call("LoginController", "LoginController.SelectRole_Click", "@LoginController/SelectRoleWindows/" + role);
-        Assert.True(RunUntil(() => Find<Text>("LoginController/UserAgreementWindows/Panel/Content/Viewport/Text").text != "", 5));
+        Assert.True(RunUntil(() => Text("LoginController/UserAgreementWindows/Panel/Content/Viewport/Text") != "", 5));
         Call("LoginController", "LoginController.ShowRegistWindows");
         Run(0.5f);
     }
 
-    /// <summary>The captcha box opens; the digits drawn in it (read here from the server) are typed and sent.</summary>
+    /// <summary>The captcha box opens; the digits drawn in it are typed and sent.</summary>
     void PassCaptcha(string getCodeButton, string captchaKey, string digits = null)
     {
         Call("LoginController", "LoginController.GetVerificationCode_Click", "@" + getCodeButton);
-        Assert.True(RunUntil(() => Find<RawImage>("ImageCodeCanvas/CodeImage").texture != null, 10));
-        Set("ImageCodeCanvas/CodeInputField", digits ?? BackEnd.Captchas[captchaKey]);
-        Call("ImageCodeCanvas", "ImageCodeView.Sumbit");
-        RunUntil(() => !SceneLoaded("ImageCodeCanvas") || UguiMessageBox.IsShow, 10);
+        AnswerCaptcha(captchaKey, digits);
     }
 
     /// <summary>Country code, phone number, captcha; returns the SMS code the server sent.</summary>
@@ -55,30 +52,24 @@ public class RegistrationTests : AppTest
     {
         Call("LoginController", "LoginController." + method);
         RunUntil(() => UguiMessageBox.IsShow, 10);
-        return string.Join(" | ", OpenBoxes);
-    }
-
-    static string DecodeQR(Texture2D tex)
-    {
-        var bytes = tex.GetPixels32().SelectMany(c => new[] { c.r, c.g, c.b, c.a }).ToArray();
-        return new ZXing.BarcodeReaderGeneric().Decode(new ZXing.RGBLuminanceSource(bytes, tex.width, tex.height, ZXing.RGBLuminanceSource.BitmapFormat.RGBA32))?.Text;
+        return Boxes;
     }
 
     [Fact]
     public void RegistersBusinessUserWhoThenLogsIn()
     {
         OpenRegist("4");
-        Assert.Contains("User agreement", Find<Text>("LoginController/UserAgreementWindows/Panel/Content/Viewport/Text").text);
-        Assert.Equal("Business user", Find<Text>(Reg + "Title").text);
+        Assert.Contains("User agreement", Text("LoginController/UserAgreementWindows/Panel/Content/Viewport/Text"));
+        Assert.Equal("Business user", Text(Reg + "Title"));
         FillRegist("NewShop", "shop123", "shop123", "", "TILE2026");
         Set(Reg + "VerificationCodeInputField", RequestSms("13800001111"));
-        Assert.Equal("China +86", Find<Text>(Reg + "CoutryCode/Text").text);
+        Assert.Equal("China +86", Text(Reg + "CoutryCode/Text"));
         Assert.Contains("Registration successful", Submit("RegistSumbit_Click"));
         AnswerBox("OK");
         Assert.True(Find("LoginController/LoginWindows").activeSelf);
         Assert.Equal(("4", "13800001111"), (BackEnd.Users["newshop"].Role, BackEnd.Users["newshop"].Tel));
         LoginAs("newshop", "shop123");
-        Assert.Contains("Need to download", string.Join(" ", OpenBoxes));
+        Assert.Contains("Need to download", Boxes);
     }
 
     [Fact]
@@ -93,9 +84,7 @@ public class RegistrationTests : AppTest
         Call("LoginController", "LoginController.FreeRegist_Sumbit");
         Call("CreateImageView", "CreateImageView.Save_Click");
         Frames(3);
-        var saved = new Texture2D(2, 2);
-        saved.LoadImage(File.ReadAllBytes(Path.Combine(DataRoot, "device", "gallery", "peizhuanbao.jpg")));
-        Assert.Equal(url, DecodeQR(saved));
+        Assert.Equal(url, DecodeQR(Picture(Path.Combine(DataRoot, "device", "gallery", "peizhuanbao.jpg"))));
         Assert.Contains(OpenBoxes, b => b.Contains("二维码保存成功"));
     }
 
@@ -117,10 +106,10 @@ public class RegistrationTests : AppTest
         Assert.Contains("Password changed", Submit("ChangePasswordSumbit_Click"));
         AnswerBox("OK");
         LoginAs("bizuser", "biz123456");
-        Assert.Contains("Wrong user name or password", string.Join(" ", OpenBoxes));
+        Assert.Contains("Wrong user name or password", Boxes);
         AnswerBox("OK");
         LoginAs("bizuser", "new123");
-        Assert.Contains("Need to download", string.Join(" ", OpenBoxes));
+        Assert.Contains("Need to download", Boxes);
     }
 
     [Fact]
@@ -137,7 +126,7 @@ public class RegistrationTests : AppTest
         Assert.Contains("Password reset", Submit("ChangePasswordSumbit_Click"));
         AnswerBox("OK");
         LoginAs("bizuser", "phone123");
-        Assert.Contains("Need to download", string.Join(" ", OpenBoxes));
+        Assert.Contains("Need to download", Boxes);
     }
 
     bool Shown(string window) => Find("LoginController/" + window).activeSelf;
@@ -222,7 +211,7 @@ public class RegistrationTests : AppTest
         Call("LoginController", "LoginController.SelectCoutryCode");
         Call("CoutryCodeController", "CoutryCodeController.Item_Click", "@CoutryCodeController/List/852");
         PassCaptcha(Reg + "VerificationCodeInputField/GetCode", null, "wrong");
-        Assert.Contains("The graphic code is wrong", string.Join(" ", OpenBoxes));
+        Assert.Contains("The graphic code is wrong", Boxes);
         Assert.False(BackEnd.Captchas.ContainsKey("tel:852-13800005555"));
         AnswerBox("OK");
         Assert.True(RunUntil(() => BackEnd.Captchas.ContainsKey("tel:852-13800005555") && Find("ImageCodeCanvas/CodeImage").activeSelf, 10));
@@ -237,9 +226,9 @@ public class RegistrationTests : AppTest
         var button = Find<Button>(Reg + "VerificationCodeInputField/GetCode");
         Assert.False(button.interactable);
         Run(30);
-        Assert.Matches("^(30|31)S$", Find<Text>(Reg + "VerificationCodeInputField/GetCode/Text").text);
+        Assert.Matches("^(30|31)S$", Text(Reg + "VerificationCodeInputField/GetCode/Text"));
         Run(31);
-        Assert.Equal("Get\nverification\ncode", Find<Text>(Reg + "VerificationCodeInputField/GetCode/Text").text);
+        Assert.Equal("Get\nverification\ncode", Text(Reg + "VerificationCodeInputField/GetCode/Text"));
         Assert.True(button.interactable);
     }
 

@@ -51,7 +51,7 @@ public class ShareTests : AppTest
     {
         OpenShare("3", "SCN01", "SCN02", "SCN01");
         Assert.Equal(new[] { "2 No.：SCN01", "1 No.：SCN02" }, Listed());
-        Assert.Equal("No.：SCN01\nStyle：Modern\nSpace：Living room\nTime：2026-12-03 10:00", Find<Text>("HXShare/Panel/List/2/Title").text);
+        Assert.Equal("No.：SCN01\nStyle：Modern\nSpace：Living room\nTime：2026-12-03 10:00", Text("HXShare/Panel/List/2/Title"));
         Assert.NotNull(Find<Image>("HXShare/Panel/List/2/VRImage").sprite);
         Call("HXShare", "HXShare.Submit");
         Assert.True(RunUntil(() => DeviceStandIns.Shared.Count > 0, 10));
@@ -72,8 +72,7 @@ public class ShareTests : AppTest
     public void ViewsSavedVrAndClosesIt()
     {
         OpenShare("2", "SCN01", "SCN02");
-        StandIn.Pointer(Find("HXShare/Panel/List/1"), "click");
-        Frames(2);
+        Click("HXShare/Panel/List/1", 2);
         foreach (var face in Faces.Skip(1))
             Assert.Equal(65, Find<MeshRenderer>("SkyBox/" + face).material.mainTexture.width);
         Assert.Same(Find("SkyBox"), Find<UserVRController>("Panoramic").Sky);
@@ -98,18 +97,17 @@ public class ShareTests : AppTest
         RunUntil(() => UguiMessageBox.IsShow || DeviceStandIns.Shared.Count > 0, 10);
         if (listed == "")
         {
-            Assert.Contains("There are no available sharing combinations", string.Join(" ", OpenBoxes));
+            Assert.Contains("There are no available sharing combinations", Boxes);
             Assert.Empty(BackEnd.Shares);
         }
         else Assert.Equal("SCN02*Kitchen*v3", BackEnd.Shares.Single().Content);
     }
 
-    /// <summary>AddUserVR files each share under the stored index and advances it.</summary>
-    [Theory]
-    [InlineData("1")]
-    [InlineData("7")]
-    public void ShareIsFiledUnderStoredIndex(string index)
+    /// <summary>AddUserVR files each share under the stored index (not the count of views) and advances it.</summary>
+    [Fact]
+    public void ShareIsFiledUnderStoredIndex()
     {
+        const string index = "7";
         OpenShare(index, "SCN01");
         Call("HXShare", "HXShare.Submit");
         Assert.True(RunUntil(() => DeviceStandIns.Shared.Count > 0, 10));

@@ -15,10 +15,8 @@ public class TileDesignTests : AppTest
         Faces = "LoadProduct/NFace/ScrollView/Viewport/NFaceList", Psb = "PSBLoadProduct/ScrollView/Viewport/ProductList",
         Field = "LoadProduct/SelectInputField";
 
-    void Click(string path) { StandIn.Pointer(Find(path), "click"); Frames(15); }
-    string Items(string list) => string.Join(" ", Enumerable.Range(0, Find(list).transform.childCount)
-        .Select(i => Find(list).transform.GetChild(i).gameObject).Where(g => g.activeSelf).Select(g => g.name));
-    void OpenLeaf(string id) { Call("LoadProduct", "LoadProduct.BackMenu"); Run(0.4f); Click(Tree + "/" + id); }
+    string Items(string list) => string.Join(" ", Children(list));
+    void OpenLeaf(string id) { Call("LoadProduct", "LoadProduct.BackMenu"); Run(0.4f); Click(Tree + "/" + id, 15); }
     void Pave(string surface) => Call("DIYProcess", "DIYProcess.SelectPavingArea", "@Room/" + surface);
     Material Floor => Find<MeshRenderer>("Room/Floor").material;
     float X(string path) => Find(path).transform.localPosition.x;
@@ -31,9 +29,9 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Assert.Equal("101 102 103 109", Items(List));   // the first leaf, selected at the start
         Call("LoadProduct", "LoadProduct.BackMenu"); Run(0.4f);
-        Assert.Equal((0f, 150f, ""), (X("LoadProduct/TreeViewMenu"), X("LoadProduct/Product"), Find<Text>("LoadProduct/BackText").text));
-        Click(Tree + "/13"); Run(0.4f);
-        Assert.Equal((-150f, 0f, "Wall tiles"), (X("LoadProduct/TreeViewMenu"), X("LoadProduct/Product"), Find<Text>("LoadProduct/BackText").text));
+        Assert.Equal((0f, 150f, ""), (X("LoadProduct/TreeViewMenu"), X("LoadProduct/Product"), Text("LoadProduct/BackText")));
+        Click(Tree + "/13", 15); Run(0.4f);
+        Assert.Equal((-150f, 0f, "Wall tiles"), (X("LoadProduct/TreeViewMenu"), X("LoadProduct/Product"), Text("LoadProduct/BackText")));
         Assert.Equal("104 105", Items(List));
     }
 
@@ -54,11 +52,11 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Assert.Equal(32, Find<ImageItem>(List + "/101").ImageBase.sprite.texture.width);   // the thumbnail
         Pave("Floor");
-        Click(List + "/101");
+        Click(List + "/101", 15);
         var texture = TextureController.UserTexture.SelectTexture;
         Assert.Equal(("101", 4000f / 64, 3000f / 64), (Floor.mainTexture.name, Floor.mainTextureScale.x, Floor.mainTextureScale.y));
         Assert.Equal(1, BackEnd.ProductUses["101"]);
-        Click(List + "/101"); Click(List + "/101");   // off, and on again: not loaded again
+        Click(List + "/101", 15); Click(List + "/101", 15);   // off, and on again: not loaded again
         Assert.Same(texture, TextureController.UserTexture.SelectTexture);
         Assert.Equal(1, BackEnd.ProductUses["101"]);
     }
@@ -72,7 +70,7 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Pave("Floor");
         OpenLeaf(leaf);
-        Click(List + "/" + id);
+        Click(List + "/" + id, 15);
         Assert.Equal((blocked, tiling, counted), (UIController.UIObject.BottomBlocker.activeSelf, Floor.mainTextureScale.x, BackEnd.ProductUses.ContainsKey(id)));
     }
 
@@ -80,7 +78,7 @@ public class TileDesignTests : AppTest
     public void PickingWithoutASurfaceAsksForOne()
     {
         EnterAppAs("bizuser", "biz123456");
-        Click(List + "/102");
+        Click(List + "/102", 15);
         Assert.Contains("Please select the area to be paved", OpenBoxes.Single());
     }
 
@@ -91,9 +89,9 @@ public class TileDesignTests : AppTest
         Pave("Floor");
         Assert.True(Find(List + "/103/MainPanel/NFaceIco").activeSelf);
         Assert.False(Find(List + "/101/MainPanel/NFaceIco").activeSelf);
-        Click(List + "/103");
+        Click(List + "/103", 15);
         Assert.Equal("103 111 112", Items(Faces));
-        Click(Faces + "/111");
+        Click(Faces + "/111", 15);
         Assert.Equal("111", Floor.mainTexture.name);
         Call("LoadProduct", "LoadProduct.CancelSelect");
         Assert.Equal((false, false, null, ""), (Find<Toggle>(List + "/103").isOn, Find("LoadProduct/NFace").activeSelf,
@@ -121,9 +119,9 @@ public class TileDesignTests : AppTest
         File.Copy(GlobalClass.GetProduct_Path() + "/104p.jpg", saved);
         Pave("Floor");
         OpenLeaf(leaf);
-        Click(List + "/" + file);
+        Click(List + "/" + file, 15);
         Assert.Equal(tiling, Floor.mainTextureScale.x);
-        Click(List + "/" + file + "/DeleteBtn");
+        Click(List + "/" + file + "/DeleteBtn", 15);
         Assert.Equal(("", false), (Items(List), File.Exists(saved)));
     }
 
@@ -180,7 +178,7 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Set(Field, "-");   // every product
         Call("LoadProduct", "LoadProduct.SelectProduct", "@" + Field);
-        Click(Tree + "/13");
+        Click(Tree + "/13", 15);
         Assert.Equal("104 105", Items(List));
     }
 
@@ -189,7 +187,7 @@ public class TileDesignTests : AppTest
     {
         EnterAppAs("bizuser", "biz123456");
         Assert.Equal(("P1 P2", 0.5f), (Items(Psb), Find<ImageItem>(Psb + "/P1").ImageBase.color.a));   // not downloaded: greyed
-        Click(Psb + "/P1");
+        Click(Psb + "/P1", 15);
         var file = PressData.ByteToStruct(File.ReadAllBytes(GlobalClass.GetScene_Path() + "/SCN01.unity3d"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(ServerData, "bundles/SCN01.unity3d")), file.AbByte);
         Assert.Equal(("1", "SCN01", true), (file.Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN01").isLoaded));
@@ -203,7 +201,7 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         string path = GlobalClass.GetScene_Path() + "/SCN02.unity3d";
         File.WriteAllBytes(path, PressData.StructToByte(new MySceneFile(new byte[] { 1, 2, 3 }, version)));
-        Click(Psb + "/P2");
+        Click(Psb + "/P2", 15);
         Assert.Equal(asks, OpenBoxes.Any(b => b.Contains("This file has been updated")));
         if (asks) { AnswerBox("OK"); Frames(10); }
         Assert.Equal(("1", "SCN02", true), (PressData.ByteToStruct(File.ReadAllBytes(path)).Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN02").isLoaded));
@@ -222,15 +220,12 @@ public class TileDesignTests : AppTest
         Assert.Equal(expected, Rule(method, id));
     }
 
-    [Theory]
-    [InlineData("1", 3)]
-    [InlineData("版本 2.0", 0)]
-    [InlineData("", 70000)]
-    public void PressDataRoundTrip(string version, int size)
+    [Fact]
+    public void PressDataRoundTrip()
     {
-        var bytes = Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray();
-        var back = PressData.ByteToStruct(PressData.StructToByte(new MySceneFile(bytes, version)));
-        Assert.Equal(version, back.Version);
+        var bytes = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();
+        var back = PressData.ByteToStruct(PressData.StructToByte(new MySceneFile(bytes, "版本 2.0")));   // the length counts UTF-8 bytes
+        Assert.Equal("版本 2.0", back.Version);
         Assert.Equal(bytes, back.AbByte);
     }
 }

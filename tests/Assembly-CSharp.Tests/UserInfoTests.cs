@@ -1,4 +1,3 @@
-using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -8,18 +7,18 @@ public class UserInfoTests : AppTest
     const string User = "UserInformationController", Info = "UserInformationController/InformationObject/";
     const string Phone = Info + "ModifyPhoneNumber/";
 
-    string Shown(string field) => Find<Text>(Info + "ShowInformation/" + field).text;
+    string Shown(string field) => Text(Info + "ShowInformation/" + field);
 
     string Submit(string method)
     {
         Call(User, "UserInformationController." + method);
         RunUntil(() => UguiMessageBox.IsShow, 10);
-        return string.Join(" ", OpenBoxes);
+        return Boxes;
     }
 
     void PickChina()
     {
-        StandIn.Pointer(Find(Phone + "CoutryCode/Button"), "click");
+        Click(Phone + "CoutryCode/Button", 0);
         Call("CoutryCodeController", "CoutryCodeController.Item_Click", "@CoutryCodeController/List/86");
     }
 
@@ -29,11 +28,9 @@ public class UserInfoTests : AppTest
         Call(User, "UserInformationController.ModifyPhoneNumberShow");
         PickChina();
         Set(Phone + "PhoneNumber/InputField", tel);
-        StandIn.Pointer(Find(Phone + "Verification/GetCode"), "click");
-        Assert.True(RunUntil(() => Find<RawImage>("ImageCodeCanvas/CodeImage").texture != null, 10));
-        Set("ImageCodeCanvas/CodeInputField", BackEnd.Captchas["tel:86-" + tel]);
-        Call("ImageCodeCanvas", "ImageCodeView.Sumbit");
-        Assert.True(RunUntil(() => !SceneLoaded("ImageCodeCanvas"), 10));
+        Click(Phone + "Verification/GetCode", 0);
+        AnswerCaptcha("tel:86-" + tel);
+        Assert.False(SceneLoaded("ImageCodeCanvas"));
         return BackEnd.SentSms[tel];
     }
 
@@ -70,8 +67,8 @@ public class UserInfoTests : AppTest
     {
         EnterAppAs("bizuser", "biz123456");
         string code = RequestCode("13900002222");
-        Assert.Equal("China +86", Find<Text>(Phone + "CoutryCode/Button/Text").text);
-        Assert.Equal("60S", Find<Text>(Phone + "Verification/GetCode/Text").text);
+        Assert.Equal("China +86", Text(Phone + "CoutryCode/Button/Text"));
+        Assert.Equal("60S", Text(Phone + "Verification/GetCode/Text"));
         Assert.False(Find<Button>(Phone + "Verification/GetCode").interactable);
         Set(Phone + "Verification/InputField", code);
         Assert.Contains("Phone number changed", Submit("ModifyPhoneNumber_Sumbit"));
@@ -80,7 +77,7 @@ public class UserInfoTests : AppTest
         Assert.Equal("13900002222", Shown("PhoneNumber/PhoneNumberText"));
         Assert.False(Find(Info + "ModifyPhoneNumber").activeSelf);
         Run(61);
-        Assert.Equal("Get verification code", Find<Text>(Phone + "Verification/GetCode/Text").text);
+        Assert.Equal("Get verification code", Text(Phone + "Verification/GetCode/Text"));
         Assert.True(Find<Button>(Phone + "Verification/GetCode").interactable);
     }
 
@@ -113,9 +110,8 @@ public class UserInfoTests : AppTest
         Call(User, "UserInformationController.ModifyPhoneNumberShow");
         if (country) PickChina();
         Set(Phone + "PhoneNumber/InputField", tel);
-        StandIn.Pointer(Find(Phone + "Verification/GetCode"), "click");
-        Frames(1);
-        Assert.Contains(message, string.Join(" ", OpenBoxes));
+        Click(Phone + "Verification/GetCode", 1);
+        Assert.Contains(message, Boxes);
         Assert.False(SceneLoaded("ImageCodeCanvas"));
     }
 }
