@@ -100,7 +100,7 @@ namespace Player
         }
 
         /// <summary>The component of type T on go, without adding one (a lenient object's GetComponent would).</summary>
-        static T Has<T>(GameObject go) where T : Component => go.GetComponents<Component>().OfType<T>().FirstOrDefault();
+        static T Has<T>(GameObject go) where T : Component => (T)Has(go, typeof(T).IsAssignableFrom);
 
         static Component Has(GameObject go, Func<Type, bool> match) =>
             go.GetComponents<Component>().FirstOrDefault(c => c != null && match(c.GetType()));

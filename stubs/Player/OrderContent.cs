@@ -1,7 +1,6 @@
 // Stands in for the prefab assets and scene content of the order screens: the panels hidden at first, default texts and the
 // event bindings (button clicks, input edits, toggles) that Unity keeps in the assets.
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -55,8 +54,7 @@ namespace Player
             PavingWindows(admin.PavingInit, admin.OrderInformation);
             // Ending an edit of the search field searches; the rows' delete button and the detail's paving button are Buttons.
             Bind<InputField>(admin.transform, admin.SelectInput.name, admin, null, "Select");
-            var rows = (GameObject)typeof(PageListBase).GetField("ItemBase", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(admin.OPage);
-            rows.transform.Find("Edit/DeleteBtn").GetComponent<Button>();
+            Scenes.ItemTemplate(admin.OPage).transform.Find("Edit/DeleteBtn").GetComponent<Button>();
             admin.OrderInformation.transform.Find("OrderPanel/Product/PavingBtn").GetComponent<Button>();
         }
 
@@ -71,7 +69,7 @@ namespace Player
         /// <summary>An OrderPaving's package window replaces the given window while it shows.</summary>
         static void PavingWindows(OrderPaving paving, GameObject orderWindow)
         {
-            paving.OrderWindows = Link(paving.OrderWindows, orderWindow);
+            paving.OrderWindows = Scenes.Replace(paving.OrderWindows, orderWindow);
             paving.PavingList.SetParent(paving.PackageWindows.transform, false);
             paving.PackageWindows.SetActive(false);
         }
@@ -80,15 +78,8 @@ namespace Player
 
         static T Script<T>() where T : Component => StandIn.Roots.First(r => r != null && r.name == typeof(T).Name).GetComponent<T>();
 
-        static T Link<T>(T filler, T target) where T : Object
-        {
-            var go = filler as GameObject ?? (filler as Component)?.gameObject;
-            if (go != null && go != (target as GameObject ?? (target as Component)?.gameObject)) Object.DestroyImmediate(go);
-            return target;
-        }
-
         /// <summary>The buttons at these paths call their ButtonClick.Button_Click with themselves.</summary>
-        static void Clicks(GameObject prefab, params string[] paths)
+        internal static void Clicks(GameObject prefab, params string[] paths)
         {
             foreach (var path in paths) Bind<Button>(prefab.transform, path, prefab.transform.Find(path).GetComponent<ButtonClick>(), "Button_Click");
         }

@@ -41,8 +41,8 @@ namespace Player
                 // The N-face icon is hidden until LoadProduct shows it for a product with variants.
                 case "Prefabs/DIYProductBase": prefab.transform.Find("MainPanel/NFaceIco").gameObject.SetActive(false); break;
                 // Buttons whose onClick calls their ButtonClick.Button_Click(button), which the scripts subscribe to.
-                case "Prefabs/ZDYHPProduct": case "Prefabs/ZJBDXProduct": ClickRelay(prefab, "DeleteBtn"); break;
-                case "Manage/PackageBase": ClickRelay(prefab, "ProductImage"); break;   // the order prefabs: OrderContent
+                case "Prefabs/ZDYHPProduct": case "Prefabs/ZJBDXProduct": OrderContent.Clicks(prefab, "DeleteBtn"); break;
+                case "Manage/PackageBase": OrderContent.Clicks(prefab, "ProductImage"); break;   // the order prefabs: OrderContent
                 // A plan's paving shows its message only when none of its products is known.
                 case "Manage/PavingBase": prefab.transform.Find("Message").gameObject.SetActive(false); break;
             }
@@ -58,15 +58,6 @@ namespace Player
                 prefab.transform.Find("ProductList").gameObject.AddComponent<MyGridLayoutGroup>();
             }
             else if (path.EndsWith("/PackageBase")) prefab.GetComponent<LayoutElement>().preferredWidth = ((RectTransform)prefab.transform).sizeDelta.x;
-        }
-
-        static void ClickRelay(GameObject prefab, string buttonPath)
-        {
-            var button = prefab.transform.Find(buttonPath).gameObject;
-            var binding = button.AddComponent<ItemBinding>();
-            binding.ButtonPath = "";
-            binding.Target = button.AddComponent<ButtonClick>();
-            binding.Method = "Button_Click";
         }
     }
 }

@@ -222,16 +222,25 @@ namespace Player
         static void Wire(Component script, string field, UnityEngine.Object value)
         {
             var f = script.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-            var filler = f.GetValue(script);
-            var go = filler as GameObject ?? (filler as Component)?.gameObject;
-            if (go != null) UnityEngine.Object.DestroyImmediate(go);
-            f.SetValue(script, value);
+            f.SetValue(script, Replace((UnityEngine.Object)f.GetValue(script), value));
         }
+
+        /// <summary>value, after destroying the blank object a placeholder made as filler (unless it is value's own object).</summary>
+        internal static T Replace<T>(T filler, T value) where T : UnityEngine.Object
+        {
+            var go = filler as GameObject ?? (filler as Component)?.gameObject;
+            if (go != null && go != (value as GameObject ?? (value as Component)?.gameObject)) UnityEngine.Object.DestroyImmediate(go);
+            return value;
+        }
+
+        /// <summary>The item template a page list instantiates for each item.</summary>
+        internal static GameObject ItemTemplate(PageListBase page) =>
+            (GameObject)typeof(PageListBase).GetField("ItemBase", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
 
         /// <summary>On each item of the page, a click on the Button at buttonPath ("" = the item) calls target.method.</summary>
         static void OnItem(PageListBase page, string buttonPath, Component target, string method)
         {
-            var template = (GameObject)typeof(PageListBase).GetField("ItemBase", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            var template = ItemTemplate(page);
             (buttonPath == "" ? template.transform : template.transform.Find(buttonPath)).GetComponent<Button>();
             var binding = template.AddComponent<ItemBinding>();
             binding.ButtonPath = buttonPath;

@@ -173,7 +173,7 @@ namespace Server
                     return;
                 }
             }
-            Reply(ctx, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
+            NotFound(ctx);
         }
 
         static void Reply(HttpListenerContext ctx, int status, string type, byte[] bytes)
@@ -186,9 +186,11 @@ namespace Server
             res.OutputStream.Close();
         }
 
+        static void NotFound(HttpListenerContext ctx) => Reply(ctx, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
+
         static void Html(HttpListenerContext ctx, string html)
         {
-            if (html == null) Reply(ctx, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
+            if (html == null) NotFound(ctx);
             else Reply(ctx, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(html));
         }
 
@@ -197,7 +199,7 @@ namespace Server
             string full = Path.GetFullPath(Path.Combine(root, relative));
             if (!full.StartsWith(root + Path.DirectorySeparatorChar) || !File.Exists(full))
             {
-                Reply(ctx, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
+                NotFound(ctx);
                 return;
             }
             byte[] bytes = File.ReadAllBytes(full);

@@ -19,7 +19,7 @@ namespace Server
             var parts = rest.Split('/');
             var o = Orders.FirstOrDefault(x => x.Id == parts[0]);
             string file = o == null || parts.Length != 2 ? "" : parts[1] == "post.jpg" ? o.PostFile : parts[1] == "paving.xml" ? o.PavingFile : "";
-            if (file == "" || !File.Exists(file)) Reply(ctx, 404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not found"));
+            if (file == "" || !File.Exists(file)) NotFound(ctx);
             else Reply(ctx, 200, MimeType(file), File.ReadAllBytes(file));
         }
 

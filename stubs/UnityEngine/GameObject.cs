@@ -19,7 +19,6 @@ namespace UnityEngine
         /// <summary>Prefab asset from Resources.Load: never active in the scene and not one of the roots.</summary>
         internal bool isAsset;
         internal bool dontDestroyOnLoad;
-        internal string sceneName;
         internal bool pendingDestroy;
 
         public GameObject() : this("New Game Object") { }
@@ -39,10 +38,6 @@ namespace UnityEngine
 
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
-        public bool CompareTag(string t) => tag == t;
-        public SceneManagement.Scene scene => new SceneManagement.Scene(sceneName);
 
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy
@@ -54,7 +49,6 @@ namespace UnityEngine
                 return p == null ? !isAsset : p.gameObject.activeInHierarchy;
             }
         }
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -110,19 +104,7 @@ namespace UnityEngine
             return c is T t ? t : default;
         }
         public Component GetComponent(Type type) => FindOrGrow(type);
-        public Component GetComponent(string type)
-        {
-            foreach (var c in components) if (!c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-            return null;
-        }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            foreach (var go in m_Transform.Walk(includeInactive))
-                foreach (var c in go.components) if (!c.destroyed && c is T t) return t;
-            return default;
-        }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -131,34 +113,15 @@ namespace UnityEngine
                 foreach (var c in go.components) if (!c.destroyed && c is T t) list.Add(t);
             return list.ToArray();
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = (Transform)m_Transform; t != null; t = t.parent)
-                foreach (var c in t.gameObject.components) if (!c.destroyed && c is T r) return r;
-            return default;
-        }
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (var t = (Transform)m_Transform; t != null; t = t.parent) list.AddRange(t.gameObject.components.Where(c => !c.destroyed).OfType<T>());
-            return list.ToArray();
-        }
 
         // ---- messages ----
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        /// <summary>Calls the method of that name (private too) on each script of the object; an error is logged when none has it.</summary>
+        public void SendMessage(string methodName, object value)
         {
             bool received = false;
             foreach (var c in components.ToArray())
                 if (c is MonoBehaviour && !c.destroyed) received |= StandIn.SendMessageTo(c, methodName, value, true);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var go in m_Transform.Walk(false).ToArray()) go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
+            if (!received) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
         // ---- lookup ----
@@ -178,15 +141,10 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => StandIn.AllActive().FirstOrDefault(g => g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => StandIn.AllActive().Where(g => g.tag == tag).ToArray();
     }
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.StartCoroutine(this, routine, null);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
@@ -203,19 +161,11 @@ namespace UnityEngine
             catch (TargetInvocationException ex) { StandIn.LogException(ex.InnerException); return null; }
             return StandIn.StartCoroutine(this, e, methodName);
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(string methodName) => StandIn.StopCoroutines(this, c => c.methodName == methodName);
-        public void StopCoroutine(IEnumerator routine) => StandIn.StopCoroutines(this, c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => StandIn.StopCoroutines(this, c => c == routine);
         public void StopAllCoroutines() => StandIn.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => StandIn.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => StandIn.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => StandIn.CancelInvoke(this, methodName);
-        public bool IsInvoking() => StandIn.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => StandIn.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -11,20 +11,15 @@ namespace UnityEngine
     {
         static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        internal static Object Clone(Object original, Transform parent)
+        /// <summary>A copy of the GameObject (or of the component's GameObject, returning the copy's component), as a root.</summary>
+        internal static Object Clone(Object original)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            var go = original as GameObject ?? (original as Component)?.gameObject;
-            if (go == null)
-            {
-                var copy = (Object)memberwiseClone.Invoke(original, null);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            var go = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component src, Component dst)>();
             var made = new List<(GameObject src, GameObject dst)>();
-            var root = Copy(go, parent, map, pairs, made);
+            var root = Copy(go, null, map, pairs, made);
             foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
             foreach (var (src, dst) in made) { dst.lenient = src.lenient; dst.fillDepth = src.fillDepth; }
             root.name = go.name + "(Clone)";
@@ -34,7 +29,7 @@ namespace UnityEngine
 
         static GameObject Copy(GameObject src, Transform parent, Dictionary<object, object> map, List<(Component, Component)> pairs, List<(GameObject, GameObject)> made)
         {
-            var dst = new GameObject(src.name) { tag = src.tag, layer = src.layer };
+            var dst = new GameObject(src.name);
             made.Add((src, dst));
             map[src] = dst;
             map[src.transform] = dst.transform;

@@ -22,21 +22,14 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            var obj = Activator.CreateInstance(type, true);
+            if (string.IsNullOrEmpty(json)) return default;
+            if (typeof(Object).IsAssignableFrom(typeof(T))) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + typeof(T).Name + ".'");
+            var obj = Activator.CreateInstance(typeof(T), true);
             using var doc = Parse(json);
             Fill(doc.RootElement, obj);
-            return obj;
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            using var doc = Parse(json);
-            Fill(doc.RootElement, objectToOverwrite);
+            return (T)obj;
         }
 
         static JsonDocument Parse(string json)
@@ -66,7 +59,7 @@ namespace UnityEngine
                 return;
             }
             if (type.IsPrimitive || type == typeof(decimal)) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
-            if (typeof(Object).IsAssignableFrom(type)) { sb.Append("{\"instanceID\":").Append(v is Object o && o ? o.GetInstanceID() : 0).Append('}'); return; }
+            if (typeof(Object).IsAssignableFrom(type)) { sb.Append("{\"instanceID\":").Append(v is Object o && o ? System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o) : 0).Append('}'); return; }
             var elem = ElementType(type);
             if (elem != null)
             {

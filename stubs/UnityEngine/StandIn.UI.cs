@@ -32,8 +32,7 @@ namespace UnityEngine
 
         static PointerEventData NewPointerData() => new PointerEventData(EventSystem.current)
         {
-            position = pointerPosition, pressPosition = pointerPosition, pointerEnter = PointerOver, pointerPress = pointerPress,
-            eligibleForClick = pointerPress != null, clickTime = Time.unscaledTime, button = PointerEventData.InputButton.Left
+            position = pointerPosition, pointerPress = pointerPress, eligibleForClick = pointerPress != null
         };
 
         static bool Below(GameObject a, GameObject root) => a != null && root != null && a.transform.IsChildOf(root.transform);
@@ -50,10 +49,7 @@ namespace UnityEngine
                 case "enter":
                     if (PointerOver != null && PointerOver != go) Pointer(PointerOver, "exit");
                     for (var t = go.transform; t != null; t = t.parent)
-                    {
-                        e.hovered.Add(t.gameObject);
                         ExecuteEvents.Execute(t.gameObject, e, ExecuteEvents.pointerEnterHandler);
-                    }
                     PointerOver = go;
                     break;
                 case "exit":
@@ -62,10 +58,7 @@ namespace UnityEngine
                     if (PointerOver == go || Below(PointerOver, go)) PointerOver = null;
                     break;
                 case "down":
-                    var selected = EventSystem.current.currentSelectedGameObject;
-                    if (selected != null && ExecuteEvents.GetEventHandler<ISelectHandler>(go) != selected) EventSystem.current.SetSelectedGameObject(null, e);
                     e.eligibleForClick = true;
-                    e.rawPointerPress = go;
                     pointerPress = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
                     break;
                 case "up":
@@ -75,7 +68,6 @@ namespace UnityEngine
                 case "click":
                     e.pointerPress = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
                     e.eligibleForClick = true;
-                    e.clickCount = 1;
                     ExecuteEvents.Execute(e.pointerPress, e, ExecuteEvents.pointerClickHandler);
                     break;
                 default:
@@ -83,21 +75,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A drag on go by (dx, dy): initialize-potential-drag, begin-drag (delta = the first step, for the
-        /// direction), five drag steps whose deltas total (dx, dy), and end-drag, sent to the first drag handler from go upwards.</summary>
+        /// <summary>A drag on go by (dx, dy): begin-drag (delta = the first step, for the direction), five drag steps
+        /// whose deltas total (dx, dy), and end-drag, sent to the first drag handler from go upwards.</summary>
         public static void Drag(GameObject go, float dx, float dy)
         {
             if (go == null) throw new ArgumentNullException(nameof(go));
             var target = ExecuteEvents.GetEventHandler<IDragHandler>(go);
             if (target == null) { Log($"drag: nothing at {go.name} handles drags"); return; }
             var e = NewPointerData();
-            e.rawPointerPress = go;
-            e.pointerDrag = target;
             e.eligibleForClick = false;
             const int steps = 5;
             var start = pointerPosition;
-            ExecuteEvents.Execute(target, e, ExecuteEvents.initializePotentialDrag);
-            e.dragging = true;
             e.delta = new Vector2(dx, dy) / steps;
             ExecuteEvents.Execute(target, e, ExecuteEvents.beginDragHandler);
             for (int i = 1; i <= steps; i++)
@@ -107,7 +95,6 @@ namespace UnityEngine
                 e.position = pos;
                 ExecuteEvents.Execute(target, e, ExecuteEvents.dragHandler);
             }
-            e.dragging = false;
             ExecuteEvents.Execute(target, e, ExecuteEvents.endDragHandler);
         }
 

@@ -22,8 +22,6 @@ namespace UnityEngine
         public static Action<string> SceneBuilder;
         /// <summary>Shapes a placeholder prefab (path, asset) as its asset holds it, e.g. the script it carries (set by the Player).</summary>
         public static Action<string, GameObject> PrefabBuilder;
-        /// <summary>Scene names by build index, for LoadScene(int); the host fills it.</summary>
-        public static readonly List<string> BuildScenes = new List<string>();
         /// <summary>Per frame, after Invoke timers (DOTween steps, deferred device callbacks). Reset keeps subscribers.</summary>
         public static event Action Tweens;
         /// <summary>End of each frame: layout pass and camera renders, before WaitForEndOfFrame resumptions. Reset keeps subscribers.</summary>
@@ -33,8 +31,6 @@ namespace UnityEngine
         public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static readonly List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
-        /// <summary>SystemInfo.deviceUniqueIdentifier when set; otherwise a stable hash of the machine name.</summary>
-        public static string DeviceId;
         /// <summary>The next camera picture; WebCamTexture reads it while playing.</summary>
         public static Texture2D WebCamFrame;
 
@@ -64,11 +60,10 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<InvokeTimer> invokes = new List<InvokeTimer>();
-        static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
+        static readonly List<Object> destroys = new List<Object>();
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> sceneLoads = new List<(string, LoadSceneMode, AsyncOperation)>();
         internal static readonly List<string> loadedScenes = new List<string>();
         internal static string activeScene = "";
-        static string buildingScene;
         static bool inFrame, inEndOfFrame, needCompact;
         static int requests;
 
@@ -76,7 +71,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            go.sceneName = buildingScene ?? activeScene;
             objects.Add(go);
         }
         internal static void RegisterBehaviour(Behaviour b) { if (b is MonoBehaviour m) behaviours.Add(m); }
@@ -109,7 +103,7 @@ namespace UnityEngine
         public static void EndRequest() => Interlocked.Decrement(ref requests);
 
         // ---- the frame loop ----
-        /// <summary>One frame of 1/30 s: Update (Start first), coroutines, LateUpdate, Invoke timers, Tweens,
+        /// <summary>One frame of 1/30 s: Update (Start first), coroutines, Invoke timers, Tweens,
         /// EndOfFrame hooks, WaitForEndOfFrame resumptions, deferred destroys, scene loads asked for during the frame.</summary>
         public static void Frame()
         {
@@ -128,8 +122,6 @@ namespace UnityEngine
                 }
                 foreach (var c in coroutines.ToArray())
                     if (!c.done && !c.atEndOfFrame && Alive(c) && Ready(c)) Step(c);
-                foreach (var b in list)
-                    if (!b.destroyed && b.started && b.isActiveAndEnabled) SendMessageTo(b, "LateUpdate");
                 RunInvokes();
                 Guard(Tweens);
                 inEndOfFrame = true;
@@ -137,9 +129,9 @@ namespace UnityEngine
                 foreach (var c in coroutines.ToArray())
                     if (!c.done && c.atEndOfFrame && Alive(c) && c.resumeFrame <= Time.frameCount) Step(c);
                 inEndOfFrame = false;
-                var due = destroys.Where(d => d.at <= Time.time).ToList();
-                destroys.RemoveAll(d => d.at <= Time.time);
-                foreach (var d in due) if (!d.obj.destroyed) DestroyNow(d.obj);
+                var due = destroys.ToArray();
+                destroys.Clear();
+                foreach (var d in due) if (!d.destroyed) DestroyNow(d);
                 while (sceneLoads.Count > 0)
                 {
                     var l = sceneLoads[0];
@@ -184,7 +176,7 @@ namespace UnityEngine
         {
             foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); sceneLoads.Clear();
-            loadedScenes.Clear(); activeScene = ""; buildingScene = null; needCompact = false;
+            loadedScenes.Clear(); activeScene = ""; needCompact = false;
             Resources.cache.Clear();
             javaClasses.Clear();
             Time.Reset();
@@ -320,10 +312,11 @@ namespace UnityEngine
         }
 
         // ---- destroy ----
-        internal static void ScheduleDestroy(Object obj, float at)
+        /// <summary>Destroyed at the end of the current frame (of the next one, when asked between frames).</summary>
+        internal static void ScheduleDestroy(Object obj)
         {
             if (obj is GameObject g) { if (g.pendingDestroy) return; g.pendingDestroy = true; }
-            destroys.Add((obj, at));
+            destroys.Add(obj);
         }
         internal static void DestroyNow(Object obj)
         {
@@ -419,7 +412,6 @@ namespace UnityEngine
                 case Coroutine co: c.waitFor = co; break;
                 case AsyncOperation op: c.waitFor = op; break;
                 case CustomYieldInstruction ci: c.waitFor = ci; break;
-                case IEnumerator nested: c.waitFor = StartCoroutine(c.owner, nested, null); break;
             }
         }
 
@@ -429,15 +421,14 @@ namespace UnityEngine
             if (FindMethod(target.GetType(), method, 0) == null) { Debug.LogError($"Trying to Invoke method: {target.GetType().Name}.{method} couldn't be called."); return; }
             invokes.Add(new InvokeTimer { target = target, method = method, at = Time.time + delay, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour target, string method) => invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method) => invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
+        internal static void CancelInvoke(MonoBehaviour target, string method) => invokes.RemoveAll(i => i.target == (object)target && i.method == method);
         static void RunInvokes()
         {
             foreach (var i in invokes.ToArray())
             {
                 if (i.target.destroyed) { invokes.Remove(i); continue; }
                 if (Time.time < i.at - 1e-4f) continue;
-                if (i.repeat > 0) i.at += i.repeat; else if (i.repeat == 0) i.at = Time.time + Time.deltaTime; else invokes.Remove(i);
+                if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
                 SendMessageTo(i.target, i.method);
             }
         }
@@ -459,31 +450,21 @@ namespace UnityEngine
             }
             if (activeScene == "") activeScene = name;
             loadedScenes.Add(name);
-            buildingScene = name;
             try { SceneBuilder?.Invoke(name); }
             catch (Exception e) { LogException(e); }
-            finally { buildingScene = null; }
-            SceneManager.RaiseLoaded(new Scene(name), mode);
-        }
-        internal static void UnloadScene(string name)
-        {
-            foreach (var r in Roots) if (r.sceneName == name && !r.dontDestroyOnLoad) DestroyNow(r);
-            loadedScenes.Remove(name);
         }
 
         // ---- Android java classes ----
         static readonly Dictionary<string, Func<object>> javaFactories = new Dictionary<string, Func<object>>();
         static readonly Dictionary<string, object> javaClasses = new Dictionary<string, object>();
-        /// <summary>AndroidJavaClass/AndroidJavaObject of that Java class name dispatch by reflection to the factory's object.</summary>
+        /// <summary>AndroidJavaClass of that Java class name dispatches by reflection to the factory's object (one per name).</summary>
         public static void RegisterJavaClass(string javaClassName, Func<object> factory) => javaFactories[javaClassName] = factory;
-        internal static object JavaObject(string className, bool shared)
+        internal static object JavaObject(string className)
         {
-            if (shared && javaClasses.TryGetValue(className, out var o)) return o;
+            if (javaClasses.TryGetValue(className, out var o)) return o;
             if (!javaFactories.TryGetValue(className, out var f))
                 throw new AndroidJavaException($"java.lang.ClassNotFoundException: {className} (no device stand-in registered with StandIn.RegisterJavaClass)");
-            o = f();
-            if (shared) javaClasses[className] = o;
-            return o;
+            return javaClasses[className] = f();
         }
     }
 }

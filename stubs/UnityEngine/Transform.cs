@@ -41,17 +41,13 @@ namespace UnityEngine
             if (p != null) RectTransform.RaiseChildrenChanged(p);
         }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
-        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
+        public void SetAsFirstSibling()
         {
             if (m_Parent == null) return;
-            var list = m_Parent.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
+            m_Parent.children.Remove(this);
+            m_Parent.children.Insert(0, this);
             RectTransform.RaiseChildrenChanged(m_Parent);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         /// <summary>Direct-child path lookup ("A/B"); on a placeholder object missing children are created.</summary>
         public Transform Find(string n) => FindPath(n, gameObject.lenient);
@@ -103,14 +99,7 @@ namespace UnityEngine
         public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; Changed(); } }
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
         public Vector3 localEulerAngles { get => m_LocalEuler; set => m_LocalEuler = value; }
-        public Vector3 eulerAngles { get => m_Parent == null ? m_LocalEuler : m_Parent.eulerAngles + m_LocalEuler; set => m_LocalEuler = m_Parent == null ? value : value - m_Parent.eulerAngles; }
-        public Quaternion localRotation { get => Quaternion.Euler(m_LocalEuler); set => m_LocalEuler = value.eulerAngles; }
-        public Quaternion rotation { get => Quaternion.Euler(eulerAngles); set => eulerAngles = value.eulerAngles; }
         public void Rotate(Vector3 eulers) => m_LocalEuler += eulers;
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Translate(Vector3 t) => localPosition += t;
-        public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
-        public Vector3 InverseTransformPoint(Vector3 p) { var s = lossyScale; var d = p - position; return new Vector3(d.x / s.x, d.y / s.y, d.z / s.z); }
         internal virtual void Changed() { }
 
         internal void CopyPlacementFrom(Transform o)
@@ -122,19 +111,16 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        /// <summary>Layout hooks for E2's layout pass. ChildrenChanged(t): t's children were added, removed,
-        /// reordered, (de)activated. GeometryChanged(rt): rt's own anchors/pivot/size/position/scale were set.
-        /// OnTransformChildrenChanged is also sent to t's components, as in Unity.</summary>
+        /// <summary>Layout hooks for the layout pass. ChildrenChanged(t): t's children were added, removed,
+        /// reordered, (de)activated. GeometryChanged(rt): rt's own anchors/pivot/size/position/scale were set.</summary>
         internal static event Action<Transform> ChildrenChanged;
         internal static event Action<RectTransform> GeometryChanged;
         internal static void RaiseChildrenChanged(Transform t)
         {
             if (t.gameObject == null || t.gameObject.destroyed) return;
             ChildrenChanged?.Invoke(t);
-            foreach (var c in t.gameObject.components.ToArray()) StandIn.SendMessageTo(c, "OnTransformChildrenChanged");
         }
 
-        public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pos, m_Size = new Vector2(100, 100), m_Pivot = new Vector2(0.5f, 0.5f);
@@ -149,7 +135,6 @@ namespace UnityEngine
         public Vector2 anchorMin { get => m_AnchorMin; set => Set(ref m_AnchorMin, value); }
         public Vector2 anchorMax { get => m_AnchorMax; set => Set(ref m_AnchorMax, value); }
         public Vector2 anchoredPosition { get => m_Pos; set => Set(ref m_Pos, value); }
-        public Vector3 anchoredPosition3D { get => new Vector3(m_Pos.x, m_Pos.y, m_Z); set { m_Z = value.z; anchoredPosition = value; } }
         public Vector2 sizeDelta { get => m_Size; set => Set(ref m_Size, value); }
         public Vector2 pivot { get => m_Pivot; set => Set(ref m_Pivot, value); }
         public Vector2 offsetMin
@@ -190,12 +175,6 @@ namespace UnityEngine
             set { m_Z = value.z; anchoredPosition = m_Parent == null ? (Vector2)value : (Vector2)value - AnchorReference; }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis; var s = m_Size;
-            s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            sizeDelta = s;
-        }
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
         {
             int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
@@ -206,29 +185,10 @@ namespace UnityEngine
             pos[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
             anchorMin = amin; anchorMax = amax; sizeDelta = sd; anchoredPosition = pos;
         }
-        public void GetLocalCorners(Vector3[] corners)
-        {
-            var r = rect;
-            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
-            corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            GetLocalCorners(corners);
-            for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
-        }
-        public void ForceUpdateRectTransforms() { }
     }
 
     [Flags]
-    public enum DrivenTransformProperties
-    {
-        None = 0, All = -1, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchoredPositionZ = 8, Rotation = 16,
-        ScaleX = 32, ScaleY = 64, ScaleZ = 128, AnchorMinX = 256, AnchorMinY = 512, AnchorMaxX = 1024, AnchorMaxY = 2048,
-        SizeDeltaX = 4096, SizeDeltaY = 8192, PivotX = 16384, PivotY = 32768,
-        AnchoredPosition = 6, AnchoredPosition3D = 14, Scale = 224, AnchorMin = 768, AnchorMax = 3072, Anchors = 3840,
-        SizeDelta = 12288, Pivot = 49152
-    }
+    public enum DrivenTransformProperties { AnchoredPosition = 6, Anchors = 3840 }
 
     /// <summary>Editor bookkeeping only in Unity; nothing to do here.</summary>
     public struct DrivenRectTransformTracker

@@ -24,19 +24,16 @@ namespace UnityEngine
             }
         }
 
-        public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
-        public void AddField(string fieldName, string value, Encoding e)
+        public void AddField(string fieldName, string value)
         {
             names.Add(fieldName);
             fileNames.Add(null);
-            contents.Add(e.GetBytes(value));
-            types.Add("text/plain; charset=\"" + e.WebName + "\"");
+            contents.Add(Encoding.UTF8.GetBytes(value));
+            types.Add("text/plain; charset=\"utf-8\"");
         }
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
-        public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, null, null);
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) => AddBinaryData(fieldName, contents, fileName, null);
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null)
         {
             containsFiles = true;
             bool isPng = contents.Length > 8 && contents[0] == 0x89 && contents[1] == 0x50 && contents[2] == 0x4e && contents[3] == 0x47
@@ -44,7 +41,7 @@ namespace UnityEngine
             names.Add(fieldName);
             fileNames.Add(fileName ?? fieldName + (isPng ? ".png" : ".dat"));
             this.contents.Add(contents);
-            types.Add(mimeType ?? (isPng ? "image/png" : "application/octet-stream"));
+            types.Add(isPng ? "image/png" : "application/octet-stream");
         }
 
         public Dictionary<string, string> headers => new Dictionary<string, string>

@@ -13,36 +13,14 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    /// <summary>Base of yieldable objects (WWW, WaitUntil...): the coroutine waits while keepWaiting is true.</summary>
+    /// <summary>Base of yieldable objects (WWW, WaitForThreadedTask): the coroutine waits while keepWaiting is true.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
 
     /// <summary>A running coroutine: the routine, what it waits for, and whether it has finished.</summary>
@@ -64,10 +42,6 @@ namespace UnityEngine
     {
         internal bool done = true;
         public virtual bool isDone => done;
-        public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { done = true; completed?.Invoke(this); }
+        internal void Complete() => done = true;
     }
 }

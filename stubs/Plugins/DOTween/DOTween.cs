@@ -60,38 +60,33 @@ namespace DG.Tweening
         }
         internal override void Begin() => start = get();
         internal override void Apply(float k) => set(lerp(start, end, k));
-
-        internal static float Lerp(float a, float b, float k, bool snap) { float v = a + (b - a) * k; return snap ? Mathf.Round(v) : v; }
     }
 
     public static class ShortcutExtensions
     {
+        internal static float Lerp(float a, float b, float k, bool snap) { float v = a + (b - a) * k; return snap ? Mathf.Round(v) : v; }
+        /// <summary>A tween of one float of target from its value at the first step to end.</summary>
+        internal static Tweener Float(UnityEngine.Object target, Func<float> get, Action<float> set, float end, float duration, bool snap) =>
+            Tween.Add(new ValueTweener<float>(target, get, set, end, duration, (a, b, k) => Lerp(a, b, k, snap)));
+
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
-            Tween.Add(new ValueTweener<float>(target, () => target.localPosition.x,
-                x => { var p = target.localPosition; p.x = x; target.localPosition = p; }, endValue, duration,
-                (a, b, k) => ValueTweener<float>.Lerp(a, b, k, snapping)));
+            Float(target, () => target.localPosition.x, x => { var p = target.localPosition; p.x = x; target.localPosition = p; }, endValue, duration, snapping);
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
-            Tween.Add(new ValueTweener<float>(target, () => target.localPosition.y,
-                y => { var p = target.localPosition; p.y = y; target.localPosition = p; }, endValue, duration,
-                (a, b, k) => ValueTweener<float>.Lerp(a, b, k, snapping)));
+            Float(target, () => target.localPosition.y, y => { var p = target.localPosition; p.y = y; target.localPosition = p; }, endValue, duration, snapping);
     }
 
     public static class ShortcutExtensions46
     {
         public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) =>
             Tween.Add(new ValueTweener<Vector2>(target, () => target.anchoredPosition, v => target.anchoredPosition = v, endValue, duration,
-                (a, b, k) => new Vector2(ValueTweener<float>.Lerp(a.x, b.x, k, snapping), ValueTweener<float>.Lerp(a.y, b.y, k, snapping))));
+                (a, b, k) => new Vector2(ShortcutExtensions.Lerp(a.x, b.x, k, snapping), ShortcutExtensions.Lerp(a.y, b.y, k, snapping))));
 
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            Tween.Add(new ValueTweener<float>(target, () => target.anchoredPosition.x,
-                x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration,
-                (a, b, k) => ValueTweener<float>.Lerp(a, b, k, snapping)));
+            ShortcutExtensions.Float(target, () => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), endValue, duration, snapping);
 
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            Tween.Add(new ValueTweener<float>(target, () => target.anchoredPosition.y,
-                y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration,
-                (a, b, k) => ValueTweener<float>.Lerp(a, b, k, snapping)));
+            ShortcutExtensions.Float(target, () => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration, snapping);
     }
 
     public static class TweenSettingsExtensions

@@ -43,20 +43,20 @@ namespace UnityEngine.Networking
         /// <summary>Runs the request on a Task (the frame loop waits for it). With a chunk callback the body goes there piece by
         /// piece (worker thread) instead of into Body; done gets the result before the request counts as finished.</summary>
         internal static void Start(string url, string method, byte[] body, IDictionary<string, string> headers,
-            Action<long> length, Action<byte[]> chunk, int chunkSize, CancellationToken abort, Action<HttpResult> done)
+            Action<long> length, Action<byte[]> chunk, int chunkSize, Action<HttpResult> done)
         {
             StandIn.BeginRequest();
             Task.Run(async () =>
             {
                 HttpResult r;
-                try { r = await Run(url, method, body, headers, length, chunk, chunkSize, abort); }
+                try { r = await Run(url, method, body, headers, length, chunk, chunkSize); }
                 catch (Exception ex) { r = new HttpResult { Error = ex.Message }; }
                 try { done(r); } finally { StandIn.EndRequest(); }
             });
         }
 
         static async Task<HttpResult> Run(string url, string method, byte[] body, IDictionary<string, string> headers,
-            Action<long> length, Action<byte[]> chunk, int chunkSize, CancellationToken abort)
+            Action<long> length, Action<byte[]> chunk, int chunkSize)
         {
             var r = new HttpResult();
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
@@ -70,8 +70,7 @@ namespace UnityEngine.Networking
                 if (chunk != null) chunk(bytes); else r.Body = bytes;
                 return r;
             }
-            using var cts = CancellationTokenSource.CreateLinkedTokenSource(abort);
-            cts.CancelAfter(TimeSpan.FromSeconds(TimeoutSeconds));
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(TimeoutSeconds));
             try
             {
                 var req = new HttpRequestMessage(new HttpMethod(method), Rewrite(url));
@@ -102,7 +101,7 @@ namespace UnityEngine.Networking
                 }
                 r.Body = ms.ToArray();
             }
-            catch (OperationCanceledException) { r.Error = abort.IsCancellationRequested ? "Request aborted" : "Request timeout"; }
+            catch (OperationCanceledException) { r.Error = "Request timeout"; }
             catch (HttpRequestException ex)
             {
                 r.Error = ex.HttpRequestError == HttpRequestError.NameResolutionError ? "Cannot resolve destination host" : "Cannot connect to destination host";

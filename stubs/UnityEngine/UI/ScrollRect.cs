@@ -1,49 +1,44 @@
-// Stand-in for UnityEngine.UI's ScrollRect (content position, normalized positions, drags without inertia), Scrollbar and Slider.
+// Stand-in for UnityEngine.UI's ScrollRect (content position, normalized positions, drags without inertia).
 using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
+    /// <summary>Elastic, as Unity's default movement type: a drag moves the content freely, its end brings the content
+    /// back to cover the view.</summary>
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         /// <summary>Public field so that a placeholder ScrollRect gets a child "content".</summary>
         public RectTransform content;
-        RectTransform m_Viewport;
-        ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         Vector2 m_ContentStartPosition, m_PointerStartCursor;
         bool m_Dragging;
 
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+        public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
-        public float scrollSensitivity { get; set; } = 1;
-        public Scrollbar horizontalScrollbar { get; set; }
-        public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         /// <summary>Kept for scripts; the stand-in has no inertia, so content only moves by drags and positions.</summary>
         public Vector2 velocity { get; set; }
-        protected RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
+        RectTransform viewRect => viewport != null ? viewport : (RectTransform)transform;
 
-        public Vector2 normalizedPosition
+        public float verticalNormalizedPosition
         {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
+            get
+            {
+                if (content == null) return 0;
+                Bounds(out var cMin, out var cMax, out var vMin, out var vMax);
+                float cs = cMax.y - cMin.y, vs = vMax.y - vMin.y;
+                if (cs <= vs) return vMin.y > cMin.y ? 1 : 0;
+                return (vMin.y - cMin.y) / (cs - vs);
+            }
+            set
+            {
+                if (content == null) return;
+                Bounds(out var cMin, out var cMax, out var vMin, out var vMax);
+                float hidden = (cMax.y - cMin.y) - (vMax.y - vMin.y);
+                float shift = vMin.y - value * hidden - cMin.y;
+                if (Math.Abs(shift) > 0.01f) SetContentAnchoredPosition(content.anchoredPosition + new Vector2(0, shift));
+            }
         }
-        public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
-        public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
 
         /// <summary>Content's rect in the view's space (position summed up the parents), widened to the view as Unity's AdjustBounds does.</summary>
         void Bounds(out Vector2 cMin, out Vector2 cMax, out Vector2 vMin, out Vector2 vMax)
@@ -63,35 +58,11 @@ namespace UnityEngine.UI
             }
         }
 
-        float GetNormalizedPosition(int axis)
-        {
-            if (content == null) return 0;
-            Bounds(out var cMin, out var cMax, out var vMin, out var vMax);
-            float cs = cMax[axis] - cMin[axis], vs = vMax[axis] - vMin[axis];
-            if (cs <= vs) return vMin[axis] > cMin[axis] ? 1 : 0;
-            return (vMin[axis] - cMin[axis]) / (cs - vs);
-        }
-
-        protected virtual void SetNormalizedPosition(float value, int axis)
-        {
-            if (content == null) return;
-            Bounds(out var cMin, out var cMax, out var vMin, out var vMax);
-            float hidden = (cMax[axis] - cMin[axis]) - (vMax[axis] - vMin[axis]);
-            float shift = vMin[axis] - value * hidden - cMin[axis];
-            if (Math.Abs(shift) <= 0.01f) return;
-            var pos = content.anchoredPosition;
-            if (axis == 0) pos.x += shift; else pos.y += shift;
-            SetContentAnchoredPosition(pos);
-            var v = velocity; if (axis == 0) v.x = 0; else v.y = 0; velocity = v;
-        }
-
-        protected virtual void SetContentAnchoredPosition(Vector2 position)
+        void SetContentAnchoredPosition(Vector2 position)
         {
             if (!horizontal) position.x = content.anchoredPosition.x;
             if (!vertical) position.y = content.anchoredPosition.y;
-            if (position == content.anchoredPosition) return;
-            content.anchoredPosition = position;
-            m_OnValueChanged.Invoke(normalizedPosition);
+            if (position != content.anchoredPosition) content.anchoredPosition = position;
         }
 
         /// <summary>How far content must move so that it covers the view (Unity's CalculateOffset).</summary>
@@ -113,88 +84,28 @@ namespace UnityEngine.UI
         }
         void Restrict()
         {
-            if (content == null || movementType == MovementType.Unrestricted) return;
+            if (content == null) return;
             var offset = CalculateOffset();
             if (offset.sqrMagnitude > 0) SetContentAnchoredPosition(content.anchoredPosition + offset);
         }
 
-        public virtual void StopMovement() => velocity = Vector2.zero;
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) velocity = Vector2.zero; }
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || content == null) return;
+            if (!IsActive() || content == null) return;
             m_PointerStartCursor = eventData.position;
             m_ContentStartPosition = content.anchoredPosition;
             m_Dragging = true;
         }
         public virtual void OnDrag(PointerEventData eventData)
         {
-            if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            if (!m_Dragging || !IsActive()) return;
             SetContentAnchoredPosition(m_ContentStartPosition + (eventData.position - m_PointerStartCursor));
-            if (movementType == MovementType.Clamped) Restrict();
         }
         public virtual void OnEndDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             m_Dragging = false;
             Restrict();
         }
-        public virtual void OnScroll(PointerEventData data)
-        {
-            if (!IsActive() || content == null) return;
-            var delta = data.scrollDelta;
-            delta.y *= -1;
-            if (vertical && !horizontal) { if (Math.Abs(delta.x) > Math.Abs(delta.y)) delta.y = delta.x; delta.x = 0; }
-            if (horizontal && !vertical) { if (Math.Abs(delta.y) > Math.Abs(delta.x)) delta.x = delta.y; delta.y = 0; }
-            SetContentAnchoredPosition(content.anchoredPosition + delta * scrollSensitivity);
-            Restrict();
-        }
-        protected override void OnDisable() { m_Dragging = false; velocity = Vector2.zero; }
-    }
-
-    public class Scrollbar : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        float m_Value;
-        public Direction direction { get; set; }
-        public float size { get; set; } = 0.2f;
-        public int numberOfSteps { get; set; }
-        public RectTransform handleRect { get; set; }
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-        public float value
-        {
-            get => numberOfSteps > 1 ? Mathf.Round(m_Value * (numberOfSteps - 1)) / (numberOfSteps - 1) : m_Value;
-            set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(this.value); }
-        }
-    }
-
-    public class Slider : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
-        float m_Value, m_MinValue, m_MaxValue = 1;
-        public Direction direction { get; set; }
-        public RectTransform fillRect { get; set; }
-        public RectTransform handleRect { get; set; }
-        public bool wholeNumbers { get; set; }
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public virtual float value { get => wholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue));
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-        protected virtual void Set(float input, bool sendCallback)
-        {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (wholeNumbers) v = Mathf.Round(v);
-            if (v == m_Value) return;
-            m_Value = v;
-            if (sendCallback) onValueChanged.Invoke(v);
-        }
+        protected override void OnDisable() => m_Dragging = false;
     }
 }
