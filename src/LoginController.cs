@@ -386,6 +386,7 @@ public class LoginController : MonoBehaviour
     //登陆请求回调(在线登陆)
     void LoginCallBack(WWW WWWResult)
     {
+        UguiWaitingBox.Close();
         if (string.IsNullOrEmpty(WWWResult.error))
         {
             LoginResults = WWWResult.text.Split('*');
@@ -535,6 +536,7 @@ public class LoginController : MonoBehaviour
     //获取场景点击请求回调(完成)
     private void SceneClickCallBack(WWW WWWResult)
     {
+        UguiWaitingBox.Close();
         if (string.IsNullOrEmpty(WWWResult.error))
         {
             //缓存服务器场景点击数

@@ -4,8 +4,8 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
-/// 等待框: a modal text. With a WWW it waits for the request, closes and calls back with it.
-/// One box at a time: a new Show replaces the open one.
+/// 等待框: a modal text. With a WWW it waits for the request and calls back with it; the callback
+/// closes the box. One box at a time: a new Show replaces the open one.
 /// </summary>
 public class UguiWaitingBox : MonoBehaviour
 {
@@ -51,10 +51,6 @@ public class UguiWaitingBox : MonoBehaviour
     IEnumerator IWaitRequest(WWW www, UnityAction<WWW> callback)
     {
         yield return www;
-        if (WaitingBox == gameObject)
-        {
-            Close();
-        }
         if (callback != null)
         {
             callback(www);
