@@ -44,13 +44,7 @@ public class CoutryCodeController : MonoBehaviour
 
     public void Item_Click(GameObject Item)
     {
-        foreach (string label in CoutryCodes)
-        {
-            if (label.Split('+')[1] == Item.name)
-            {
-                Target.text = FullLabel ? label : "+" + Item.name;
-            }
-        }
+        Target.text = FullLabel ? Item.transform.Find("Text").GetComponent<Text>().text : "+" + Item.name;
         Close_Click();
     }
     public void Close_Click()

@@ -69,18 +69,6 @@ public class CutImageMask : MonoBehaviour, IDragHandler
         int x0 = Mathf.RoundToInt(Cut.x), y0 = Mathf.RoundToInt(Cut.y);
         int w = Mathf.Min(Mathf.RoundToInt(Cut.width), Source.width - x0);
         int h = Mathf.Min(Mathf.RoundToInt(Cut.height), Source.height - y0);
-        Color32[] From = Source.GetPixels32();
-        Color32[] To = new Color32[w * h];
-        for (int y = 0; y < h; y++)
-        {
-            for (int x = 0; x < w; x++)
-            {
-                To[y * w + x] = From[(y0 + y) * Source.width + x0 + x];
-            }
-        }
-        Texture2D Result = new Texture2D(w, h, TextureFormat.RGB24, false);
-        Result.SetPixels32(To);
-        Result.Apply();
-        return Result;
+        return ImageTool.CutTexture(Source, x0, y0, w, h);
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Microsoft.Data.Sqlite;
 
@@ -46,8 +47,7 @@ public class DataHelper
 
     public static string[] GetSceneStyleAndType(string sceneNumber)
     {
-        DataTable table = Run("SELECT space_style, function_space FROM scene WHERE id = $0", sceneNumber);
-        return table.Rows.Count > 0 ? new string[] { table.Rows[0][0].ToString(), table.Rows[0][1].ToString() } : new string[] { string.Empty, string.Empty };
+        return FirstRow(Run("SELECT space_style, function_space FROM scene WHERE id = $0", sceneNumber)) ?? new string[] { string.Empty, string.Empty };
     }
 
     public static DataTable SelectSceneBySceneNumber(string sceneNumber)
@@ -70,8 +70,7 @@ public class DataHelper
     /// </summary>
     public static string[] GetLoginUser()
     {
-        DataTable table = Run("SELECT user_name, password FROM login_user");
-        return table.Rows.Count > 0 ? new string[] { table.Rows[0][0].ToString(), table.Rows[0][1].ToString() } : new string[] { string.Empty, string.Empty };
+        return FirstRow(Run("SELECT user_name, password FROM login_user")) ?? new string[] { string.Empty, string.Empty };
     }
 
     public static void SetLoginUser(string userName, string encryptedPassword)
@@ -84,17 +83,7 @@ public class DataHelper
     /// </summary>
     public static string[] GetUserInformation(string userName)
     {
-        DataTable table = Run("SELECT password, brand, brand_name, permissions, expiration_time, role, offline_num FROM user_info WHERE user_name = $0", userName);
-        if (table.Rows.Count == 0)
-        {
-            return null;
-        }
-        string[] information = new string[7];
-        for (int i = 0; i < 7; i++)
-        {
-            information[i] = table.Rows[0][i].ToString();
-        }
-        return information;
+        return FirstRow(Run("SELECT password, brand, brand_name, permissions, expiration_time, role, offline_num FROM user_info WHERE user_name = $0", userName));
     }
 
     public static void SetUserInformation(string userName, string passwordMd5, string brand, string brandName, string permissions, string expirationTime, string role, string offlineNum)
@@ -114,6 +103,12 @@ public class DataHelper
         DataTable table = Query(helper.Connection, sql, values);
         helper.Close();
         return table;
+    }
+
+    //第一行的值，没有时为 null
+    static string[] FirstRow(DataTable table)
+    {
+        return table.Rows.Count == 0 ? null : Array.ConvertAll(table.Rows[0].ItemArray, value => value.ToString());
     }
 
     /// <summary>

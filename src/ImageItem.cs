@@ -31,8 +31,7 @@ public class ImageItem : MonoBehaviour
         }
         if (string.IsNullOrEmpty(Www.error))
         {
-            Texture2D Tex = Www.texture;
-            ImageBase.sprite = Sprite.Create(Tex, new Rect(0, 0, Tex.width, Tex.height), new Vector2(0.5f, 0.5f));
+            ImageBase.sprite = ImageTool.CreatSprite(Www.texture);
         }
         else
         {

@@ -82,15 +82,9 @@ public static class ImageTool
         int sw = texture.width, sh = texture.height;
         for (int y = 0; y < height; y++)
         {
-            float fy = Mathf.Clamp((y + 0.5f) * sh / height - 0.5f, 0, sh - 1);
-            int y0 = (int)fy, y1 = Mathf.Min(y0 + 1, sh - 1);
             for (int x = 0; x < width; x++)
             {
-                float fx = Mathf.Clamp((x + 0.5f) * sw / width - 0.5f, 0, sw - 1);
-                int x0 = (int)fx, x1 = Mathf.Min(x0 + 1, sw - 1);
-                Color32 bottom = Lerp(source[y0 * sw + x0], source[y0 * sw + x1], fx - x0);
-                Color32 top = Lerp(source[y1 * sw + x0], source[y1 * sw + x1], fx - x0);
-                pixels[y * width + x] = Lerp(bottom, top, fy - y0);
+                pixels[y * width + x] = Bilinear(source, sw, sh, (x + 0.5f) * sw / width - 0.5f, (y + 0.5f) * sh / height - 0.5f);
             }
         }
         Texture2D result = new Texture2D(width, height, TextureFormat.RGBA32, mipChain);
@@ -99,9 +93,48 @@ public static class ImageTool
         return result;
     }
 
-    static Color32 Lerp(Color32 a, Color32 b, float t)
+    /// <summary>
+    /// The colour at (x, y) of the pixels (row by row from the bottom), between the four nearest; clamped at the edges.
+    /// </summary>
+    internal static Color32 Bilinear(Color32[] pixels, int width, int height, float x, float y)
     {
-        return new Color32((byte)(a.r + (b.r - a.r) * t + 0.5f), (byte)(a.g + (b.g - a.g) * t + 0.5f), (byte)(a.b + (b.b - a.b) * t + 0.5f), (byte)(a.a + (b.a - a.a) * t + 0.5f));
+        x = Mathf.Clamp(x, 0, width - 1);
+        y = Mathf.Clamp(y, 0, height - 1);
+        int x0 = (int)x, y0 = (int)y;
+        int x1 = Mathf.Min(x0 + 1, width - 1), y1 = Mathf.Min(y0 + 1, height - 1);
+        float tx = x - x0, ty = y - y0;
+        Color32 c00 = pixels[y0 * width + x0], c10 = pixels[y0 * width + x1], c01 = pixels[y1 * width + x0], c11 = pixels[y1 * width + x1];
+        return new Color32(Lerp(c00.r, c10.r, c01.r, c11.r, tx, ty), Lerp(c00.g, c10.g, c01.g, c11.g, tx, ty),
+            Lerp(c00.b, c10.b, c01.b, c11.b, tx, ty), Lerp(c00.a, c10.a, c01.a, c11.a, tx, ty));
+    }
+
+    static byte Lerp(byte c00, byte c10, byte c01, byte c11, float tx, float ty)
+    {
+        float bottom = c00 + (c10 - c00) * tx;
+        float top = c01 + (c11 - c01) * tx;
+        return (byte)(bottom + (top - bottom) * ty + 0.5f);
+    }
+
+    /// <summary>
+    /// The w x h part of the picture from (x0, y0) (pixels from the bottom left); what lies outside the picture is white.
+    /// </summary>
+    internal static Texture2D CutTexture(Texture2D texture, int x0, int y0, int w, int h)
+    {
+        Color32[] source = texture.GetPixels32();
+        Color32[] part = new Color32[w * h];
+        for (int y = 0; y < h; y++)
+        {
+            for (int x = 0; x < w; x++)
+            {
+                int sx = x0 + x, sy = y0 + y;
+                bool inside = sx >= 0 && sy >= 0 && sx < texture.width && sy < texture.height;
+                part[y * w + x] = inside ? source[sy * texture.width + sx] : new Color32(255, 255, 255, 255);
+            }
+        }
+        Texture2D result = new Texture2D(w, h, TextureFormat.RGB24, false);
+        result.SetPixels32(part);
+        result.Apply();
+        return result;
     }
 
     /// <summary>

@@ -1,16 +1,14 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// 户型漫游 (a plan of layout_move.xml with its rooms)
+/// 户型漫游 (the rooms of a plan of layout_move.xml)
 /// </summary>
 public class LayoutMoveData
 {
-    public string Title;
     public List<LMoveData> Datas;
 
     public LayoutMoveData(string title, List<LMoveData> datas)
     {
-        Title = title;
         Datas = datas;
     }
 }

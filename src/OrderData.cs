@@ -10,7 +10,6 @@ public class OrderData
     public string Paid;
     public string State;
     public string Shipping;
-    public string Remaks;
     public string MinThumb;
     public string Thumb;
     public string UserName;
@@ -26,7 +25,6 @@ public class OrderData
         Paid = paid;
         State = state;
         Shipping = shipping;
-        Remaks = remaks;
         MinThumb = minthumb;
         Thumb = thumb;
         UserName = username;

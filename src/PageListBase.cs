@@ -73,6 +73,11 @@ public abstract class PageListBase : MonoBehaviour
         }
         int start = page * pageItems;
         SetPageOrItems(Items.GetRange(start, Mathf.Min(pageItems, Items.Count - start)));
+        ShowPageText();
+    }
+
+    private void ShowPageText()
+    {
         if (PageText != null)
         {
             PageText.text = (page + 1) + "/" + PageCount();
@@ -149,10 +154,7 @@ public abstract class PageListBase : MonoBehaviour
         {
             DeleteUpdateItems(index, ItemsIndex);
         }
-        if (PageText != null)
-        {
-            PageText.text = (page + 1) + "/" + PageCount();
-        }
+        ShowPageText();
     }
 
     public abstract void ClearItem(GameObject Item);

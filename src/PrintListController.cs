@@ -42,9 +42,8 @@ public class PrintListController : MonoBehaviour
         item.transform.Find("NameText").GetComponent<Text>().text = item.name;
         item.transform.Find("PrintImage").GetComponent<Image>().sprite = ImageTool.LoadSpritByPath(file, false);
         PrintItem printItem = item.GetComponent<PrintItem>();
+        // PrintItem tells its buttons apart by their names "Add" and "Minus" (its MinusBtn).
         Button add = item.transform.Find("Add").GetComponent<Button>();
-        // PrintItem tells the buttons apart by their names "Add" and "Minus".
-        printItem.MinusBtn = item.transform.Find("Minus").GetComponent<Button>();
         printItem.MinusBtn.interactable = false;
         printItem.NumberInputField.text = "1";
         add.onClick.AddListener(() => printItem.NumberChange(add));

@@ -42,11 +42,10 @@ public class PrintProductController : MonoBehaviour
 
     public void Print_Click()
     {
-        string number = Number;
-        CreatPrint.CreatProduct(Url, number, Brand, Size, PriceInputField.text, (Texture2D texture) =>
+        CreatPrint.CreatProduct(Url, Number, Brand, Size, PriceInputField.text, (Texture2D texture) =>
         {
             // The label is kept, named by the product number, for the print list.
-            File.WriteAllBytes(GlobalClass.GetUser_PrintPath() + "/" + number + ".jpg", texture.EncodeToJPG(100));
+            File.WriteAllBytes(GlobalClass.GetUser_PrintPath() + "/" + Number + ".jpg", texture.EncodeToJPG(100));
             BlueToothPrintController.Show(texture);
             GameObject.Find("BlueToothPrintCanvas").GetComponent<BlueToothPrintController>().NumberInputField.text = "1";
         });

@@ -42,7 +42,7 @@ public static class QRTool
             { EncodeHintType.MARGIN, margin },
             { EncodeHintType.ERROR_CORRECTION, level }
         };
-        // One pixel per module from ZXing, then each module drawn as a square of Scale pixels.
+        // One pixel per module from ZXing, then each module drawn as a square of scale pixels.
         BitMatrix matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 0, 0, hints);
         int scale = Mathf.Max(1, 256 / matrix.Width);
         int size = matrix.Width * scale;

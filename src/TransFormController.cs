@@ -73,26 +73,12 @@ public class TransFormController : MonoBehaviour, IDragHandler
 
     public void Confirm_Click()
     {
-        // The frame's lower-left corner and size in picture pixels; what lies outside the picture is white.
+        // The frame's lower-left corner and size in picture pixels (CutTexture fills what lies outside with white).
         int x0 = Mathf.RoundToInt(Source.width / 2f + (-Width / 2f - Offset.x) / Scale);
         int y0 = Mathf.RoundToInt(Source.height / 2f + (-Height / 2f - Offset.y) / Scale);
         int w = Mathf.Max(1, Mathf.RoundToInt(Width / Scale));
         int h = Mathf.Max(1, Mathf.RoundToInt(Height / Scale));
-        Color32[] src = Source.GetPixels32();
-        Color32[] part = new Color32[w * h];
-        for (int y = 0; y < h; y++)
-        {
-            for (int x = 0; x < w; x++)
-            {
-                int sx = x0 + x, sy = y0 + y;
-                bool inside = sx >= 0 && sy >= 0 && sx < Source.width && sy < Source.height;
-                part[y * w + x] = inside ? src[sy * Source.width + sx] : new Color32(255, 255, 255, 255);
-            }
-        }
-        Texture2D tex = new Texture2D(w, h, TextureFormat.RGB24, false);
-        tex.SetPixels32(part);
-        tex.Apply();
-        Texture2D result = ImageTool.ZoomTextureByTexture(tex, Width, Height, false, false);
+        Texture2D result = ImageTool.ZoomTextureByTexture(ImageTool.CutTexture(Source, x0, y0, w, h), Width, Height, false, false);
         Destroy(gameObject);
         CallBack(result);
     }

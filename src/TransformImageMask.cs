@@ -106,34 +106,12 @@ public class TransformImageMask : MonoBehaviour, IDragHandler
             {
                 float u = (x + 0.5f) / w;
                 float z = g * u + k * v + 1;
-                To[y * w + x] = Bilinear(From, Source.width, Source.height, (a * u + b * v + c) / z - 0.5f, (d * u + e * v + f) / z - 0.5f);
+                To[y * w + x] = ImageTool.Bilinear(From, Source.width, Source.height, (a * u + b * v + c) / z - 0.5f, (d * u + e * v + f) / z - 0.5f);
             }
         }
         Texture2D Result = new Texture2D(w, h, TextureFormat.RGB24, false);
         Result.SetPixels32(To);
         Result.Apply();
         SetOriginalImage(Result, false);
-    }
-
-    private static Color32 Bilinear(Color32[] Pixels, int Width, int Height, float x, float y)
-    {
-        x = Mathf.Clamp(x, 0, Width - 1);
-        y = Mathf.Clamp(y, 0, Height - 1);
-        int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-        int x1 = Mathf.Min(x0 + 1, Width - 1), y1 = Mathf.Min(y0 + 1, Height - 1);
-        float tx = x - x0, ty = y - y0;
-        Color32 c00 = Pixels[y0 * Width + x0], c10 = Pixels[y0 * Width + x1], c01 = Pixels[y1 * Width + x0], c11 = Pixels[y1 * Width + x1];
-        return new Color32(
-            Lerp(c00.r, c10.r, c01.r, c11.r, tx, ty),
-            Lerp(c00.g, c10.g, c01.g, c11.g, tx, ty),
-            Lerp(c00.b, c10.b, c01.b, c11.b, tx, ty),
-            Lerp(c00.a, c10.a, c01.a, c11.a, tx, ty));
-    }
-
-    private static byte Lerp(byte c00, byte c10, byte c01, byte c11, float tx, float ty)
-    {
-        float Bottom = c00 + (c10 - c00) * tx;
-        float Top = c01 + (c11 - c01) * tx;
-        return (byte)Mathf.RoundToInt(Bottom + (Top - Bottom) * ty);
     }
 }

@@ -20,11 +20,7 @@ public class UguiMessageBox : MonoBehaviour
 
     public static bool IsShow
     {
-        get
-        {
-            Boxes.RemoveAll(B => B == null);
-            return Boxes.Count > 0;
-        }
+        get { return Boxes.Count > 0; }
     }
 
     public static void Show(string title, string message)
