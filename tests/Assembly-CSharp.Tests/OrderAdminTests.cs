@@ -41,7 +41,7 @@ public class OrderAdminTests : AppTest
         GetOrder("all");
         Assert.Equal("State：All", Text("ManageOrderAdmin/TypeText"));
         Assert.Equal(new[] { "4", "3", "2", "1" }.Take(Find<OrderPage>("ManageOrderAdmin/OPage").pageItems), Rows());
-        Assert.Equal(("20261213-0004", "Time：" + BackEnd.Orders.Last().Time, "Delivery method：picked up", "Total：615.00", "Actual payment：0"),
+        Assert.Equal((BackEnd.Orders.Last().OrderId, "Time：" + BackEnd.Orders.Last().Time, "Delivery method：picked up", "Total：615.00", "Actual payment：0"),
             (Text(Page + "4/OrderNumber"), Text(Page + "4/Information/TimeText"), Text(Page + "4/Information/WayText"), Text(Page + "4/Information/TotalText"), Text(Page + "4/Information/PayText")));
         Assert.Equal(("State：In confirmation", "Name：Gina", "Tel：137", "Address：9 Bay Street"), (Text(Page + "4/Information/StateText"),
             Text(Page + "4/Information/CustomerNameText"), Text(Page + "4/Information/CustomerPhoneText"), Text(Page + "4/Information/CustomerAddressText")));
@@ -85,7 +85,7 @@ public class OrderAdminTests : AppTest
         GetOrder("all");
         Click(Page + "4");
         Assert.Equal((false, true), (Find("ManageOrderAdmin/OrderWindows").activeSelf, Find("ManageOrderAdmin/OrderInformation").activeSelf));
-        Assert.Equal(("No.：20261213-0004", "Name：Gina       Tel：137", "Other：15", "Remarks：Call first"),
+        Assert.Equal(("No.：" + BackEnd.Orders.Last().OrderId, "Name：Gina       Tel：137", "Other：15", "Remarks：Call first"),
             (Text(Detail + "Other/NumberText"), Text(Detail + "Other/NameAndPhoneText"), Text(Detail + "Other/OtherExpensesText"), Text(Detail + "Other/NoteText")));
         string products = Detail + "Product/ProductList/";
         Assert.Equal(1, Find(products).transform.childCount);
