@@ -32,15 +32,6 @@ public class MenuController : MonoBehaviour
     }
 
     /// <summary>
-    /// 打开产品页
-    /// </summary>
-    public void SelectProduct()
-    {
-        PeiZhuanWindow.SetActive(false);
-        ProductWindow.SetActive(true);
-    }
-
-    /// <summary>
     /// 打开配砖页；LoadProduct.ProductId 已设置时选中该产品所在的分类，使配砖列表只显示该产品
     /// </summary>
     public void SelectPeiZhuan()

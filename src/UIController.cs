@@ -26,21 +26,6 @@ public class UIController : MonoBehaviour
         UIObject = this;
     }
 
-    /// <summary>
-    /// 底部铺贴方式切换：打开对应面板
-    /// </summary>
-    public void PavingMode_Change(Toggle Tog)
-    {
-        if (!Tog.isOn)
-        {
-            return;
-        }
-        IrregularPanel.SetActive(Tog.name == "Irregular");
-        CombinationPanel.SetActive(Tog.name == "Combination");
-        PinhuaPanel.SetActive(Tog.name == "Pinhua");
-        BottomMiddle.SetActive(Tog.name != "Convention");
-    }
-
     public void Irregular_Canel()
     {
         CanelMode("Irregular", IrregularPanel);

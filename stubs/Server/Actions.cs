@@ -137,7 +137,6 @@ namespace Server
                 Tel = f["tel"], Sex = f["xingbie"], Expiry = DateTime.Now.AddYears(1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 Permissions = role == "4" ? "010005" : "000003",
             };
-            Registrations.Add(name);
             return "1*Registration successful";
         }
 

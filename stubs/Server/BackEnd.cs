@@ -36,7 +36,6 @@ namespace Server
         public readonly Dictionary<string, string> SentSms = new Dictionary<string, string>();
         /// <summary>The digits of the captcha shown for "name:&lt;user&gt;" or "tel:&lt;code&gt;-&lt;tel&gt;".</summary>
         public readonly Dictionary<string, string> Captchas = new Dictionary<string, string>();
-        public readonly List<string> Registrations = new List<string>();
         public readonly Dictionary<string, int> ProductUses = new Dictionary<string, int>();
         public readonly Dictionary<string, int> SceneUses = new Dictionary<string, int>();
         public readonly List<AddressRequest> AddressRequests = new List<AddressRequest>();

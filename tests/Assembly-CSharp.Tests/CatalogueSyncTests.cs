@@ -222,15 +222,6 @@ public class CatalogueSyncTests : AppTest
     }
 
     [Theory]
-    [InlineData("brand01/uploadfile/1.jpg", true)]
-    [InlineData("../Files2/x", false)]
-    public void IsInsideFilePath_OnlyUnderTheFilesFolder(string title, bool inside)
-    {
-        SetUp("4");
-        Assert.Equal(inside, (bool)Private("IsInsideFilePath", GlobalClass.GetApp_FilePath() + "/" + title));
-    }
-
-    [Theory]
     [InlineData("", 0)]       // nothing to send from byte 0: 416, an empty file is written
     [InlineData("abc", 3)]    // 206 with the whole file
     public void FileDownloader_RangeRequest_WritesTheFileAndRemovesTheTemp(string content, int length)

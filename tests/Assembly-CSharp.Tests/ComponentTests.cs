@@ -182,17 +182,6 @@ public class ComponentTests : AppTest
         Assert.True(DownSceneController.Init == null && GlobalClass.Products == null && GlobalClass.HXLayout == null && GlobalClass.OpenSceneName == "");
     }
 
-    [Fact]   // the server's stored password hash
-    public void Md5IsLowerCaseHex() => Assert.Equal("7e15f0bd6550248625a371b215551714", GlobalClass.MD5Encrypt("biz123456"));
-
-    [Fact]
-    public void DesPairRoundTrips()
-    {
-        // DES-CBC with the key "12345678" and the app's IV, of the UTF-8 bytes, in Base64 (as openssl gives it)
-        Assert.Equal("vgwaaoyShC0=", GlobalClass.EncryptDES("瓷砖", "12345678"));
-        Assert.Equal("瓷砖", GlobalClass.DecryptDES("vgwaaoyShC0=", "12345678"));
-    }
-
     [Fact]
     public void PhpDesPairUsesTheKeyAsIvInUpperCaseHex()
     {

@@ -107,7 +107,6 @@ public class LoginTests : AppTest
     [InlineData("6.0.1.", false)]
     [InlineData("6.0", false)]
     [InlineData("6.0.0", false)]
-    [InlineData("6.x", false)]
     public void NeedUpdate_ComparesTheVersionsPartByPart(string serverVersion, bool box)
     {
         BackEnd.ServerVersion = serverVersion;

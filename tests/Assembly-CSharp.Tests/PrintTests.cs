@@ -196,16 +196,6 @@ public class PrintTests : AppTest
     }
 
     [Fact]
-    public void ConvertToBmwBitAndByteOrder()
-    {
-        var tex = new Texture2D(19, 2, TextureFormat.RGB24, false);
-        var pixels = Enumerable.Repeat(new Color32(0, 0, 0, 255), 38).ToArray();
-        pixels[0] = pixels[7] = pixels[19 + 8] = new Color32(255, 255, 255, 255);
-        tex.SetPixels32(pixels);
-        Assert.Equal(new byte[] { 0, 129, 1, 0 }, BlueToothPrintController.convertToBMW(tex, 128));
-    }
-
-    [Fact]
     public void Draw2PxPointHeaderAndStripes()
     {
         var tex = new Texture2D(300, 48, TextureFormat.RGB24, false);

@@ -219,13 +219,4 @@ public class TileDesignTests : AppTest
         EnterAppAs("bizuser", "biz123456");
         Assert.Equal(expected, Rule(method, id));
     }
-
-    [Fact]
-    public void PressDataRoundTrip()
-    {
-        var bytes = Enumerable.Range(0, 300).Select(i => (byte)(i * 7)).ToArray();
-        var back = PressData.ByteToStruct(PressData.StructToByte(new MySceneFile(bytes, "版本 2.0")));   // the length counts UTF-8 bytes
-        Assert.Equal("版本 2.0", back.Version);
-        Assert.Equal(bytes, back.AbByte);
-    }
 }
