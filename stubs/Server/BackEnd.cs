@@ -181,6 +181,9 @@ namespace Server
             res.StatusCode = status;
             res.ContentType = type;
             res.ContentLength64 = bytes.Length;
+            // A body past 16 KB leaves the listener in two writes; on a kept-alive connection the second waits for the client's
+            // delayed acknowledgement (about 40 ms). A fresh connection per request is acknowledged at once.
+            res.KeepAlive = false;
             res.OutputStream.Write(bytes, 0, bytes.Length);
             res.OutputStream.Close();
         }
