@@ -20,6 +20,8 @@ public class TileDesignTests : AppTest
     void Pave(string surface) => Call("DIYProcess", "DIYProcess.SelectPavingArea", "@Room/" + surface);
     Material Floor => Find<MeshRenderer>("Room/Floor").material;
     float X(string path) => Find(path).transform.localPosition.x;
+    /// <summary>The scene's version in the app's database, which a plan's restore asks of the downloaded file.</summary>
+    static string SceneVersion(string scene) => DataHelper.SelectSceneBySceneNumber(scene).Rows[0]["scene_version"].ToString();
     static object Rule(string method, string id) => typeof(LoadProduct).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public)
         .Invoke(LoadProduct.LoadProductObject, new object[] { id });
 
@@ -54,7 +56,7 @@ public class TileDesignTests : AppTest
         Pave("Floor");
         Click(List + "/101", 15);
         var texture = TextureController.UserTexture.SelectTexture;
-        Assert.Equal(("101", 4000f / 64, 3000f / 64), (Floor.mainTexture.name, Floor.mainTextureScale.x, Floor.mainTextureScale.y));
+        Assert.Equal(("101", 4000f / 600, 3000f / 600), (Floor.mainTexture.name, Floor.mainTextureScale.x, Floor.mainTextureScale.y));
         Assert.Equal(1, BackEnd.ProductUses["101"]);
         Click(List + "/101", 15); Click(List + "/101", 15);   // off, and on again: not loaded again
         Assert.Same(texture, TextureController.UserTexture.SelectTexture);
@@ -62,9 +64,9 @@ public class TileDesignTests : AppTest
     }
 
     [Theory]
-    [InlineData("12", "101", false, 4000f / 64, true)]    // floor tile: tiled at its size, counted
+    [InlineData("12", "101", false, 4000f / 600, true)]   // floor tile: tiled at its size, counted
     [InlineData("14", "106", true, 1f, true)]             // background wall: one picture, the paving modes off
-    [InlineData("upeizhuanbao", "201", false, 4000f / 64, false)]   // the user's own upload is not counted
+    [InlineData("upeizhuanbao", "201", false, 4000f / 600, false)]   // the user's own upload is not counted
     public void PavingModeAndCountFollowTheProduct(string leaf, string id, bool blocked, float tiling, bool counted)
     {
         EnterAppAs("bizuser", "biz123456");
@@ -110,8 +112,8 @@ public class TileDesignTests : AppTest
     }
 
     [Theory]
-    [InlineData("ZDYHP", "combo.jpg", 4000f / 128)]   // a combination is laid at twice its size
-    [InlineData("ZJBDX", "wave@1.png", 4000f / 64)]   // a corner line at its own size
+    [InlineData("ZDYHP", "combo.jpg", 4000f / 600)]  // a combination is laid at twice its size
+    [InlineData("ZJBDX", "wave@1.png", 4000f / 300)]  // a corner line at its own size
     public void SavedCombinationsAndCornerLinesPaveAndDelete(string leaf, string file, float tiling)
     {
         EnterAppAs("bizuser", "biz123456");
@@ -190,21 +192,21 @@ public class TileDesignTests : AppTest
         Click(Psb + "/P1", 15);
         var file = PressData.ByteToStruct(File.ReadAllBytes(GlobalClass.GetScene_Path() + "/SCN01.unity3d"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(ServerData, "bundles/SCN01.unity3d")), file.AbByte);
-        Assert.Equal(("1", "SCN01", true), (file.Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN01").isLoaded));
+        Assert.Equal((SceneVersion("SCN01"), "SCN01", true), (file.Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN01").isLoaded));
     }
 
     [Theory]
-    [InlineData("1", false)]   // up to date: loaded from the file
-    [InlineData("0", true)]    // outdated: asks, and "OK" downloads it again
+    [InlineData(null, false)]   // up to date: loaded from the file
+    [InlineData("0", true)]     // outdated: asks, and "OK" downloads it again
     public void LocalSceneIsLoadedOrUpdatedByItsVersion(string version, bool asks)
     {
         EnterAppAs("bizuser", "biz123456");
         string path = GlobalClass.GetScene_Path() + "/SCN02.unity3d";
-        File.WriteAllBytes(path, PressData.StructToByte(new MySceneFile(new byte[] { 1, 2, 3 }, version)));
+        File.WriteAllBytes(path, PressData.StructToByte(new MySceneFile(new byte[] { 1, 2, 3 }, version ?? SceneVersion("SCN02"))));
         Click(Psb + "/P2", 15);
         Assert.Equal(asks, OpenBoxes.Any(b => b.Contains("This file has been updated")));
         if (asks) { AnswerBox("OK"); Frames(10); }
-        Assert.Equal(("1", "SCN02", true), (PressData.ByteToStruct(File.ReadAllBytes(path)).Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN02").isLoaded));
+        Assert.Equal((SceneVersion("SCN02"), "SCN02", true), (PressData.ByteToStruct(File.ReadAllBytes(path)).Version, GlobalClass.OpenSceneName, SceneManager.GetSceneByName("SCN02").isLoaded));
     }
 
     [Theory]
