@@ -59,6 +59,8 @@ namespace Player
         static string Arg(List<string> words, int i) =>
             i < words.Count ? words[i] : throw new ArgumentException("missing argument " + i + " of " + words[0]);
 
+        static string Format(float f) => f.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+
         static float Num(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>Splits at blanks; "double quotes" keep blanks inside one word.</summary>
@@ -186,10 +188,12 @@ namespace Player
             File.WriteAllBytes(file, tex.EncodeToPNG());
         }
 
-        /// <summary>The active objects under PATH (or all roots) with what they show, then the open message boxes.</summary>
+        /// <summary>The active objects under PATH (or the loaded scenes' names, then all roots) with what they show, then the open
+        /// message boxes.</summary>
         public static string Show(string path = null)
         {
             var sb = new StringBuilder();
+            if (path == null) sb.AppendLine("Scenes: " + string.Join(", ", StandIn.LoadedScenes));
             var roots = path != null ? new[] { Find(path) } : StandIn.Roots.Where(r => r != null && !IsBox(r)).ToArray();
             foreach (var r in roots) Tree(r, 0, sb);
             foreach (var box in OpenBoxes()) sb.AppendLine(box);
@@ -247,6 +251,13 @@ namespace Player
             if (Has<Toggle>(go) is Toggle toggle) s += toggle.isOn ? " [on]" : " [off]";
             if (Has<Dropdown>(go) is Dropdown dropdown) s += " [Dropdown] \"" + (dropdown.captionText != null ? dropdown.captionText.text : "") + "\"";
             if (Has<Button>(go) != null) s += " [Button]";
+            if (Has<MeshRenderer>(go) is MeshRenderer renderer)
+            {
+                var texture = renderer.material.mainTexture;
+                var scale = renderer.material.mainTextureScale;
+                s += " [texture " + (texture == null ? "none" : texture.name + " " + texture.width + "x" + texture.height)
+                    + ", scale " + Format(scale.x) + "x" + Format(scale.y) + "]";
+            }
             if (Has<Selectable>(go) is Selectable sel && !sel.interactable) s += " (disabled)";
             return s;
         }

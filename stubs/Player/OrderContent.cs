@@ -63,6 +63,10 @@ namespace Player
         {
             Bind<InputField>(form, "Other/Expenses/ExpensesInputField", controller, "OtherExpensesEdit", "OtherExpensesEndEdit").text = "0";
             Bind<Toggle>(form, "Product/ProductEditor/DeleteProductBtn", controller, "SwitchDeleteProduct");
+            // The delivery methods, named as the shipping value they send: one group, "0" on at first; each calls ChangeWay with itself.
+            var ways = form.Find("Other/Way").gameObject.AddComponent<ToggleGroup>();
+            foreach (var way in new[] { "0", "1" }) Bind<Toggle>(form, "Other/Way/" + way, controller, "ChangeWay").group = ways;
+            form.Find("Other/Way/0").GetComponent<Toggle>().isOn = true;
             form.Find("Other/Address/AddressInformation").gameObject.SetActive(false);
         }
 
@@ -85,7 +89,7 @@ namespace Player
         }
 
         /// <summary>The T (Button, Toggle or InputField) at path calls target.method (an InputField's end-edit calls endEdit).</summary>
-        static T Bind<T>(Transform root, string path, Object target, string method, string endEdit = null) where T : Selectable
+        internal static T Bind<T>(Transform root, string path, Object target, string method, string endEdit = null) where T : Selectable
         {
             var source = root.Find(path).GetComponent<T>();
             var binding = source.gameObject.AddComponent<EventBinding>();

@@ -19,6 +19,11 @@ namespace Player
                     var edit = prefab.AddComponent<EditProduct>();
                     foreach (var dropdown in new[] { edit.MenuTypeDropdown, edit.ProductType })
                         dropdown.options = new[] { "Default", "Background wall", "Waist line" }.Select(t => new Dropdown.OptionData(t)).ToList();
+                    // The menu's type-management entry, on while the types show: MenuChangeValue tells it from the type rows by its name.
+                    var types = OrderContent.Bind<Toggle>(edit.MenuToggleGroup.transform, "EditMenuToggle", edit, "MenuChangeValue");
+                    types.group = edit.MenuToggleGroup;
+                    types.isOn = true;
+                    types.interactable = false;
                     break;
                 // The copy buttons are named as NumberChange tells them apart.
                 case "BlueToothPrintCanvas":

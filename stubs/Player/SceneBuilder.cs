@@ -140,6 +140,8 @@ namespace Player
             InScrollView(psb.ProductList, psb.transform);
             // The parent brand whose PSB products are listed, set by the caller that is not in the repository: the user's brand.
             PSBLoadProduct.ParentName ??= UserDataHelper.Brand;
+            // The role-dependent buttons of the product screen (Product.Start shows or hides them).
+            foreach (var button in new[] { product.QRButton, product.FavoritesBtn, product.PrintListBtn, product.EditProductBtn }) button.GetComponent<Button>();
             product.TreeViewMenu.OnStart.AddListener(product.MenuStart);
             product.TreeViewMenu.OnClick.AddListener(product.MenuClick);
             // Initialize selects (and disables) the first leaf: its start event opens that leaf's list as a click would.

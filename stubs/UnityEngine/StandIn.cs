@@ -63,6 +63,8 @@ namespace UnityEngine
         static readonly List<Object> destroys = new List<Object>();
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> sceneLoads = new List<(string, LoadSceneMode, AsyncOperation)>();
         internal static readonly List<string> loadedScenes = new List<string>();
+        /// <summary>The scenes loaded now, in load order.</summary>
+        public static IEnumerable<string> LoadedScenes => loadedScenes.ToArray();
         internal static string activeScene = "";
         static bool inFrame, inEndOfFrame, needCompact;
         static int requests;
