@@ -175,6 +175,9 @@ public abstract class AppTest : IDisposable
         RunUntil(() => !SceneLoaded("ImageCodeCanvas") || UguiMessageBox.IsShow, 10);
     }
 
+    /// <summary>The scene's version in the app's database, which a plan's restore asks of the downloaded file.</summary>
+    protected static string SceneVersion(string scene) => DataHelper.SelectSceneBySceneNumber(scene).Rows[0]["scene_version"].ToString();
+
     /// <summary>A plan as the 3D designer leaves it: its row in the user's plan.db and its folder with SceneImage.jpg and paving.xml.</summary>
     protected static string AddPlan(string name, string scene, string paving, string time = "2026-12-10 10:00")
     {

@@ -132,7 +132,7 @@ public class PlanTests : AppTest
         OpenPlans("bizuser", "biz123456", "SCN01");
         if (version != null)
             File.WriteAllBytes(GlobalClass.GetScene_Path() + "/SCN01.unity3d", PressData.StructToByte(new MySceneFile(new byte[] { 1, 2, 3 },
-                version == "" ? DataHelper.SelectSceneBySceneNumber("SCN01").Rows[0]["scene_version"].ToString() : version)));
+                version == "" ? SceneVersion("SCN01") : version)));
         Click(List + "#0/Restore", 5);
         Assert.Equal(message == null, SceneManager.GetSceneByName("SCN01").isLoaded);
         Assert.Equal(message == null, PeiZhuanController.SceneTemp != null);

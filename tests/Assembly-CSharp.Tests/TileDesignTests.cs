@@ -20,8 +20,6 @@ public class TileDesignTests : AppTest
     void Pave(string surface) => Call("DIYProcess", "DIYProcess.SelectPavingArea", "@Room/" + surface);
     Material Floor => Find<MeshRenderer>("Room/Floor").material;
     float X(string path) => Find(path).transform.localPosition.x;
-    /// <summary>The scene's version in the app's database, which a plan's restore asks of the downloaded file.</summary>
-    static string SceneVersion(string scene) => DataHelper.SelectSceneBySceneNumber(scene).Rows[0]["scene_version"].ToString();
     static object Rule(string method, string id) => typeof(LoadProduct).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public)
         .Invoke(LoadProduct.LoadProductObject, new object[] { id });
 
