@@ -253,8 +253,9 @@ namespace Player
             if (Has<Button>(go) != null) s += " [Button]";
             if (Has<MeshRenderer>(go) is MeshRenderer renderer)
             {
-                var texture = renderer.material.mainTexture;
-                var scale = renderer.material.mainTextureScale;
+                var material = renderer.material;
+                var texture = material.mainTexture;
+                var scale = material.mainTextureScale;
                 s += " [texture " + (texture == null ? "none" : texture.name + " " + texture.width + "x" + texture.height)
                     + ", scale " + Format(scale.x) + "x" + Format(scale.y) + "]";
             }
