@@ -798,7 +798,7 @@ public class FileDownloaded : MonoBehaviour
                     //路径不存则创建路径,注意在这里我们为了解决安卓和ios平台找不到路径的问题，直接创建完整路径在创建文件
                     Directory.CreateDirectory(DirectoryPath);
                 }
-                File.Create(saveFile);
+                File.Create(saveFile).Dispose();
             }
         }
         catch (Exception e)
@@ -828,12 +828,11 @@ public class FileDownloaded : MonoBehaviour
     /// <returns></returns>
     string GetDirectoryPath(string filepath)
     {
-        // Returns the path without its last '/' segment. Replace removes every occurrence of
-        // "/name", so a folder with the same name as the file is removed too.
+        // Returns the path without its last '/' segment.
         string[] filePathNode = filepath.Split('/');
         int LastIndex = filePathNode.Length - 1;
         string LastFileName = filePathNode[LastIndex];
-        return filepath.Replace("/" + LastFileName, string.Empty);
+        return filepath.Remove(filepath.Length - LastFileName.Length - 1);
     }
 
     /// <summary>

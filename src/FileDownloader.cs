@@ -35,12 +35,18 @@ public class FileDownloader : MonoBehaviour
         //下载相关信息
         string TempFilePath = saveFile + ".temp";
         string CompleteFilePath = saveFile;
+        // A request from the start sends the whole file, so a temp file left by an earlier attempt
+        // is dropped first.
+        if (StartIndex == 0 && File.Exists(TempFilePath)) File.Delete(TempFilePath);
 
         //分段传输信息
         MyDownloadHandler _downloadHandler = new MyDownloadHandler(TempFilePath, this);
         www.downloadHandler = _downloadHandler;
 
         yield return www.Send();
+        // CompleteContent closes the temp file only when all data arrived; a failed or aborted
+        // request leaves it open.
+        _downloadHandler.fs.Close();
         if (string.IsNullOrEmpty(www.error))
         {
             //请求成功
@@ -66,7 +72,7 @@ public class FileDownloader : MonoBehaviour
                     string dirPath = GetDirectoryPath(saveFile);
                     if (!Directory.Exists(dirPath))
                         Directory.CreateDirectory(dirPath);
-                    File.Create(saveFile);
+                    File.Create(saveFile).Dispose();
                     break;
                 default:
                     break;
@@ -77,6 +83,7 @@ public class FileDownloader : MonoBehaviour
         {
             Debug.Log(www.responseCode + ":" + www.error);
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -89,7 +96,7 @@ public class FileDownloader : MonoBehaviour
         string[] filePathNode = filepath.Split('/');
         int LastIndex = filePathNode.Length - 1;
         string LastFileName = filePathNode[LastIndex];
-        return filepath.Replace("/" + LastFileName, string.Empty);
+        return filepath.Remove(filepath.Length - LastFileName.Length - 1);
     }
     /// <summary>
     /// Writes each received chunk straight to the temp file instead of holding the whole body in
@@ -101,7 +108,7 @@ public class FileDownloader : MonoBehaviour
         public int ContentLength;
         private int DownedLength;
         FileDownloader _FileDownloader;
-        FileStream fs;
+        internal FileStream fs;
         public MyDownloadHandler(string FilePath, FileDownloader filedowner) : base(new byte[1024 * 512])
         {
             TempFilePath = FilePath;
@@ -111,7 +118,7 @@ public class FileDownloader : MonoBehaviour
             {
                 Directory.CreateDirectory(FileDirectory);
             }
-            // Append mode adds to any temp file left from an earlier attempt.
+            // Append mode keeps what the temp file already holds: the bytes before StartIndex.
             fs = new FileStream(FilePath, FileMode.Append, FileAccess.Write);
             _FileDownloader = filedowner;
         }

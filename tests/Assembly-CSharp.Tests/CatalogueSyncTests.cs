@@ -222,17 +222,19 @@ public class CatalogueSyncTests : AppTest
     }
 
     [Theory]
-    [InlineData("", 0)]       // nothing to send from byte 0: 416, an empty file is written
-    [InlineData("abc", 3)]    // 206 with the whole file
-    public void FileDownloader_RangeRequest_WritesTheFileAndRemovesTheTemp(string content, int length)
+    [InlineData("", null)]       // nothing to send from byte 0: 416, an empty file is written (and closed)
+    [InlineData("abc", null)]    // 206 with the whole file
+    [InlineData("abc", "ab")]    // the temp file of an earlier attempt is not kept before the whole file
+    public void FileDownloader_RangeRequest_WritesTheFileAndRemovesTheTemp(string content, string leftover)
     {
         File.WriteAllText(OnServer("brand01/f.txt"), content);
         string save = Path.Combine(DataRoot, "dl", "f.txt").Replace('\\', '/');
+        if (leftover != null) { Directory.CreateDirectory(Path.GetDirectoryName(save)); File.WriteAllText(save + ".temp", leftover); }
         var downloader = FileDownloader.Init();
         var done = false;
         downloader.StartCoroutine(Then(downloader, downloader.DownFileStart(BackEnd.Origin + "/files/brand01/f.txt", save), () => done = true));
         Assert.True(RunUntil(() => done, 20));
-        Assert.Equal(length, new FileInfo(save).Length);
+        Assert.Equal(content, File.ReadAllText(save));
         Assert.False(File.Exists(save + ".temp"));
     }
 

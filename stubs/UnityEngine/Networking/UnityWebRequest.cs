@@ -65,7 +65,8 @@ namespace UnityEngine.Networking
                         try { a(); } catch (Exception e) { aborted = true; Debug.LogException(e); }
                     }
                     if (aborted && result.Error == null) result.Error = "Request aborted";
-                    downloadHandler?.CompleteContent();
+                    // As in Unity, only a request that received all its data completes its content.
+                    if (result.Error == null) downloadHandler?.CompleteContent();
                 }
                 return true;
             }
@@ -74,5 +75,8 @@ namespace UnityEngine.Networking
         // Unity 5.x: only system errors; an HTTP error code (404, 416…) is not one, it is read from responseCode.
         public string error => !isDone ? null : result.Error;
         public long responseCode => isDone ? result.Code : -1;
+
+        /// <summary>Unity frees the request's native buffers here; the stand-in holds none.</summary>
+        public void Dispose() { }
     }
 }
