@@ -40,7 +40,7 @@ public class GlobalClass
 
     public static string NetworkUrl = "https://app.vendor.example";
     public static string NetworkApi = NetworkUrl + "/front/?m=interface";
-    public static string UpdateUrl = NetworkUrl + "/front/?m=api&a=updatepermissions&username=" + UserDataHelper.User_Name;
+    public static string UpdateUrl { get { return NetworkUrl + "/front/?m=api&a=updatepermissions&username=" + UserDataHelper.User_Name; } }
 
     public static XmlNodeList ProductMenuNodes = null;
     public static Dictionary<string, ProductData> Products = null;
@@ -397,7 +397,7 @@ public class GlobalClass
     }
     public static string GetUrlParameter(string Url, string ParameterName)
     {
-        Regex r = new Regex("(?:^|/?|&)" + ParameterName + @"=([^&]*)(?:&|$)");
+        Regex r = new Regex(@"(?:^|\?|&)" + ParameterName.ToLower() + @"=([^&]*)(?:&|$)");
         Match m = r.Match(Url.ToLower());
         if (m.Success)
         {
@@ -448,9 +448,9 @@ public class GlobalClass
 
     public static void ClearMemory()
     {
-        GameObject.Destroy(DownSceneController.Init.gameObject);
+        if (DownSceneController.Init != null) GameObject.Destroy(DownSceneController.Init.gameObject);
         ProductMenuNodes = null;
-        Products.Clear();
+        if (Products != null) Products.Clear();
         Products = null;
         SceneTypeNodes = null;
         HXLayout = null;
@@ -505,7 +505,7 @@ public class GlobalClass
     {
         try
         {
-            byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey);
+            byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
             byte[] rgbIV = Keys;
             byte[] inputByteArray = Convert.FromBase64String(decryptString);
             DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();

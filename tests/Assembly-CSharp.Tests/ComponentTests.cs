@@ -193,6 +193,7 @@ public class ComponentTests : AppTest
     [Theory]
     [InlineData("https://app.vendor.example/front/?a=product&id=105&brandid=brand01", "105")]
     [InlineData("https://app.vendor.example/front/?a=product", "")]
+    [InlineData("https://app.vendor.example/front/?a=product&brandid=brand01&id=105", "105")]   // not the tail of brandid
     public void GetUrlParameterReadsTheIdOfAQrLink(string url, string id) => Assert.Equal(id, GlobalClass.GetUrlParameter(url, "id"));
 
     [Fact]
