@@ -110,6 +110,8 @@ public class HelpController : MonoBehaviour
         // The web view is closed before the slide-out so it does not stay on screen while the
         // panel moves away.
         WebViewController.Close( WebViewObject );
+        // A slide-in still running is stopped, so it cannot open the web view after the close.
+        Window.DOKill();
         Window.DOLocalMoveY(GlobalClass.GetScaleSceneHeight(), 0.2f).OnComplete(() =>
         {
             Destroy(this.gameObject);

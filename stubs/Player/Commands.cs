@@ -260,6 +260,7 @@ namespace Player
                     + ", scale " + Format(scale.x) + "x" + Format(scale.y) + "]";
             }
             if (Has<Selectable>(go) is Selectable sel && !sel.interactable) s += " (disabled)";
+            if (Has<UniWebView>(go) is UniWebView web && web.Shown) s += " [web view " + web.url + "]";
             return s;
         }
     }

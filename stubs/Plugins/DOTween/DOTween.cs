@@ -18,6 +18,8 @@ namespace DG.Tweening
 
         static readonly List<Tween> running = new List<Tween>();
 
+        internal static int Kill(UnityEngine.Object target) => running.RemoveAll(t => t.target == target);
+
         internal static T Add<T>(T t) where T : Tween
         {
             running.Add(t);
@@ -68,6 +70,9 @@ namespace DG.Tweening
         /// <summary>A tween of one float of target from its value at the first step to end.</summary>
         internal static Tweener Float(UnityEngine.Object target, Func<float> get, Action<float> set, float end, float duration, bool snap) =>
             Tween.Add(new ValueTweener<float>(target, get, set, end, duration, (a, b, k) => Lerp(a, b, k, snap)));
+
+        /// <summary>Stops the target's tweens where they are; their OnComplete does not run.</summary>
+        public static int DOKill(this Component target, bool complete = false) => Tween.Kill(target);
 
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
             Float(target, () => target.localPosition.x, x => { var p = target.localPosition; p.x = x; target.localPosition = p; }, endValue, duration, snapping);
