@@ -95,7 +95,7 @@ public class AppUpdate : MonoBehaviour
         yield return new WaitForSeconds(2);
         while (!Message)
         {
-            if (UguiWaitingBox.WaitingBox == null && !UguiMessageBox.IsShow && FileDownloaded.Init == null)
+            if (UguiWaitingBox.WaitingBox == null && !UguiMessageBox.IsShow && (FileDownloaded.Init == null || !FileDownloaded.Init.GetDownState()))
             {
                 Message = true;
                 ShowUpdateText();

@@ -68,9 +68,19 @@ public class ImageCodeView : MonoBehaviour
         yield return NetworkObject;
         if (string.IsNullOrEmpty(NetworkObject.error))
         {
-            CodeImage.texture = NetworkObject.textureNonReadable;
-            CodeImage.gameObject.SetActive(true);
-            Loading.SetActive(false);
+            // "-1*message" is the server's refusal; any other response is the captcha image.
+            string[] Results = NetworkObject.text.Split('*');
+            if (Results[0] == "-1")
+            {
+                UguiMessageBox.Show("Message", Results[1]);
+                Loading.SetActive(false);
+            }
+            else
+            {
+                CodeImage.texture = NetworkObject.textureNonReadable;
+                CodeImage.gameObject.SetActive(true);
+                Loading.SetActive(false);
+            }
         }
         else
         {
