@@ -38,7 +38,12 @@ public class CreatPrint : MonoBehaviour {
     private RenderTexture RTexture;
     UnityAction<Texture2D> CallBack;
     /// <summary>
-    /// Only one instance at a time; later calls reuse it instead of creating a second label.
+    /// Calls made while a capture is pending, run in turn once that capture has been delivered.
+    /// </summary>
+    UnityAction Next;
+    /// <summary>
+    /// Only one instance at a time; a call made while it captures waits for that capture, then
+    /// reuses it instead of creating a second label.
     /// </summary>
     public static CreatPrint Init;
     /// <summary>
@@ -67,6 +72,10 @@ public class CreatPrint : MonoBehaviour {
                 _Windows.GetComponent<CreatPrint>().PriceText.text = "Price:" + (_Price != string.Empty ? _Price + "($)" : string.Empty);
                 
                 _Windows.GetComponent<CreatPrint>().CallBack = _callback;
+            }
+            else if (Init.CallBack != null)
+            {
+                Init.Next += () => CreatProduct(_Text, _Number, _Brand, _Size, _Price, _callback);
             }
             else
             {
@@ -105,6 +114,10 @@ public class CreatPrint : MonoBehaviour {
 
                 _Windows.GetComponent<CreatPrint>().CallBack = _callback;
             }
+            else if (Init.CallBack != null)
+            {
+                Init.Next += () => CreatVRShare(_Text, _Id, _SceneNumber, _Brand, _Style, _Function, _callback);
+            }
             else
             {
                 Init.ShowImage.texture = QRTool.CreatQRTextureForString(_Text, true, true);
@@ -138,6 +151,10 @@ public class CreatPrint : MonoBehaviour {
                 _Windows.GetComponent<CreatPrint>().SizeText.text = "Style:" + _Style;
                 _Windows.GetComponent<CreatPrint>().PriceText.text = "Space:" + _Function;
                 _Windows.GetComponent<CreatPrint>().CallBack = _callback;
+            }
+            else if (Init.CallBack != null)
+            {
+                Init.Next += () => CreatSceneShare(_Text, _SceneNumber, _Style, _Function, _callback);
             }
             else
             {
@@ -195,8 +212,18 @@ public class CreatPrint : MonoBehaviour {
         tex.filterMode = FilterMode.Trilinear;
         tex.Apply();
         CallBack(tex);//回调
-        // The label object is destroyed after each capture, so Init becomes null and the next call
-        // builds a fresh one.
-        Destroy(Init.gameObject);
+        CallBack = null;
+        // Calls made during the capture now reuse the label, the first capturing again; otherwise
+        // the label object is destroyed, so Init becomes null and the next call builds a fresh one.
+        if (Next != null)
+        {
+            UnityAction next = Next;
+            Next = null;
+            next();
+        }
+        else
+        {
+            Destroy(Init.gameObject);
+        }
     }
 }

@@ -171,16 +171,18 @@ public class PrintTests : AppTest
     {
         UserDataHelper.Brand = "brand01";
         Texture2D vr = null, scene = null;
+        int scenes = 0;
         CreatPrint.CreatVRShare("https://x.example/vr/7", "7", "SCN01", "Demo Tiles", "Modern", "Living room", t => vr = t);
         Assert.Equal(new[] { "VR:7", "No.:SCN01", "Brand:Demo Tiles", "Space:ModernStyleLiving room" },
             new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Text("CreatPrint(Clone)/" + t)));
-        CreatPrint.CreatSceneShare("https://x.example/scene/2", "SCN02", "Modern", "Kitchen", t => scene = t);
+        CreatPrint.CreatSceneShare("https://x.example/scene/2", "SCN02", "Modern", "Kitchen", t => { scene = t; scenes++; });
+        Frames(3);   // the pending VR label is captured first, then the label is reused for the scene
+        Assert.Equal("https://x.example/vr/7", DecodeQR(vr));
         Assert.Single(StandIn.Roots, r => r != null && r.name.StartsWith("CreatPrint"));
         Assert.Equal(new[] { "Share", "No.:SCN02", "Style:Modern", "Space:Kitchen" },
             new[] { "NumberText", "BrandText", "SizeText", "PriceText" }.Select(t => Text("CreatPrint(Clone)/" + t)));
         Frames(3);
-        Assert.Null(vr);
-        Assert.Equal("https://x.example/scene/2", DecodeQR(scene));
+        Assert.Equal(("https://x.example/scene/2", 1), (DecodeQR(scene), scenes));
     }
 
     [Theory]
