@@ -669,6 +669,11 @@ public class EditProduct : MonoBehaviour
                                 return;
                             }
                         }
+                        if (ShowImage.sprite == null)
+                        {
+                            UguiMessageBox.Show("Message", "Please select a picture");
+                            return;
+                        }
                         // int.Parse throws on non-numeric width or height; nothing here catches
                         // it.
                         int NewWidth = int.Parse(Width.text);
@@ -698,12 +703,11 @@ public class EditProduct : MonoBehaviour
                         File.WriteAllBytes(GlobalClass.GetProduct_Path() + "/" + PutHumName, OriginalTex.EncodeToJPG(100));
 
                         //原图最大1024
-                        float ProportionMax = Mathf.Max(NewWidth / 1024.0f, NewHeight / 1024.0f);//比例
+                        float ProportionMax = Mathf.Max(CurrTex.width / 1024.0f, CurrTex.height / 1024.0f);//比例
                         if (ProportionMax > 1)
                         {
-                            // The large copy is scaled from the texture's own pixel size, though
-                            // the factor comes from the entered size, so it halves a 4000x3000
-                            // texture to 2000x1500 for an entered 2048x1024.
+                            // The large copy keeps the picture's aspect with its longer side at
+                            // 1024, so a 4000x3000 texture becomes 1024x768.
                             Texture2D MaxTex = ImageTool.ZoomTextureByTexture(CurrTex, Mathf.FloorToInt(CurrTex.width / ProportionMax), Mathf.FloorToInt(CurrTex.height / ProportionMax), false, false);
                             //写入本地
                             File.WriteAllBytes(GlobalClass.GetProduct_Path() + "/" + BigHumName, MaxTex.EncodeToJPG(100));
@@ -803,7 +807,7 @@ public class EditProduct : MonoBehaviour
                             File.WriteAllBytes(GlobalClass.GetProduct_Path() + "/" + PutHumName, OriginalTex.EncodeToJPG(100));
 
                             //原图最大1024
-                            float ProportionMax = Mathf.Max(NewWidth / 1024.0f, NewHeight / 1024.0f);//比例
+                            float ProportionMax = Mathf.Max(CurrTex.width / 1024.0f, CurrTex.height / 1024.0f);//比例
                             if (ProportionMax > 1)
                             {
                                 Texture2D MaxTex = ImageTool.ZoomTextureByTexture(CurrTex, Mathf.FloorToInt(CurrTex.width / ProportionMax), Mathf.FloorToInt(CurrTex.height / ProportionMax), false, false);

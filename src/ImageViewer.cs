@@ -98,6 +98,8 @@ public class ImageViewer : MonoBehaviour
                 break;
             case "-1":
                 UguiMessageBox.Show("Message", "Error");
+                UguiWaitingBox.Close();
+                Destroy(this.gameObject);
                 break;
         }
     }

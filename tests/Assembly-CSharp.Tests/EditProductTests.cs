@@ -182,6 +182,23 @@ public class EditProductTests : AppTest
     }
 
     [Fact]
+    public void FailedPickLeavesNoPickerAndSaveAsksForAPicture()
+    {
+        OpenEditor();
+        Click(E + "/MenuList/13");
+        Call(E, "EditProduct.ShowCreatProduct");
+        Call(E, "EditProduct.OpenImage", Find(E));   // nothing picked: the picker reports an error
+        AnswerBox("OK");
+        Assert.False(SceneLoaded("ImageView"));
+        Set(E + "/ProductName", "X-1");
+        Set(E + "/Width", "600");
+        Set(E + "/Height", "300");
+        Call(E, "EditProduct.AddProduct");
+        Assert.Contains("Please select a picture", Boxes);
+        Assert.Equal("113", (string)XDocument.Load(Xml("products_content.xml")).Root.Attribute("index"));
+    }
+
+    [Fact]
     public void NewTypeIdSkipsSix()
     {
         OpenEditor();
