@@ -31,12 +31,12 @@ public class MyGridLayoutGroup : LayoutGroup {
 	/// </summary>
 	public override void CalculateLayoutInputVertical(){
 		int SumRow=0;
-		float RowWidth=rectTransform.rect.size.x;
+		float RowWidth=rectTransform.rect.size.x-padding.right;
 		float Sum=padding.left;
-		for(int i=0;i<rectTransform.childCount;i++)
+		for(int i=0;i<rectChildren.Count;i++)
 		{
 
-			float TempWidth=rectTransform.GetChild(i).GetComponent<LayoutElement>().preferredWidth;
+			float TempWidth=rectChildren[i].GetComponent<LayoutElement>().preferredWidth;
 			// Sum equal to padding.left marks the start of a row, where no spacing is added before
 			// the child.
 			if(Sum==padding.left)
@@ -134,18 +134,18 @@ public class MyGridLayoutGroup : LayoutGroup {
 		// happens in the vertical pass.
 		int Row=0;
 		
-		float RowWidth=rectTransform.rect.size.x;
+		float RowWidth=rectTransform.rect.size.x-padding.right;
 		
 		float Sum=padding.left;
 		float Position=0;
 		
 		float YPoint=0;
 		// Handling for a flexible grid system
-		for(int i=0;i<rectTransform.childCount;i++) {
+		for(int i=0;i<rectChildren.Count;i++) {
 			// Taken before wrapping; each wrap branch that moves the child to the next row
 			// overwrites it.
 			YPoint=Row;
-			float TempWidth=rectTransform.GetChild(i).GetComponent<LayoutElement>().preferredWidth;
+			float TempWidth=rectChildren[i].GetComponent<LayoutElement>().preferredWidth;
 			
 			if(Sum==padding.left)
 			{
@@ -188,7 +188,7 @@ public class MyGridLayoutGroup : LayoutGroup {
 						Row+=1;
 						Position=Sum-TempWidth;
 						Sum=padding.left;
-						Debug.Log(rectTransform.GetChild(i).name+":"+Position);
+						Debug.Log(rectChildren[i].name+":"+Position);
 					}
 					else
 					{

@@ -14,20 +14,20 @@ public class TextVertical : MonoBehaviour
 
         // Every character but the last gets a trailing newline, so "AB" becomes "A\nB"; empty text
         // stays empty.
-        for (int i = 0; i < GetComponent<Text>().text.Length; i++)
+        for (int i = 0; i < text.Length; i++)
         {
-            if (i != (GetComponent<Text>().text.Length -1))
+            if (i != (text.Length -1))
             {
-                viewText += (GetComponent<Text>().text.Substring(i, 1) + "\n");
+                viewText += (text.Substring(i, 1) + "\n");
             }
             else
             {
-                viewText += (GetComponent<Text>().text.Substring(i, 1));
+                viewText += (text.Substring(i, 1));
             }
         }
 
-        // Running this again splits the already stacked text, so newlines land between the earlier
-        // newlines too.
+        // Passing the already stacked text again splits it once more, so newlines land between the
+        // earlier newlines too.
         GetComponent<Text>().text = viewText;
     }
 }

@@ -74,9 +74,9 @@ public class ComponentTests : AppTest
     }
 
     [Theory]
-    [InlineData(320, new float[] { 100, 100, 100 }, "0 0 1", 94)]          // 10+100+10+100+10+100 > 320: wraps
+    [InlineData(320, new float[] { 100, 100, 100 }, "0 0 1", 94)]          // 10+100+10+100+10+100+10 > 320: wraps
     [InlineData(170, new float[] { 150, 10, 10 }, "0 1 1", 94)]            // spacing alone filling the row wraps
-    [InlineData(320, new float[] { 150, 150, 50 }, "0 0 1", 94)]           // an exact fit stays on its row
+    [InlineData(330, new float[] { 150, 150, 50 }, "0 0 1", 94)]           // an exact fit up to the right padding stays on its row
     [InlineData(320, new float[0], "", 50)]                                // no child: one row of height
     public void MyGridLayoutGroupWrapsRows(float width, float[] childWidths, string rows, float height)
     {
@@ -98,6 +98,16 @@ public class ComponentTests : AppTest
         Frames(2);
         Assert.Contains(warnings, w => w.Contains("单个子物体宽度大于容器宽度"));
         Assert.Equal(50, list.rect.height);   // the pass stopped: the height of the one row is left as it was
+    }
+
+    [Fact]
+    public void MyGridLayoutGroupLeavesOutAnInactiveChild()
+    {
+        var list = Grid(320, 150, 100, 50);
+        list.GetChild(0).gameObject.SetActive(false);
+        Frames(2);
+        Assert.Equal(new[] { 60f, 145f }, list.Cast<RectTransform>().Skip(1).Select(c => c.anchoredPosition.x));
+        Assert.Equal(50, list.rect.height);   // 10+100+10+50: one row
     }
 
     [Fact]
@@ -129,6 +139,8 @@ public class ComponentTests : AppTest
         label.gameObject.AddComponent<TextVertical>();
         Frames(1);
         Assert.Equal(shown, label.text);
+        label.GetComponent<TextVertical>().SetVerticalText("12");
+        Assert.Equal("1\n2", label.text);
     }
 
     [Fact]
