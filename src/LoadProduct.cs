@@ -972,6 +972,11 @@ public class LoadProduct : MonoBehaviour
 
                     TextureController.UserTexture.SetSelectTexture(ImageTool.ApplyTextureByTexture(LoadTexture.texture), w, h);
                 }
+                else
+                {
+                    // A failed load keeps no name, so the next click on this product loads it again.
+                    TextureController.UserTexture.SelectTextureName = string.Empty;
+                }
             }
 
             LoadTexture = null;
@@ -995,7 +1000,7 @@ public class LoadProduct : MonoBehaviour
         NFaceList.transform.parent.parent.GetComponent<ScrollViewGrid>().enabled = false;
 
         NFaceList.transform.parent.parent.GetComponent<ScrollRect>().velocity = Vector2.zero;
-        NFaceList.anchoredPosition = new Vector2(ProductList.anchoredPosition.x, 0);
+        NFaceList.anchoredPosition = new Vector2(NFaceList.anchoredPosition.x, 0);
 
         bool IsBreak = false;
         
