@@ -324,15 +324,16 @@ public class BlueToothPrintController : MonoBehaviour {
     /// <param name="IField"></param>
     public void NumberInputFieldEdit(InputField IField)
     {
-        // Empty or "0" is reset to 1. Other values such as "00" or negatives are not caught here.
-        if (IField.text == "0" || IField.text == string.Empty)
+        // Empty, non-numeric, zero or negative text is reset to 1; Minus is enabled only above 1.
+        int number;
+        if (!int.TryParse(IField.text, out number) || number < 1)
         {
             IField.text = "1";
             MinusBtn.interactable = false;
         }
         else
         {
-            MinusBtn.interactable = true;
+            MinusBtn.interactable = number > 1;
         }
     }
     /// <summary>

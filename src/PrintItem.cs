@@ -23,15 +23,16 @@ public class PrintItem : MonoBehaviour
     }
     public void NumberInputFieldEdit(InputField IField)
     {
-        // Empty or "0" is reset to 1; other values pass unchanged.
-        if (IField.text == "0" || IField.text == string.Empty)
+        // Empty, non-numeric, zero or negative text is reset to 1; Minus is enabled only above 1.
+        int number;
+        if (!int.TryParse(IField.text, out number) || number < 1)
         {
             IField.text = "1";
             MinusBtn.interactable = false;
         }
         else
         {
-            MinusBtn.interactable = true;
+            MinusBtn.interactable = number > 1;
         }
     }
 }
