@@ -208,14 +208,21 @@ public class ManageOrderAdmin : MonoBehaviour {
         WWWF.AddField("id", Item.name);
 		WWW WWWN = new WWW(GlobalClass.NetworkApi, WWWF);
 		UguiWaitingBox.Show("Get data...",WWWN,(WWW WWWResult)=> {
-			// Unlike the list fetch, there is no try here, and the waiting box stays open until
-			// CreatProducts finishes; a parse error or missing node leaves it open.
+			// The waiting box stays open until CreatProducts finishes; a reply that is not a "note"
+			// document closes it here, as the list fetch's failure does.
 			if (string.IsNullOrEmpty(WWWResult.error))
 			{
                 string Xml = WWWResult.text;
                 XmlDocument XmlDoc = new XmlDocument();
-                XmlDoc.LoadXml(Xml);
-                XmlNodeList TmpNodeList = XmlDoc.SelectSingleNode("note").ChildNodes;
+                XmlNodeList TmpNodeList;
+                try{
+                    XmlDoc.LoadXml(Xml);
+                    TmpNodeList = XmlDoc.SelectSingleNode("note").ChildNodes;
+                }catch{
+                    UguiWaitingBox.Close();
+                    UguiMessageBox.Show("Message","Server failure");
+                    return;
+                }
                 ManageOrderBase TmpOrderBase = Item.GetComponent<ManageOrderBase>();
                 // The header fields come from the row already on screen; only products, other
                 // charges, paving and remarks come from this response.

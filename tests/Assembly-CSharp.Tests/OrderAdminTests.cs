@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -144,5 +146,24 @@ public class OrderAdminTests : AppTest
         GetOrder("2");
         Assert.Contains(message, Boxes);
         Assert.Equal(new[] { "3", "2", "1" }.Take(Find<OrderPage>("ManageOrderAdmin/OPage").pageItems), Rows());
+    }
+
+    /// <summary>A detail reply that is not a "note" document closes the waiting box and says so.</summary>
+    [Fact]
+    public void FailedDetail_ClosesTheWaitingBoxAndSaysWhy()
+    {
+        EnterAppAs("bizuser", "biz123456");
+        GetOrder("all");
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string origin = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using var server = new HttpListener();
+        server.Prefixes.Add(origin);
+        server.Start();
+        server.GetContextAsync().ContinueWith(t => { t.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("-1*No such order")); t.Result.Response.Close(); });
+        StandIn.ServerOverride = origin;
+        Click(Page + "2");
+        Assert.Equal("[UguiMessageBox] \"Message\" \"Server failure\" <OkButton \"OK\">", Boxes);
     }
 }
