@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
@@ -144,9 +145,10 @@ public class ItemOrderController : MonoBehaviour
 
 	public void OtherExpensesEndEdit()
 	{
-		// double.Parse in CalculateTotal throws on an empty string, so an empty field becomes "0"
-		// first.
-		if(OtherExpenses.text == string.Empty)
+		// double.Parse in CalculateTotal throws on text that is not a number, so an empty field, or
+		// one such as "." or "-", becomes "0" first.
+		double other;
+		if(!double.TryParse(OtherExpenses.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out other))
 		{
 			OtherExpenses.text = "0";
 		}
@@ -235,7 +237,7 @@ public class ItemOrderController : MonoBehaviour
 			int sum = ProductList.GetChild(i).GetComponent<OrderProduct>().Sum;
 			total += price * sum;
 		}
-		total += double.Parse(OtherExpenses.text);
+		total += double.Parse(OtherExpenses.text, CultureInfo.InvariantCulture);
 		Total.text = total.ToString("0.00");
 		OrderTotal = total;
 	}
@@ -446,7 +448,7 @@ public class ItemOrderController : MonoBehaviour
 		for(int j = 0, total = ProductList.childCount;j < total;j++)
 		{
 			OrderProduct op = ProductList.GetChild(j).GetComponent<OrderProduct>();
-			string price = op.Price.ToString();
+			string price = op.Price.ToString(CultureInfo.InvariantCulture);
 			string sum = op.Sum.ToString();
 			string remaks = op.Note;
 			string picId = ProductList.GetChild(j).name;
@@ -475,7 +477,7 @@ public class ItemOrderController : MonoBehaviour
 		form.AddField("sname", CustomerName);
 		form.AddField("saddress", CustomerAddress);
 		form.AddField("stel", CustomerPhone);
-		form.AddField("total", OrderTotal.ToString("0.00"));
+		form.AddField("total", OrderTotal.ToString("0.00", CultureInfo.InvariantCulture));
 		form.AddField("username", UserDataHelper.User_Name);
 
 		WWW NetWorkManager = new WWW(GlobalClass.NetworkApi, form);

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 public class ManageOrderController : MonoBehaviour
@@ -107,9 +108,10 @@ public class ManageOrderController : MonoBehaviour
     /// </summary>
     public void OtherExpensesEndEdit()
     {
-        // An empty field is reset to "0" because CalculateTotal parses this text with
-        // double.Parse, which throws on an empty string.
-        if (OtherExpenses.text == string.Empty)
+        // A field that is empty or not a number (such as "." or "-") is reset to "0" because
+        // CalculateTotal parses this text with double.Parse, which throws on it.
+        double Other;
+        if (!double.TryParse(OtherExpenses.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Other))
         {
             OtherExpenses.text = "0";
         }
@@ -292,10 +294,9 @@ public class ManageOrderController : MonoBehaviour
             int Sum = ProductList.GetChild(i).GetComponent<OrderProduct>().Sum;
             total += Price * Sum;
         }
-        // double.Parse throws on empty or non-numeric text and uses the current culture.
-        // OtherExpensesEndEdit and CloseOrderWindows keep the field at "0" or above so it is never
-        // empty here.
-        total += double.Parse(OtherExpenses.text);
+        // double.Parse throws on empty or non-numeric text; the decimal point is a dot whatever the
+        // device's locale. OtherExpensesEndEdit and CloseOrderWindows keep a number in the field.
+        total += double.Parse(OtherExpenses.text, CultureInfo.InvariantCulture);
         Total.text = total.ToString("0.00");
         // OrderTotal keeps the unrounded value. Sumbit compares it to exactly 0, and it is sent
         // with two decimals.
@@ -536,7 +537,7 @@ public class ManageOrderController : MonoBehaviour
         {
             OrderProduct Product = ProductList.GetChild(i).GetComponent<OrderProduct>();
             //价格
-            string _Price = Product.Price.ToString();
+            string _Price = Product.Price.ToString(CultureInfo.InvariantCulture);
             //数量
             string _Sum = Product.Sum.ToString();
             //备注
@@ -565,7 +566,7 @@ public class ManageOrderController : MonoBehaviour
         form.AddField("sname", CustomerName);
         form.AddField("saddress", CustomerAddress);
         form.AddField("stel", CustomerPhone);
-        form.AddField("total", OrderTotal.ToString("0.00"));
+        form.AddField("total", OrderTotal.ToString("0.00", CultureInfo.InvariantCulture));
         form.AddField("username", UserDataHelper.User_Name);
         Debug.Log("post:" + Image.Length + "\npro:" + products + "\nshipping:" + Way + "\nother:" + OtherExpenses.text + "\nremaks:" + NoteInput.text + "\nsname:" + CustomerName + "\nsaddress:" + CustomerAddress + "\nstel:" + CustomerPhone + "\ntotal:" + OrderTotal.ToString() + "\nusername:" + UserDataHelper.User_Name);
         //Request

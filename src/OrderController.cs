@@ -6,6 +6,7 @@ using System.Xml;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// 下单主控制
@@ -163,9 +164,10 @@ public class OrderController : MonoBehaviour
     /// </summary>
     public void OtherExpensesEndEdit()
     {
-        // An empty field is set back to "0" because CalculateTotal parses this text with
-        // double.Parse.
-        if (OtherExpenses.text == string.Empty)
+        // A field that is empty or not a number (such as "." or "-") is set back to "0" because
+        // CalculateTotal parses this text with double.Parse.
+        double Other;
+        if (!double.TryParse(OtherExpenses.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Other))
         {
             OtherExpenses.text = "0";
         }
@@ -367,9 +369,9 @@ public class OrderController : MonoBehaviour
             // 44.50.
             temptotal += tempprce * tempsum;
         }
-        // This expects OtherExpenses to hold a number. The end-edit handler and CloseOrderWindows
-        // keep it at "0" or higher, never empty.
-        temptotal += double.Parse(OtherExpenses.text);
+        // This expects OtherExpenses to hold a number, with a dot as the decimal point whatever the
+        // device's locale. The end-edit handler and CloseOrderWindows keep a number in it.
+        temptotal += double.Parse(OtherExpenses.text, CultureInfo.InvariantCulture);
         Total.text = temptotal.ToString("0.00");
         OrderTotal = temptotal;
     }
@@ -610,7 +612,7 @@ public class OrderController : MonoBehaviour
         for (int i = 0; i < ProductList.childCount; i++)
         {
             OrderProduct op = ProductList.GetChild(i).GetComponent<OrderProduct>();
-            string tempprice = op.Price.ToString();
+            string tempprice = op.Price.ToString(CultureInfo.InvariantCulture);
             string tempsum = op.Sum.ToString();
             string tempnote = op.Note;
             string tempid = ProductList.GetChild(i).name;
@@ -637,7 +639,7 @@ public class OrderController : MonoBehaviour
         form.AddField("sname", CustomerName);
         form.AddField("saddress", CustomerAddress);
         form.AddField("stel", CustomerPhone);
-        form.AddField("total", OrderTotal.ToString("0.00"));
+        form.AddField("total", OrderTotal.ToString("0.00", CultureInfo.InvariantCulture));
         form.AddField("username", UserDataHelper.User_Name);
 
         WWW www = new WWW(GlobalClass.NetworkApi, form);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.UI;
 
 public class OrderProduct : MonoBehaviour 
@@ -22,12 +23,13 @@ public class OrderProduct : MonoBehaviour
 	//获取价格更改事件截止
 	public void PriceEndEdit()
 	{
-		if (PriceInput.text == string.Empty)
+		// Text that is not a number (empty, "." or "-") becomes 0; a dot is the decimal point whatever
+		// the device's locale.
+		if (!double.TryParse (PriceInput.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Price))
 		{
 			PriceInput.text = "0";
 			Price = 0;
 		}
-		Price = double.Parse (PriceInput.text);
 		if(PriceChange!=null)
 		PriceChange ();
 	}
@@ -44,13 +46,12 @@ public class OrderProduct : MonoBehaviour
 	//获取数量更改事件截止
 	public void SumEndEdit()
 	{
-		if (SumInput.text == string.Empty || SumInput.text == "0")
+		// Text that is not a whole number from 1 to int.MaxValue (empty, "0", "-" or a negative) becomes 1.
+		if (!int.TryParse (SumInput.text, out Sum) || Sum < 1)
 		{
 			SumInput.text = "1";
 			Sum = 1;
 		}
-			
-		Sum = int.Parse (SumInput.text);
 		if(PriceChange!=null)
 		PriceChange ();
 	}

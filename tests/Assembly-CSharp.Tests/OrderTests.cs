@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -95,6 +96,28 @@ public class OrderTests : AppTest
         Assert.Equal(Paving, File.ReadAllText(order.PavingFile));
         Assert.False(Find(Plan).activeSelf);
         Assert.True(Find("ManagePaving/PlanPanel").activeInHierarchy);
+    }
+
+    /// <summary>On a device whose locale writes a decimal comma, amounts typed with a dot count and are sent as typed.</summary>
+    [Fact]
+    public void PlanOrder_CommaLocale_AmountsTypedWithADot()
+    {
+        EnterAppAs("bizuser", "biz123456");
+        AddPlan("PlanA", "SCN01", Paving);
+        Call("ManagePaving", "ManagePaving.GetLocalPlan");
+        Click("ManagePaving/PlanPanel/Mask/List/1*PlanA/Sumbit", 10);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Set(Plan + List + "101/PriceInputField", "12.5");
+            Set(Plan + "Other/Expenses/ExpensesInputField", "4.5");
+            Call("ManageOrderController", "ManageOrderController.SetAddress", "Ann", "137", "1 Bay Road");
+            Call("ManageOrderController", "ManageOrderController.Sumbit");
+            var order = Submitted();
+            Assert.Equal(("101*12.5*1*$102*0*1*", "17.00", "4.5"), (order.Pro, order.Total, order.Other));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
