@@ -31,6 +31,11 @@ public class ManagePaving : MonoBehaviour
     static Dictionary<string, int> GatheringWQ;     //背景墙数据
 
     /// <summary>
+    /// The last product item made; while its thumbnail loads it is in no list yet.
+    /// </summary>
+    GameObject LoadingPack;
+
+    /// <summary>
     /// Only the first instance becomes UserPaving. PlanPage.ShowProductList calls through it, so
     /// later instances never receive those calls.
     /// </summary>
@@ -51,6 +56,10 @@ public class ManagePaving : MonoBehaviour
         //存放铺贴xml文件的路径   
         string xmlpath = dirPath + "/paving.xml";
         // The coroutine clears and rebuilds PavingList, then swaps PlanWindows for PackageWindows.
+        // A plan still loading is stopped first, with the item it has not yet put in a list, so
+        // its items do not mix with this one's.
+        StopAllCoroutines();
+        Destroy(LoadingPack);
         StartCoroutine(CreatPavingInformation(xmlpath));
     }
 
@@ -155,6 +164,7 @@ public class ManagePaving : MonoBehaviour
                         {
                             ProductData data = GlobalClass.Products[id];
                             GameObject pack = Instantiate(Resources.Load("Manage/PackageBase")) as GameObject;
+                            LoadingPack = pack;
                             // ShowProduct reads this name back through the image button's parent,
                             // so it must stay the product id.
                             pack.name = data.Id;
@@ -330,7 +340,11 @@ public class ManagePaving : MonoBehaviour
     /// </summary>
     public void BackPlanList()
     {
-        // The package window is hidden before its list is cleared, then the plan list is shown.
+        // A plan still loading is stopped, with the item it has not yet put in a list, so it does
+        // not fill the list or show the package window again. The package window is hidden before
+        // its list is cleared, then the plan list is shown.
+        StopAllCoroutines();
+        Destroy(LoadingPack);
         PackageWindows.SetActive(false);
         ClearList(PavingList);
         PlanWindows.SetActive(true);

@@ -71,6 +71,12 @@ public class PlanTests : AppTest
         Call("ManagePaving", "ManagePaving.BackPlanList");
         Assert.True(Find("ManagePaving/PlanPanel").activeSelf && !Find("ManagePaving/PackageWindows").activeSelf);
         Assert.Equal(0, Find("ManagePaving/PackageWindows/PavingList").transform.childCount);
+        Click(List + "#0/ProductList", 1);   // back while the pavings still load
+        Call("ManagePaving", "ManagePaving.BackPlanList");
+        Run(1);
+        Assert.True(Find("ManagePaving/PlanPanel").activeSelf && !Find("ManagePaving/PackageWindows").activeSelf);
+        Assert.Equal(0, Find("ManagePaving/PackageWindows/PavingList").transform.childCount);
+        Assert.False(SceneLoaded("101") || SceneLoaded("102"));   // no product item left outside the list
     }
 
     [Fact]
