@@ -587,6 +587,7 @@ public class ItemOrderController : MonoBehaviour
 					{
 						go.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60, true, true, false);
 					}
+					LoadTexture.Dispose();
 
 					go.GetComponent<OrderProduct>().PriceChange +=new OrderProduct.PriceChangeEventHandler(CalculateTotal);
 					go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);

@@ -258,6 +258,7 @@ public class ManageOrderController : MonoBehaviour
                         {
                             go.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60);
                         }
+                        LoadTexture.Dispose();
                         //价格更改事件
                         go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
                         //预览图按钮响应
@@ -680,6 +681,7 @@ public class ManageOrderController : MonoBehaviour
                     {
                         go.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60);
                     }
+                    LoadTexture.Dispose();
                     go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
                     //预览图按钮响应
                     go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;

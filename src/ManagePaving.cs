@@ -188,6 +188,7 @@ public class ManagePaving : MonoBehaviour
                             pack.transform.SetParent(pav.transform.FindChild("ProductList").transform, false);
                             pack.transform.localScale = new Vector3(1, 1, 1);
                             pack.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
+                            LoadTexture.Dispose();
                             LoadTexture = null;
                             yield return null;
                         }

@@ -325,6 +325,7 @@ public class OrderController : MonoBehaviour
                         {
                             go.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60, true, true, false);
                         }
+                        LoadTexture.Dispose();
                         //加载价格改变事件
                         go.GetComponent<OrderProduct>().PriceChange += new OrderProduct.PriceChangeEventHandler(CalculateTotal);
                         //加载预览图片事件
@@ -760,6 +761,7 @@ public class OrderController : MonoBehaviour
                     {
                         go.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60, true, true, false);
                     }
+                    LoadTexture.Dispose();
                     //加载价格改变事件
                     go.GetComponent<OrderProduct>().PriceChange += new OrderProduct.PriceChangeEventHandler(CalculateTotal);
                     //加载预览图片事件

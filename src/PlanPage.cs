@@ -125,6 +125,7 @@ public class PlanPage : PageListBase
             {
                 Debug.Log(Www.error);
             }
+            Www.Dispose();
 
             // This "id*name" form is split on '*' elsewhere to recover the plan name.
             GameObjectItems[i].name = Temp.Plan_Id + "*" + Temp.Plan_Name;
@@ -271,6 +272,7 @@ public class PlanPage : PageListBase
             int Width = Mathf.FloorToInt(Www.texture.width * 90 / Www.texture.height);
             GameObjectItems[pageItems - 1].transform.Find("PlanImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(Www.texture, Width, 90, true, true, false);
         }
+        Www.Dispose();
     }
 
     /// <summary>
