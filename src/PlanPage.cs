@@ -28,7 +28,8 @@ public class PlanPage : PageListBase
         {
             ListHeight = ItemHeight;
         }
-        int ItemsCount = Mathf.FloorToInt(ListHeight / ItemHeight);
+        // The padding is left out of the height that items fill, so the spacing is never negative.
+        int ItemsCount = Mathf.Max(1, Mathf.FloorToInt((ListHeight - Temp.padding.top - Temp.padding.bottom) / ItemHeight));
         float Spacing = 0;
         // A single item has no gap to divide, and the check also avoids dividing by zero.
         if (ItemsCount > 1)

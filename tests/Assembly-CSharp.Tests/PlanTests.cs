@@ -165,7 +165,7 @@ public class PlanTests : AppTest
         Assert.Equal(File.ReadAllBytes(Path.Combine(GlobalClass.GetUserPlan_Path(), "Plan2", "SceneImage.jpg")), File.ReadAllBytes(shared.ImagePath));
     }
 
-    /// <summary>AdaptiveScreen: (576 - |top| - |bottom| - 80) / item height items, the gap between them at most 20.</summary>
+    /// <summary>AdaptiveScreen: (576 - |top| - |bottom| - 80 - padding) / item height items (at least one), the gap between them at most 20.</summary>
     [Theory]
     [InlineData(0, 0, 100, 4, 20f)]
     [InlineData(0, 0, 110, 4, 12f)]
