@@ -143,7 +143,6 @@ public class HXShare : MonoBehaviour {
 			form.AddField("content",content);
 
 			string address=string.Empty;
-			form.AddField("content",content);
 			for(int i=0;i<HXPoints.Count;i++)
 			{
 				address+=HXPoints[i].Text+"*"+HXPoints[i].Position+"$";
