@@ -28,7 +28,8 @@ public class PlanPage : PageListBase
         {
             ListHeight = ItemHeight;
         }
-        int ItemsCount = Mathf.FloorToInt(ListHeight / ItemHeight);
+        // The padding is left out of the height that items fill, so the spacing is never negative.
+        int ItemsCount = Mathf.Max(1, Mathf.FloorToInt((ListHeight - Temp.padding.top - Temp.padding.bottom) / ItemHeight));
         float Spacing = 0;
         // A single item has no gap to divide, and the check also avoids dividing by zero.
         if (ItemsCount > 1)
@@ -125,6 +126,7 @@ public class PlanPage : PageListBase
             {
                 Debug.Log(Www.error);
             }
+            Www.Dispose();
 
             // This "id*name" form is split on '*' elsewhere to recover the plan name.
             GameObjectItems[i].name = Temp.Plan_Id + "*" + Temp.Plan_Name;
@@ -271,6 +273,7 @@ public class PlanPage : PageListBase
             int Width = Mathf.FloorToInt(Www.texture.width * 90 / Www.texture.height);
             GameObjectItems[pageItems - 1].transform.Find("PlanImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(Www.texture, Width, 90, true, true, false);
         }
+        Www.Dispose();
     }
 
     /// <summary>

@@ -71,6 +71,12 @@ public class PlanTests : AppTest
         Call("ManagePaving", "ManagePaving.BackPlanList");
         Assert.True(Find("ManagePaving/PlanPanel").activeSelf && !Find("ManagePaving/PackageWindows").activeSelf);
         Assert.Equal(0, Find("ManagePaving/PackageWindows/PavingList").transform.childCount);
+        Click(List + "#0/ProductList", 1);   // back while the pavings still load
+        Call("ManagePaving", "ManagePaving.BackPlanList");
+        Run(1);
+        Assert.True(Find("ManagePaving/PlanPanel").activeSelf && !Find("ManagePaving/PackageWindows").activeSelf);
+        Assert.Equal(0, Find("ManagePaving/PackageWindows/PavingList").transform.childCount);
+        Assert.False(SceneLoaded("101") || SceneLoaded("102"));   // no product item left outside the list
     }
 
     [Fact]
@@ -159,7 +165,7 @@ public class PlanTests : AppTest
         Assert.Equal(File.ReadAllBytes(Path.Combine(GlobalClass.GetUserPlan_Path(), "Plan2", "SceneImage.jpg")), File.ReadAllBytes(shared.ImagePath));
     }
 
-    /// <summary>AdaptiveScreen: (576 - |top| - |bottom| - 80) / item height items, the gap between them at most 20.</summary>
+    /// <summary>AdaptiveScreen: (576 - |top| - |bottom| - 80 - padding) / item height items (at least one), the gap between them at most 20.</summary>
     [Theory]
     [InlineData(0, 0, 100, 4, 20f)]
     [InlineData(0, 0, 110, 4, 12f)]
