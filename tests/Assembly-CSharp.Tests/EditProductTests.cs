@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 12: the free user edits the catalogue (EditProduct, its grids, masks and the picker stand-in).</summary>
+/// <summary>The free user edits the catalogue (EditProduct, its grids, masks and the picker stand-in).</summary>
 public class EditProductTests : AppTest
 {
     const string E = "Product/EditProductPanel/EditProduct";

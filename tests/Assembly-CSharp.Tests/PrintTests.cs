@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 11: product labels printed on the Bluetooth printer stand-in (CreatPrint, BlueToothPrintController, PrintItem).</summary>
+/// <summary>Product labels printed on the Bluetooth printer stand-in (CreatPrint, BlueToothPrintController, PrintItem).</summary>
 public class PrintTests : AppTest
 {
     const string B = "BlueToothPrintCanvas";

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 10: what the product screen does with an open product: favourites, share, QR picture, calculator, help,
+/// <summary>What the product screen does with an open product: favourites, share, QR picture, calculator, help,
 /// filter panel, the design page, and the free user's screen.</summary>
 public class ProductActionsTests : AppTest
 {

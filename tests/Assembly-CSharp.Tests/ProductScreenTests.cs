@@ -8,7 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 9: browse, detail and the searches of the product screen (PeiZhuan, business user after a sync).</summary>
+/// <summary>Browse, detail and the searches of the product screen (PeiZhuan, business user after a sync).</summary>
 public class ProductScreenTests : AppTest
 {
     ProductPage Page => Find<ProductPage>("Product/PPage");

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 16: the tile-design page's product panel (LoadProduct, PSBLoadProduct) in the PeiZhuan scene.</summary>
+/// <summary>The tile-design page's product panel (LoadProduct, PSBLoadProduct) in the PeiZhuan scene.</summary>
 public class TileDesignTests : AppTest
 {
     const string Tree = "LoadProduct/TreeViewMenu/Content", List = "LoadProduct/Product/ScrollView/Viewport/ProductList",
