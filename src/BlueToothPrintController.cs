@@ -477,8 +477,8 @@ public class BlueToothPrintController : MonoBehaviour {
     {
         // Buffer size is the larger of a pixel-based estimate and the exact stripe size: 3 header
         // bytes plus, per 24-row stripe, 5 command bytes, 3 bytes per column and 1 newline.
-        int num = Mathf.Max(((tex.width * tex.height) / 8) + 1000, 3 + Mathf.CeilToInt(tex.height / 24f) * (tex.width * 3 + 6));
-        byte[] data = new byte[num];
+        int length = Mathf.Max(((tex.width * tex.height) / 8) + 1000, 3 + Mathf.CeilToInt(tex.height / 24f) * (tex.width * 3 + 6));
+        byte[] data = new byte[length];
         int k = 0;
         //init command
         data[k++] = 0x1B;

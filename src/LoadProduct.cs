@@ -86,16 +86,16 @@ public class LoadProduct : MonoBehaviour
     /// </summary>
     private string GetTypeByID(string id)
     {
-        string Father = string.Empty;
+        string Type = string.Empty;
         foreach (XmlNode node in GlobalClass.ProductMenuNodes)
         {
             if (node.Attributes["tid"].Value == id)
             {
-                Father = node.Attributes["protype"].Value;
+                Type = node.Attributes["protype"].Value;
                 break;
             }
         }
-        return Father;
+        return Type;
     }
 
     #region 产品菜单
@@ -194,16 +194,16 @@ public class LoadProduct : MonoBehaviour
     #region 产品条目
     private bool IsHaveMenuTwo(string id)
     {
-        bool NewKey = false;
+        bool HaveChild = false;
         foreach (XmlNode node in GlobalClass.ProductMenuNodes)
         {
             if (node.Attributes["parentid"].Value == id)
             {
-                NewKey = true;
+                HaveChild = true;
                 break;
             }
         }
-        return NewKey;
+        return HaveChild;
     }
 
     /// <summary>
@@ -817,7 +817,7 @@ public class LoadProduct : MonoBehaviour
                                 XmlNodeList XmlNodes = XDT.SelectNodes("note/xml");
                                 XmlNode zipsroot = XDT.SelectSingleNode("note");
 
-                                int t = 0;
+                                int removed = 0;
                                 // Walks backwards so that RemoveChild does not shift the entries
                                 // still to be visited. It stops after two matches, the image and
                                 // the thumbnail.
@@ -826,9 +826,9 @@ public class LoadProduct : MonoBehaviour
                                     if (XmlNodes[j].Attributes["title"].Value == "user/" + UserDataHelper.User_Name + "/" + node.Attributes["src"].Value || XmlNodes[j].Attributes["title"].Value == "user/" + UserDataHelper.User_Name + "/" + node.Attributes["puthumb"].Value)
                                     {
                                         zipsroot.RemoveChild(XmlNodes[j]);
-                                        t++;
+                                        removed++;
                                     }
-                                    if (t == 2)
+                                    if (removed == 2)
                                     {
                                         break;
                                     }
