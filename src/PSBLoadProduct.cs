@@ -50,7 +50,7 @@ public class PSBLoadProduct : MonoBehaviour
 			{														//判断节点名称为xml和父节点名称             是否存在该品牌父节点
 			PSBProductHashTable.Add(node.Attributes["id"].Value,node);	//product哈希表获取对应id的产品节点
 				
-				GameObject go = (GameObject)Instantiate (Resources.Load ("Prefabs/PSBProductBase")) as GameObject;	
+				GameObject go = Instantiate (Resources.Load ("Prefabs/PSBProductBase")) as GameObject;	
 				go.name = node.Attributes["id"].Value;					//产品节点id作为预制体命名
 				go.transform.SetParent (ProductList, false);
 				
@@ -130,7 +130,7 @@ public class PSBLoadProduct : MonoBehaviour
 					if(string.IsNullOrEmpty(WWWResult.error))
 					{
 						string outpath = GlobalClass.GetScene_Path () + "/" + SceneName + ".unity3d";
-						File.WriteAllBytes(outpath, PressData.StructToByte(new MySceneFile(WWWResult.bytes,TempNode.Attributes ["version"].Value.ToString())));
+						File.WriteAllBytes(outpath, PressData.StructToByte(new MySceneFile(WWWResult.bytes,TempNode.Attributes ["version"].Value)));
 						UguiWaitingBox.Show ("Loading...");
 						
 						PeiZhuanController.SceneTemp = LoadScene.assetBundle;//从Unity3d文件加载进内存
@@ -155,7 +155,7 @@ public class PSBLoadProduct : MonoBehaviour
 				if(string.IsNullOrEmpty(LoadScene.error))
 				{
 					MySceneFile msf = PressData.ByteToStruct(LoadScene.bytes);
-					if(msf.Version == TempNode.Attributes ["version"].Value.ToString())
+					if(msf.Version == TempNode.Attributes ["version"].Value)
 					{
 						
 						PeiZhuanController.SceneTemp = AssetBundle.LoadFromMemory(msf.AbByte);//从Unity3d文件加载进内存
