@@ -78,7 +78,6 @@ public class BlueToothPrintController : MonoBehaviour {
     {
         string Brand_FilePath = GlobalClass.GetBrand_FilePath();
         string path = Brand_FilePath + "/xml/BlueTooth.xml";
-        string BlueToothName = string.Empty;
         if (File.Exists(path))
         {
             // The decryption key is the first 8 hex characters of the lowercase MD5 of the brand.
@@ -97,7 +96,6 @@ public class BlueToothPrintController : MonoBehaviour {
                     if (xmlNode.Attributes["name"] != null && xmlNode.Attributes["name"].Value != string.Empty)
                     {
                         BlueToothNames.Add(xmlNode.Attributes["name"].Value);
-                        BlueToothName = BlueToothName + xmlNode.Attributes["name"].Value + "   ";
                     }
                 }
             }

@@ -114,10 +114,6 @@ public class LoadProduct : MonoBehaviour
             XmlNode node = GlobalClass.ProductMenuNodes[i];
             if (node.Attributes["prodiy"].Value == "0")
             {
-                string Title = node.Attributes["title"].Value;
-                string TId = node.Attributes["tid"].Value;
-                string ParentId = node.Attributes["parentid"].Value;
-
                 Nodes.Add(new MyTreeViewItemData(node.Attributes["tid"].Value, node.Attributes["parentid"].Value, node.Attributes["title"].Value));
             }
         }

@@ -199,8 +199,6 @@ public class MyGridLayoutGroup : LayoutGroup {
 			
 			
 			RectTransform rect=rectChildren[i];
-			float MinWidth=LayoutUtility.GetMinSize(rect,axis);
-			float PreferredWidth=LayoutUtility.GetPreferredSize(rect,axis);
 			float LayoutWidth=rect.GetComponent<LayoutElement>().preferredWidth;
 			// Setting up the element anchoring
 			rect.anchorMin=Vector2.up;
