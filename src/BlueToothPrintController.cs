@@ -441,7 +441,7 @@ public class BlueToothPrintController : MonoBehaviour {
         int height = tex.height;
 
         byte[] data;
-        data = new byte[(width / 8) * height];
+        data = new byte[bytewidth * height];
         int[] colorBinarySet = new int[8];
         for (int h = 0; h < height; h++)
         {
