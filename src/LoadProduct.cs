@@ -86,16 +86,16 @@ public class LoadProduct : MonoBehaviour
     /// </summary>
     private string GetTypeByID(string id)
     {
-        string Type = string.Empty;
+        string MenuType = string.Empty;
         foreach (XmlNode node in GlobalClass.ProductMenuNodes)
         {
             if (node.Attributes["tid"].Value == id)
             {
-                Type = node.Attributes["protype"].Value;
+                MenuType = node.Attributes["protype"].Value;
                 break;
             }
         }
-        return Type;
+        return MenuType;
     }
 
     #region 产品菜单
