@@ -108,9 +108,9 @@ public class ItemOrderController : MonoBehaviour
 		{
 			ProductData data = GlobalClass.Products[Product_Id];
 
-            Sprite LoadTexture = ImageTool.LoadSpritSelfZoomByPath(data.MinPath, 200, 200, true, true, false);
+            Sprite ProductSprite = ImageTool.LoadSpritSelfZoomByPath(data.MinPath, 200, 200, true, true, false);
 
-            SceneImage.sprite = LoadTexture;
+            SceneImage.sprite = ProductSprite;
 
 			// The row name doubles as the product id for duplicate checks and for the submitted
 			// "pro" field.
@@ -119,7 +119,7 @@ public class ItemOrderController : MonoBehaviour
 
 			go.transform.SetParent(ProductList, false);
 			go.transform.FindChild("ProductText").GetComponent<Text>().text = "No.：" + data.Name + "\nSize：" + data.Size;
-			go.transform.Find("ProductImage").GetComponent<Image>().sprite = LoadTexture;
+			go.transform.Find("ProductImage").GetComponent<Image>().sprite = ProductSprite;
 
 			// Rows report price or quantity edits here so the total stays current.
 			go.GetComponent<OrderProduct>().PriceChange +=new OrderProduct.PriceChangeEventHandler(CalculateTotal);
@@ -175,27 +175,27 @@ public class ItemOrderController : MonoBehaviour
 	void ShowProduct(Button Btn)
 	{
 		// The image button sits directly under the row, so its parent's name is the product id.
-		string Product_Id = Btn.transform.parent.name;
-		if(GlobalClass.Products.ContainsKey(Product_Id))
+		string ProductId = Btn.transform.parent.name;
+		if(GlobalClass.Products.ContainsKey(ProductId))
 		{
-			ProductData data = GlobalClass.Products[Product_Id];
+			ProductData data = GlobalClass.Products[ProductId];
 
 			string no = data.Name;
 			string size = data.Size;
-			string zoom = string.Empty;
+			string caption = string.Empty;
 			if(!string.IsNullOrEmpty(no))
 			{
-				zoom = "No.：" + no + "        ";
+				caption = "No.：" + no + "        ";
 			}
 			
 			if(!string.IsNullOrEmpty(size))
 			{
-				zoom += "Size：" + size;
+				caption += "Size：" + size;
 			}
 
 			string url = "file://" + GlobalClass.EscapeURL(data.BigPath);
 
-			uguiShowProduct.Show(url, zoom);
+			uguiShowProduct.Show(url, caption);
 		}
 	}
 
@@ -207,20 +207,20 @@ public class ItemOrderController : MonoBehaviour
 
 			string no = data.Name;
 			string size = data.Size;
-			string zoom = string.Empty;
+			string caption = string.Empty;
 			if(!string.IsNullOrEmpty(no))
 			{
-				zoom = "No.：" + no + "        ";
+				caption = "No.：" + no + "        ";
 			}
 			
 			if(!string.IsNullOrEmpty(size))
 			{
-				zoom += "Size：" + size;
+				caption += "Size：" + size;
 			}
 
 			string url = "file://" + GlobalClass.EscapeURL(data.BigPath);
 
-			uguiShowProduct.Show(url, zoom);
+			uguiShowProduct.Show(url, caption);
 		}
 	}
 
@@ -356,15 +356,15 @@ public class ItemOrderController : MonoBehaviour
 			{
 				// The reply is split on '*'. "1" means success, and "-1" carries the message to
 				// show in the second field.
-				string[] s = WWWResult.text.Split('*');
+				string[] Result = WWWResult.text.Split('*');
 				
-				switch(s[0])
+				switch(Result[0])
 				{
 				case "1":
 					UguiMessageBox.Show("Message","Customer add success");
 					break;
 				case "-1":
-					UguiMessageBox.Show("Message", s[1]);
+					UguiMessageBox.Show("Message", Result[1]);
 					break;
 				default:
 					UguiMessageBox.Show("Message","System failure");
@@ -451,11 +451,11 @@ public class ItemOrderController : MonoBehaviour
 			string price = op.Price.ToString(CultureInfo.InvariantCulture);
 			string sum = op.Sum.ToString();
 			string remaks = op.Note;
-			string picId = ProductList.GetChild(j).name;
+			string productId = ProductList.GetChild(j).name;
 			
 			// Each row becomes id*price*quantity*note, and rows are joined by '$'. For example:
 			// "12*9.5*2*gift$15*3*1*".
-			pro = pro + picId + "*" + price + "*" + sum + "*" + remaks;
+			pro = pro + productId + "*" + price + "*" + sum + "*" + remaks;
 
 			if(j != ProductList.childCount - 1)
 			{
@@ -465,11 +465,11 @@ public class ItemOrderController : MonoBehaviour
 
 		// Attaches the whole large image file of the product the window was opened with, read into
 		// memory.
-		byte[] miniBytes = File.ReadAllBytes(GlobalClass.Products[Product_Id].BigPath);
+		byte[] imageBytes = File.ReadAllBytes(GlobalClass.Products[Product_Id].BigPath);
 
 		WWWForm form = new WWWForm();
 		form.AddField("a", "orderadd");
-		form.AddBinaryData("post", miniBytes);
+		form.AddBinaryData("post", imageBytes);
 		form.AddField("pro", pro);
 		form.AddField("shipping", Way);
 		form.AddField("other", OtherExpenses.text);
@@ -487,18 +487,18 @@ public class ItemOrderController : MonoBehaviour
 
 			if(string.IsNullOrEmpty(WWWResult.error))
 			{
-				string[] s = WWWResult.text.Split('*');
+				string[] Result = WWWResult.text.Split('*');
 				
-				switch(s[0])
+				switch(Result[0])
 				{
 				case "1":
 					// A successful reply carries the order number in its second field. The window
 					// closes only on success.
-					UguiMessageBox.Show("Message","Order submission success\nNo.：" + s[1]);
+					UguiMessageBox.Show("Message","Order submission success\nNo.：" + Result[1]);
 					CloseOrderWindows();
 					break;
 				case "-1":
-					UguiMessageBox.Show("Message",s[1]);
+					UguiMessageBox.Show("Message",Result[1]);
 					break;
 				default:
 					UguiMessageBox.Show("Message","System failure");
@@ -530,10 +530,10 @@ public class ItemOrderController : MonoBehaviour
 							return;
 						}
 					}
-					ArrayList al = new ArrayList();
-					al.Add(Id);
+					ArrayList SelectProducts = new ArrayList();
+					SelectProducts.Add(Id);
 					
-					StartCoroutine(CreatProduct(al));
+					StartCoroutine(CreatProduct(SelectProducts));
 				}
 			}
 		});
