@@ -363,12 +363,12 @@ public class OrderController : MonoBehaviour
         double temptotal = 0;
         for (int i = 0; i < ProductList.childCount; i++)
         {
-            double tempprce = ProductList.GetChild(i).GetComponent<OrderProduct>().Price;
+            double tempprice = ProductList.GetChild(i).GetComponent<OrderProduct>().Price;
             int tempsum = ProductList.GetChild(i).GetComponent<OrderProduct>().Sum;
             // The total is the sum of price times quantity for each row, plus the other expenses.
             // For example, rows of 10.5 x 3 and 2 x 4 with 5 in other expenses give 31.5 + 8 + 5 =
             // 44.50.
-            temptotal += tempprce * tempsum;
+            temptotal += tempprice * tempsum;
         }
         // This expects OtherExpenses to hold a number, with a dot as the decimal point whatever the
         // device's locale. The end-edit handler and CloseOrderWindows keep a number in it.
@@ -609,7 +609,7 @@ public class OrderController : MonoBehaviour
     /// </summary>
     void SumbitNetWork()
     {
-        string Productss = string.Empty;
+        string products = string.Empty;
         for (int i = 0; i < ProductList.childCount; i++)
         {
             OrderProduct op = ProductList.GetChild(i).GetComponent<OrderProduct>();
@@ -619,10 +619,10 @@ public class OrderController : MonoBehaviour
             string tempid = ProductList.GetChild(i).name;
             // Each row is written as id*price*quantity*note, and rows are joined with '$'. A '*'
             // or '$' typed into a note would change how the string splits.
-            Productss = Productss + tempid + "*" + tempprice + "*" + tempsum + "*" + tempnote;
+            products = products + tempid + "*" + tempprice + "*" + tempsum + "*" + tempnote;
             if (i != ProductList.childCount - 1)
             {
-                Productss += "$";
+                products += "$";
             }
         }
         // Both plan files must exist under PlanPath; File.ReadAllBytes throws if either is
@@ -633,7 +633,7 @@ public class OrderController : MonoBehaviour
         form.AddField("a", "orderadd");
         form.AddBinaryData("post", imagebytes);
         form.AddBinaryData("paving", xmlbytes, "paving.xml");
-        form.AddField("pro", Productss);
+        form.AddField("pro", products);
         form.AddField("shipping", Way);
         form.AddField("other", OtherExpenses.text);
         form.AddField("remaks", NoteInput.text);

@@ -230,16 +230,16 @@ public class OrderPaving : MonoBehaviour
 		{
 			//产品数据获取
 			ProductData pdata = GlobalClass.Products[id];
-			string n = pdata.Name;
-			string sz = pdata.Size;
+			string name = pdata.Name;
+			string size = pdata.Size;
 			string caption = string.Empty;
-			if(!string.IsNullOrEmpty(n))
+			if(!string.IsNullOrEmpty(name))
 			{
-				caption = "No.：" + n + "        ";
+				caption = "No.：" + name + "        ";
 			}
-			if(!string.IsNullOrEmpty(sz))
+			if(!string.IsNullOrEmpty(size))
 			{
-				caption += "Size：" + sz;
+				caption += "Size：" + size;
 			}
 			
 			string url = "file://" + GlobalClass.EscapeURL(pdata.BigPath); ;

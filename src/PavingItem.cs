@@ -11,8 +11,8 @@ public class PavingItem : MonoBehaviour
     /// </summary>
     void Update()
     {
-        float Temp = transform.FindChild("ProductList").GetComponent<RectTransform>().sizeDelta.y;
-        if (Temp != Height)
+        float ListHeight = transform.FindChild("ProductList").GetComponent<RectTransform>().sizeDelta.y;
+        if (ListHeight != Height)
         {
             for (int i = 0; i < transform.FindChild("ProductList").childCount; i++)
             {
@@ -26,8 +26,8 @@ public class PavingItem : MonoBehaviour
                     transform.FindChild("ProductList").GetChild(i).transform.FindChild("Line").gameObject.SetActive(true);
                 }
             }
-            GetComponent<LayoutElement>().minHeight = Temp;
-            Height = Temp;
+            GetComponent<LayoutElement>().minHeight = ListHeight;
+            Height = ListHeight;
         }
     }
 }

@@ -18,7 +18,7 @@ public class PlanPage : PageListBase
     public override void AdaptiveScreen()
     {
         // This works out how many items fit on one page and the gap between them.
-        VerticalLayoutGroup Temp = List.GetComponent<VerticalLayoutGroup>();
+        VerticalLayoutGroup Layout = List.GetComponent<VerticalLayoutGroup>();
         // Example: with scale height 1080 and offsets 100 and 60, the height is 1080 - 100 - 60 -
         // 80 = 840, so 8 items of 100 fit. With padding 10 top and bottom, spacing is (840 - 800 -
         // 20) / 7, about 2.86.
@@ -29,19 +29,19 @@ public class PlanPage : PageListBase
             ListHeight = ItemHeight;
         }
         // The padding is left out of the height that items fill, so the spacing is never negative.
-        int ItemsCount = Mathf.Max(1, Mathf.FloorToInt((ListHeight - Temp.padding.top - Temp.padding.bottom) / ItemHeight));
+        int ItemsCount = Mathf.Max(1, Mathf.FloorToInt((ListHeight - Layout.padding.top - Layout.padding.bottom) / ItemHeight));
         float Spacing = 0;
         // A single item has no gap to divide, and the check also avoids dividing by zero.
         if (ItemsCount > 1)
         {
-            Spacing = (ListHeight - ItemsCount * ItemHeight - Temp.padding.top - Temp.padding.bottom) / (ItemsCount - 1);
+            Spacing = (ListHeight - ItemsCount * ItemHeight - Layout.padding.top - Layout.padding.bottom) / (ItemsCount - 1);
         }
         // The gap is capped at 20 so a tall screen does not spread items apart.
         if (Spacing > 20)
         {
             Spacing = 20;
         }
-        Temp.spacing = Spacing;
+        Layout.spacing = Spacing;
 
         pageItems = ItemsCount;
     }
