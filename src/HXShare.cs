@@ -58,22 +58,22 @@ public class HXShare : MonoBehaviour {
 				Debug.Log(node.Attributes["scene"].Value);
 			}
 
-			// sum counts scenes still lacking a saved view, so the scan stops once each has one.
+			// remaining counts scenes still lacking a saved view, so the scan stops once each has one.
 			Dictionary<string,string> tempList=new Dictionary<string, string>();
-			int sum=SceneList.Count;
+			int remaining=SceneList.Count;
 			string XmlPath=GlobalClass.GetUser_VRPath()+"/VRList.xml";
 			
 			if(File.Exists(XmlPath))
 			{
-				XmlDocument XDT=new XmlDocument();
-				XDT.XmlResolver=null;
-				XDT.Load(XmlPath);
-				XmlNodeList nodes=XDT.SelectNodes("note/VR");
+				XmlDocument XmlDoc=new XmlDocument();
+				XmlDoc.XmlResolver=null;
+				XmlDoc.Load(XmlPath);
+				XmlNodeList nodes=XmlDoc.SelectNodes("note/VR");
 				// Walks the saved views newest first, so each scene pairs with its most recent
 				// view only.
 				for(int i=nodes.Count-1;i>=0;i--)
 				{
-					if(sum>0)
+					if(remaining>0)
 					{
 						string SceneNumber=nodes[i].Attributes["title"].Value;
 						string[] Strs=nodes[i].Attributes["url"].Value.Split(new char[]{'/'});
@@ -87,7 +87,7 @@ public class HXShare : MonoBehaviour {
 							// Entries become "scene*title*id", where id is the last segment of the
 							// saved view's url.
 							tempList.Add(SceneNumber,SceneList[SceneNumber]+"*"+id);
-							sum--;
+							remaining--;
 							string Id=nodes[i].Attributes["id"].Value;
 							string CreatTime=nodes[i].Attributes["time"].Value;
 							string Url=nodes[i].Attributes["url"].Value;
@@ -157,17 +157,17 @@ public class HXShare : MonoBehaviour {
 				UguiWaitingBox.Close();
 				if(string.IsNullOrEmpty(WWWResult.error))
 				{
-					string[] temp=WWWResult.text.Split(new char[]{'*'});
+					string[] Result=WWWResult.text.Split(new char[]{'*'});
 					
-					switch (temp[0])
+					switch (Result[0])
 					{
 					case "-1":
-						UguiMessageBox.Show("Message",temp[1]);
+						UguiMessageBox.Show("Message",Result[1]);
 						break;
 					case "1":
 						//添加VR文件夹
-						AddUserVR(temp[1]);
-						ShareController.CreatHXShare(temp[1],HXImagePath,HXNumber);
+						AddUserVR(Result[1]);
+						ShareController.CreatHXShare(Result[1],HXImagePath,HXNumber);
 						break;
 					}
 					Debug.Log(WWWResult.text);
@@ -195,20 +195,20 @@ public class HXShare : MonoBehaviour {
 		}
 		
 		
-		XmlDocument XDT=new XmlDocument();
-		XDT.XmlResolver=null;
-		XDT.Load(XmlPath);
+		XmlDocument XmlDoc=new XmlDocument();
+		XmlDoc.XmlResolver=null;
+		XmlDoc.Load(XmlPath);
 		
 		
-		XmlNode root=XDT.SelectSingleNode("note");
-		XmlNode node=XDT.SelectSingleNode("note/index");
+		XmlNode root=XmlDoc.SelectSingleNode("note");
+		XmlNode node=XmlDoc.SelectSingleNode("note/index");
 		int row=int.Parse(node.Attributes["vrindex"].Value);
 		
 		string TempPath=GlobalClass.GetUser_VRPath()+"/"+row;
 		
 		Directory.CreateDirectory(TempPath);
 		File.WriteAllBytes(TempPath+"/Image.jpg",File.ReadAllBytes(HXImagePath));
-		XmlElement xe=XDT.CreateElement("VR");
+		XmlElement xe=XmlDoc.CreateElement("VR");
 		xe.SetAttribute("id",row.ToString());
 		xe.SetAttribute("title",HXNumber);
 		xe.SetAttribute("url",Url);
@@ -221,7 +221,7 @@ public class HXShare : MonoBehaviour {
 		node.Attributes["vrindex"].Value=row.ToString();
 
 		root.AppendChild(xe);
-		XDT.Save(XmlPath);
+		XmlDoc.Save(XmlPath);
 		
 		return TempPath+"/ShareLogo.jpg";
 	}
@@ -257,10 +257,10 @@ public class HXShare : MonoBehaviour {
 		skyBox.transform.FindChild("Right").GetComponent<MeshRenderer>().material.mainTexture=Right;
 		
 		
-		GameObject temp=Instantiate(Resources.Load("UserVR/Panoramic")) as GameObject;
-		temp.name="Panoramic";
-		temp.transform.position=Vector3.zero;
-		temp.GetComponent<UserVRController>().Sky=skyBox;
+		GameObject panoramic=Instantiate(Resources.Load("UserVR/Panoramic")) as GameObject;
+		panoramic.name="Panoramic";
+		panoramic.transform.position=Vector3.zero;
+		panoramic.GetComponent<UserVRController>().Sky=skyBox;
 		// The UI camera and canvas are hidden so only the panorama renders.
 		MenuController.Init.UICanvas.worldCamera.gameObject.SetActive(false);
 		MenuController.Init.UICanvas.gameObject.SetActive(false);
