@@ -122,9 +122,9 @@ public class ItemOrderController : MonoBehaviour
 			go.transform.Find("ProductImage").GetComponent<Image>().sprite = ProductSprite;
 
 			// Rows report price or quantity edits here so the total stays current.
-			go.GetComponent<OrderProduct>().PriceChange +=new OrderProduct.PriceChangeEventHandler(CalculateTotal);
-			go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);
-			go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(DeleteProduct);
+			go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
+			go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
+			go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += DeleteProduct;
 
 			CalculateTotal();
 		}
@@ -589,9 +589,9 @@ public class ItemOrderController : MonoBehaviour
 					}
 					LoadTexture.Dispose();
 
-					go.GetComponent<OrderProduct>().PriceChange +=new OrderProduct.PriceChangeEventHandler(CalculateTotal);
-					go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);
-					go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(DeleteProduct);
+					go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
+					go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
+					go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += DeleteProduct;
 				}
 			}
 		}

@@ -280,7 +280,7 @@ public class ManageOrderAdmin : MonoBehaviour {
                         // opens the product view.
                         TmpGO.transform.Find("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(LoadTexture.texture, 60, 60, true, true, false);
                     }
-                    TmpGO.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);
+                    TmpGO.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
 				}
 			}
 			else if (node.Name == "xml")

@@ -177,7 +177,7 @@ public class ManagePaving : MonoBehaviour
                             yield return LoadTexture;
                             if (string.IsNullOrEmpty(LoadTexture.error))
                             {
-                                Texture2D texture = (Texture2D)LoadTexture.texture;
+                                Texture2D texture = LoadTexture.texture;
                                 // The thumbnail is fitted to 80 by 80. On a read error the product
                                 // is still added, without an image.
                                 pack.transform.FindChild("ProductImage").GetComponent<Image>().sprite = ImageTool.LoadSpritSelfZoomByPath(texture, 80, 80, true, true, false);

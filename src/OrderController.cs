@@ -327,11 +327,11 @@ public class OrderController : MonoBehaviour
                         }
                         LoadTexture.Dispose();
                         //加载价格改变事件
-                        go.GetComponent<OrderProduct>().PriceChange += new OrderProduct.PriceChangeEventHandler(CalculateTotal);
+                        go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
                         //加载预览图片事件
-                        go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);
+                        go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
                         //加载删除事件
-                        go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(DeleteProduct);
+                        go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += DeleteProduct;
                     }
                 }
             }
@@ -763,11 +763,11 @@ public class OrderController : MonoBehaviour
                     }
                     LoadTexture.Dispose();
                     //加载价格改变事件
-                    go.GetComponent<OrderProduct>().PriceChange += new OrderProduct.PriceChangeEventHandler(CalculateTotal);
+                    go.GetComponent<OrderProduct>().PriceChange += CalculateTotal;
                     //加载预览图片事件
-                    go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(ShowProduct);
+                    go.transform.FindChild("ProductImage").GetComponent<ButtonClick>().ButtonOnClick += ShowProduct;
                     //加载删除事件
-                    go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += new ButtonClick.ButtonClickEventHandler(DeleteProduct);
+                    go.transform.FindChild("DeletePanel/DeleteBtn").GetComponent<ButtonClick>().ButtonOnClick += DeleteProduct;
                 }
 
             }

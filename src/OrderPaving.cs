@@ -59,7 +59,7 @@ public class OrderPaving : MonoBehaviour
 				ModePavingInformation paving = (ModePavingInformation)temp.Value;
 				if(paving.ProductNames.Count > 0)
 				{
-					GameObject pav  = (GameObject)Instantiate( Resources.Load("Order/PavingBase"))as GameObject;
+					GameObject pav  = Instantiate( Resources.Load("Order/PavingBase"))as GameObject;
 					pav.transform.SetParent(PavingList,false);
 					pav.name = paving.PavingNum;
 					pav.transform.localScale = new Vector3(1f,1f,1f);
@@ -126,7 +126,7 @@ public class OrderPaving : MonoBehaviour
 							//产品数据获取
 							ProductData data = GlobalClass.Products[id];
 							//建立产品类型父容器
-							GameObject pack = (GameObject)Instantiate(Resources.Load("Order/PackageBase"))as GameObject;
+							GameObject pack = Instantiate(Resources.Load("Order/PackageBase"))as GameObject;
 							pack.name = data.Id;
 							pack.transform.Find("ProductName").GetComponent<Text>().text=data.Name;
 							pack.transform.Find("ProductType").GetComponent<Text>().text=data.Ptitle;
@@ -242,7 +242,7 @@ public class OrderPaving : MonoBehaviour
 				caption += "Size：" + size;
 			}
 			
-			string url = "file://" + GlobalClass.EscapeURL(pdata.BigPath); ;
+			string url = "file://" + GlobalClass.EscapeURL(pdata.BigPath);
 			uguiShowProduct.Show(url, caption);
 		}
 	}
