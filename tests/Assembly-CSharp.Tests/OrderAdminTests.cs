@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 15: administering orders (ManageOrderAdmin): the list by state, search, the detail with its pavings.</summary>
+/// <summary>Administering orders (ManageOrderAdmin): the list by state, search, the detail with its pavings.</summary>
 public class OrderAdminTests : AppTest
 {
     const string Page = "ManageOrderAdmin/OPage/List/", Detail = "ManageOrderAdmin/OrderInformation/OrderPanel/";

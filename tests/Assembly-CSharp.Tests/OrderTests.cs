@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 13: placing an order, for one product (ItemOrderController) and for a saved plan (ManageOrderController, OrderController).</summary>
+/// <summary>Placing an order, for one product (ItemOrderController) and for a saved plan (ManageOrderController, OrderController).</summary>
 public class OrderTests : AppTest
 {
     const string Item = "ItemOrderCanvas/OrderWindows/", Plan = "ManageOrderController/OrderWindows/", Order = "OrderController/OrderWindows/";

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 14: the user's saved plans (ManagePaving, PlanPage): list, pavings, delete, restore, share.</summary>
+/// <summary>The user's saved plans (ManagePaving, PlanPage): list, pavings, delete, restore, share.</summary>
 public class PlanTests : AppTest
 {
     const string List = "ManagePaving/PlanPanel/Mask/List/";

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 17: sharing a floor plan with its saved VR views (HXShare) and viewing a saved VR.</summary>
+/// <summary>Sharing a floor plan with its saved VR views (HXShare) and viewing a saved VR.</summary>
 public class ShareTests : AppTest
 {
     static readonly string[] Faces = { "Image", "Front", "Back", "Up", "Down", "Left", "Right" };
