@@ -202,14 +202,14 @@ public class HXShare : MonoBehaviour {
 		
 		XmlNode root=XmlDoc.SelectSingleNode("note");
 		XmlNode node=XmlDoc.SelectSingleNode("note/index");
-		int row=int.Parse(node.Attributes["vrindex"].Value);
+		int vrIndex=int.Parse(node.Attributes["vrindex"].Value);
 		
-		string TempPath=GlobalClass.GetUser_VRPath()+"/"+row;
+		string TempPath=GlobalClass.GetUser_VRPath()+"/"+vrIndex;
 		
 		Directory.CreateDirectory(TempPath);
 		File.WriteAllBytes(TempPath+"/Image.jpg",File.ReadAllBytes(HXImagePath));
 		XmlElement xe=XmlDoc.CreateElement("VR");
-		xe.SetAttribute("id",row.ToString());
+		xe.SetAttribute("id",vrIndex.ToString());
 		xe.SetAttribute("title",HXNumber);
 		xe.SetAttribute("url",Url);
 		xe.SetAttribute("time",System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -217,8 +217,8 @@ public class HXShare : MonoBehaviour {
 		
 		
 		// The stored index is advanced so the next share gets a new folder name.
-		row++;
-		node.Attributes["vrindex"].Value=row.ToString();
+		vrIndex++;
+		node.Attributes["vrindex"].Value=vrIndex.ToString();
 
 		root.AppendChild(xe);
 		XmlDoc.Save(XmlPath);

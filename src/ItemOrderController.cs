@@ -347,9 +347,9 @@ public class ItemOrderController : MonoBehaviour
 		form.AddField("customerphone", cPhone);
 		form.AddField("customeraddress", cAddress);
 
-		WWW NetWorkManager = new WWW(GlobalClass.NetworkApi, form);
+		WWW www = new WWW(GlobalClass.NetworkApi, form);
 		
-		UguiWaitingBox.Show("Add...", NetWorkManager, (WWW WWWResult) => {
+		UguiWaitingBox.Show("Add...", www, (WWW WWWResult) => {
 			UguiWaitingBox.Close();
 
 			if(string.IsNullOrEmpty(WWWResult.error))
@@ -480,9 +480,9 @@ public class ItemOrderController : MonoBehaviour
 		form.AddField("total", OrderTotal.ToString("0.00", CultureInfo.InvariantCulture));
 		form.AddField("username", UserDataHelper.User_Name);
 
-		WWW NetWorkManager = new WWW(GlobalClass.NetworkApi, form);
+		WWW www = new WWW(GlobalClass.NetworkApi, form);
 
-		UguiWaitingBox.Show("Submit...", NetWorkManager, (WWW WWWResult) => {
+		UguiWaitingBox.Show("Submit...", www, (WWW WWWResult) => {
 			UguiWaitingBox.Close();
 
 			if(string.IsNullOrEmpty(WWWResult.error))
