@@ -65,10 +65,10 @@ public class HXShare : MonoBehaviour {
 			
 			if(File.Exists(XmlPath))
 			{
-				XmlDocument XmlDoc=new XmlDocument();
-				XmlDoc.XmlResolver=null;
-				XmlDoc.Load(XmlPath);
-				XmlNodeList nodes=XmlDoc.SelectNodes("note/VR");
+				XmlDocument XDT=new XmlDocument();
+				XDT.XmlResolver=null;
+				XDT.Load(XmlPath);
+				XmlNodeList nodes=XDT.SelectNodes("note/VR");
 				// Walks the saved views newest first, so each scene pairs with its most recent
 				// view only.
 				for(int i=nodes.Count-1;i>=0;i--)
@@ -195,20 +195,20 @@ public class HXShare : MonoBehaviour {
 		}
 		
 		
-		XmlDocument XmlDoc=new XmlDocument();
-		XmlDoc.XmlResolver=null;
-		XmlDoc.Load(XmlPath);
+		XmlDocument XDT=new XmlDocument();
+		XDT.XmlResolver=null;
+		XDT.Load(XmlPath);
 		
 		
-		XmlNode root=XmlDoc.SelectSingleNode("note");
-		XmlNode node=XmlDoc.SelectSingleNode("note/index");
+		XmlNode root=XDT.SelectSingleNode("note");
+		XmlNode node=XDT.SelectSingleNode("note/index");
 		int vrIndex=int.Parse(node.Attributes["vrindex"].Value);
 		
 		string TempPath=GlobalClass.GetUser_VRPath()+"/"+vrIndex;
 		
 		Directory.CreateDirectory(TempPath);
 		File.WriteAllBytes(TempPath+"/Image.jpg",File.ReadAllBytes(HXImagePath));
-		XmlElement xe=XmlDoc.CreateElement("VR");
+		XmlElement xe=XDT.CreateElement("VR");
 		xe.SetAttribute("id",vrIndex.ToString());
 		xe.SetAttribute("title",HXNumber);
 		xe.SetAttribute("url",Url);
@@ -221,7 +221,7 @@ public class HXShare : MonoBehaviour {
 		node.Attributes["vrindex"].Value=vrIndex.ToString();
 
 		root.AppendChild(xe);
-		XmlDoc.Save(XmlPath);
+		XDT.Save(XmlPath);
 		
 		return TempPath+"/ShareLogo.jpg";
 	}

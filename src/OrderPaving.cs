@@ -230,12 +230,12 @@ public class OrderPaving : MonoBehaviour
 		{
 			//产品数据获取
 			ProductData pdata = GlobalClass.Products[id];
-			string name = pdata.Name;
+			string no = pdata.Name;
 			string size = pdata.Size;
 			string caption = string.Empty;
-			if(!string.IsNullOrEmpty(name))
+			if(!string.IsNullOrEmpty(no))
 			{
-				caption = "No.：" + name + "        ";
+				caption = "No.：" + no + "        ";
 			}
 			if(!string.IsNullOrEmpty(size))
 			{
