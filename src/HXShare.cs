@@ -58,9 +58,9 @@ public class HXShare : MonoBehaviour {
 				Debug.Log(node.Attributes["scene"].Value);
 			}
 
-			// sum counts scenes still lacking a saved view, so the scan stops once each has one.
+			// remaining counts scenes still lacking a saved view, so the scan stops once each has one.
 			Dictionary<string,string> tempList=new Dictionary<string, string>();
-			int sum=SceneList.Count;
+			int remaining=SceneList.Count;
 			string XmlPath=GlobalClass.GetUser_VRPath()+"/VRList.xml";
 			
 			if(File.Exists(XmlPath))
@@ -73,7 +73,7 @@ public class HXShare : MonoBehaviour {
 				// view only.
 				for(int i=nodes.Count-1;i>=0;i--)
 				{
-					if(sum>0)
+					if(remaining>0)
 					{
 						string SceneNumber=nodes[i].Attributes["title"].Value;
 						string[] Strs=nodes[i].Attributes["url"].Value.Split(new char[]{'/'});
@@ -87,7 +87,7 @@ public class HXShare : MonoBehaviour {
 							// Entries become "scene*title*id", where id is the last segment of the
 							// saved view's url.
 							tempList.Add(SceneNumber,SceneList[SceneNumber]+"*"+id);
-							sum--;
+							remaining--;
 							string Id=nodes[i].Attributes["id"].Value;
 							string CreatTime=nodes[i].Attributes["time"].Value;
 							string Url=nodes[i].Attributes["url"].Value;
@@ -157,17 +157,17 @@ public class HXShare : MonoBehaviour {
 				UguiWaitingBox.Close();
 				if(string.IsNullOrEmpty(WWWResult.error))
 				{
-					string[] temp=WWWResult.text.Split(new char[]{'*'});
+					string[] Result=WWWResult.text.Split(new char[]{'*'});
 					
-					switch (temp[0])
+					switch (Result[0])
 					{
 					case "-1":
-						UguiMessageBox.Show("Message",temp[1]);
+						UguiMessageBox.Show("Message",Result[1]);
 						break;
 					case "1":
 						//添加VR文件夹
-						AddUserVR(temp[1]);
-						ShareController.CreatHXShare(temp[1],HXImagePath,HXNumber);
+						AddUserVR(Result[1]);
+						ShareController.CreatHXShare(Result[1],HXImagePath,HXNumber);
 						break;
 					}
 					Debug.Log(WWWResult.text);
@@ -202,14 +202,14 @@ public class HXShare : MonoBehaviour {
 		
 		XmlNode root=XDT.SelectSingleNode("note");
 		XmlNode node=XDT.SelectSingleNode("note/index");
-		int row=int.Parse(node.Attributes["vrindex"].Value);
+		int vrIndex=int.Parse(node.Attributes["vrindex"].Value);
 		
-		string TempPath=GlobalClass.GetUser_VRPath()+"/"+row;
+		string TempPath=GlobalClass.GetUser_VRPath()+"/"+vrIndex;
 		
 		Directory.CreateDirectory(TempPath);
 		File.WriteAllBytes(TempPath+"/Image.jpg",File.ReadAllBytes(HXImagePath));
 		XmlElement xe=XDT.CreateElement("VR");
-		xe.SetAttribute("id",row.ToString());
+		xe.SetAttribute("id",vrIndex.ToString());
 		xe.SetAttribute("title",HXNumber);
 		xe.SetAttribute("url",Url);
 		xe.SetAttribute("time",System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -217,8 +217,8 @@ public class HXShare : MonoBehaviour {
 		
 		
 		// The stored index is advanced so the next share gets a new folder name.
-		row++;
-		node.Attributes["vrindex"].Value=row.ToString();
+		vrIndex++;
+		node.Attributes["vrindex"].Value=vrIndex.ToString();
 
 		root.AppendChild(xe);
 		XDT.Save(XmlPath);
@@ -257,10 +257,10 @@ public class HXShare : MonoBehaviour {
 		skyBox.transform.FindChild("Right").GetComponent<MeshRenderer>().material.mainTexture=Right;
 		
 		
-		GameObject temp=Instantiate(Resources.Load("UserVR/Panoramic")) as GameObject;
-		temp.name="Panoramic";
-		temp.transform.position=Vector3.zero;
-		temp.GetComponent<UserVRController>().Sky=skyBox;
+		GameObject panoramic=Instantiate(Resources.Load("UserVR/Panoramic")) as GameObject;
+		panoramic.name="Panoramic";
+		panoramic.transform.position=Vector3.zero;
+		panoramic.GetComponent<UserVRController>().Sky=skyBox;
 		// The UI camera and canvas are hidden so only the panorama renders.
 		MenuController.Init.UICanvas.worldCamera.gameObject.SetActive(false);
 		MenuController.Init.UICanvas.gameObject.SetActive(false);
