@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
-        /// <summary>Components in the order added; [0] is always the RectTransform. E2's layout/event code may read it.</summary>
+        /// <summary>Components in the order added; [0] is always the RectTransform. The layout and event code may read it.</summary>
         internal readonly List<Component> components = new List<Component>();
         readonly RectTransform m_Transform;
         bool m_ActiveSelf = true;

@@ -1,5 +1,5 @@
 // Host side of the engine stand-in (not Unity API): the frame loop, registries, coroutines, Invoke timers, destroys,
-// placeholders, scene loading and the hooks the other stand-in parts use. E2 adds Pointer/Drag/SetDropdownCaption
+// placeholders, scene loading and the hooks the other stand-in parts use. StandIn.UI.cs adds Pointer/Drag/SetDropdownCaption
 // in its own part of this partial class.
 using System;
 using System.Collections;

@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 8: the catalogue sync after an online login (FileDownloaded, FileDownloader): First, Update, Defect, OK, no network, free user.</summary>
+/// <summary>The catalogue sync after an online login (FileDownloaded, FileDownloader): First, Update, Defect, OK, no network, free user.</summary>
 public class CatalogueSyncTests : AppTest
 {
     string Files => Path.Combine(DataRoot, "persistent", "Files");

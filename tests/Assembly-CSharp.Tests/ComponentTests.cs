@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 18: the small components where the scripts use them, with the engine stand-in's UI state and layout pass.</summary>
+/// <summary>The small components where the scripts use them, with the engine stand-in's UI state and layout pass.</summary>
 public class ComponentTests : AppTest
 {
     /// <summary>A plan's paving list (ManagePaving.LoadPaving) with products 101, 102, 103: its paving item.</summary>

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 6: the jobs of the Login scene: update check, online, remembered and offline login, help.</summary>
+/// <summary>The jobs of the Login scene: update check, online, remembered and offline login, help.</summary>
 public class LoginTests : AppTest
 {
     const string User = "LoginController/LoginWindows/UserNameInputField", Pwd = "LoginController/LoginWindows/PassWordInputField",

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 7: registration, captcha and SMS code, invite QR, password change, and the back/cancel handlers of the Login scene.</summary>
+/// <summary>Registration, captcha and SMS code, invite QR, password change, and the back/cancel handlers of the Login scene.</summary>
 public class RegistrationTests : AppTest
 {
     const string Reg = "LoginController/RegistWindows/", ByPhone = "LoginController/ChangePasswordWindows/Content/ByPhone/";

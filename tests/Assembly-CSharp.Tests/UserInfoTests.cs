@@ -1,7 +1,7 @@
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 17: the user's own information (UserInformationController): nickname and sex, and the phone number.</summary>
+/// <summary>The user's own information (UserInformationController): nickname and sex, and the phone number.</summary>
 public class UserInfoTests : AppTest
 {
     const string User = "UserInformationController", Info = "UserInformationController/InformationObject/";
