@@ -157,9 +157,9 @@ public class LoginController : MonoBehaviour
         SelectRole = Btn.name;
         for (int i = 0; i < SelectRoleWindows.transform.childCount; i++)
         {
-            RectTransform GameObject = SelectRoleWindows.transform.GetChild(i).GetComponent<RectTransform>();
-            if (GameObject.name != Btn.name && GameObject.name != "Back" && GameObject.name != "RegistHelp" && GameObject.name != "Message")
-                RoleBtn.Add(GameObject);
+            RectTransform Child = SelectRoleWindows.transform.GetChild(i).GetComponent<RectTransform>();
+            if (Child.name != Btn.name && Child.name != "Back" && Child.name != "RegistHelp" && Child.name != "Message")
+                RoleBtn.Add(Child);
         }
         for (int i = 0; i < RoleBtn.Count; i++)
         {
