@@ -878,20 +878,20 @@ public class FileDownloaded : MonoBehaviour
         // returns false when the personal products file is missing, and either case makes the run
         // a First download.
         bool fileexists = false;
-        string version1 = string.Empty;
-        string version2 = string.Empty;
+        string ManifestVersion = string.Empty;
+        string PersonalVersion = string.Empty;
         if (File.Exists(ZipsPath))
         {
             XmlDocument XDT = new XmlDocument();
             XDT.XmlResolver = null;
             XDT.Load(ZipsPath);
             XmlNode Node = XDT.SelectSingleNode("note");
-            version1 = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
+            ManifestVersion = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
             fileexists = true;
         }
         else
         {
-            version1 = string.Empty;
+            ManifestVersion = string.Empty;
             fileexists = false;
         }
 
@@ -906,15 +906,15 @@ public class FileDownloaded : MonoBehaviour
                 XDT.XmlResolver = null;
                 XDT.Load(PersonFilePath);
                 XmlNode Node = XDT.SelectSingleNode("note");
-                version2 = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value; ;
+                PersonalVersion = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
             }
             else
             {
-                version2 = string.Empty;
+                PersonalVersion = string.Empty;
                 fileexists = false;
             }
         }
-        version = version1 + version2;
+        version = ManifestVersion + PersonalVersion;
         return fileexists;
     }
     /// <summary>
