@@ -239,7 +239,7 @@ public class UserInformationController : MonoBehaviour {
 	public void ModifyPhoneNumber_Sumbit()
 	{
 		string phone_number=InformationObject.transform.Find("ModifyPhoneNumber/PhoneNumber/InputField").GetComponent<InputField>().text;
-		string verification_cade=InformationObject.transform.Find("ModifyPhoneNumber/Verification/InputField").GetComponent<InputField>().text;
+		string verification_code=InformationObject.transform.Find("ModifyPhoneNumber/Verification/InputField").GetComponent<InputField>().text;
 		// Same '+' split as when requesting the code; the country code is read again here, so a
 		// change made after requesting is what gets submitted.
 		string coutrycode=InformationObject.transform.Find("ModifyPhoneNumber/CoutryCode/Button/Text").GetComponent<Text>().text.Split(new char[]{'+'})[1];
@@ -248,13 +248,13 @@ public class UserInformationController : MonoBehaviour {
 		{
 			if(phone_number!=string.Empty)
 			{
-				if(verification_cade!=string.Empty)
+				if(verification_code!=string.Empty)
 				{
 					// Holds the id returned with the last requested code; the server needs it
 					// alongside the typed code.
 					if(VerificationCodeID!=string.Empty)
 					{
-						SumbitPhoneNumber(coutrycode,phone_number,verification_cade,VerificationCodeID);
+						SumbitPhoneNumber(coutrycode,phone_number,verification_code,VerificationCodeID);
 					}
 					else
 					{
@@ -278,11 +278,11 @@ public class UserInformationController : MonoBehaviour {
 
 	}
 	
-	private void SumbitPhoneNumber(string coutrycode,string phone_number,string verification_cade,string verification_codeid)
+	private void SumbitPhoneNumber(string coutrycode,string phone_number,string verification_code,string verification_codeid)
 	{
 		WWWForm form = new WWWForm();
 		form.AddField("a","modifytel");
-		form.AddField("VerificationCode",verification_cade);
+		form.AddField("VerificationCode",verification_code);
 		form.AddField("VerificationId",verification_codeid);
 		form.AddField("tel",phone_number);
 		form.AddField("coutrycode",coutrycode);
