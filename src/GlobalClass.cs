@@ -375,24 +375,18 @@ public class GlobalClass
     public static UniWebViewEdgeInsets GetInsetsByHeight(UniWebViewEdgeInsets insets)
     {
         float S = UniWebViewHelper.screenHeight / 768.0f;
-        UniWebViewEdgeInsets temp = insets;
-        temp = new UniWebViewEdgeInsets(Mathf.FloorToInt(insets.top * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.left * S), Mathf.FloorToInt(insets.bottom * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.right * S));
-        return temp;
+        return new UniWebViewEdgeInsets(Mathf.FloorToInt(insets.top * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.left * S), Mathf.FloorToInt(insets.bottom * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.right * S));
     }
     public static UniWebViewEdgeInsets GetInsetByWidth(UniWebViewEdgeInsets insets)
     {
         float S = UniWebViewHelper.screenWidth / 1024.0f;
-        UniWebViewEdgeInsets temp = insets;
-        temp = new UniWebViewEdgeInsets(Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.top * S), Mathf.FloorToInt(insets.left * S), Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.bottom * S), Mathf.FloorToInt(insets.right * S));
-
-        return temp;
+        return new UniWebViewEdgeInsets(Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.top * S), Mathf.FloorToInt(insets.left * S), Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.bottom * S), Mathf.FloorToInt(insets.right * S));
     }
     ///MD5加密
     public static string MD5Encrypt(string EncryptString)
     {
         MD5 Temp = new MD5CryptoServiceProvider();
-        string SecurityString = string.Empty;
-        SecurityString = BitConverter.ToString(Temp.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
+        string SecurityString = BitConverter.ToString(Temp.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
         return SecurityString.ToLower();
     }
     public static string GetUrlParameter(string Url, string ParameterName)
