@@ -385,8 +385,8 @@ public class GlobalClass
     ///MD5加密
     public static string MD5Encrypt(string EncryptString)
     {
-        MD5 Temp = new MD5CryptoServiceProvider();
-        string SecurityString = BitConverter.ToString(Temp.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
+        MD5 Md5 = new MD5CryptoServiceProvider();
+        string SecurityString = BitConverter.ToString(Md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
         return SecurityString.ToLower();
     }
     public static string GetUrlParameter(string Url, string ParameterName)
