@@ -58,7 +58,7 @@ public class AppUpdate : MonoBehaviour
                 serverVersion = node.Attributes["version"].Value;
                 Url = node.Attributes["link"].Value;
                 updateText = node.Attributes["content"] != null ? node.Attributes["content"].Value : string.Empty;
-                Mandatory = node.Attributes["force"] != null ? node.Attributes["force"].Value == "1" ? true : false : true;
+                Mandatory = node.Attributes["force"] != null ? node.Attributes["force"].Value == "1" : true;
 
                 if (NeedUpdate(serverVersion))
                 {

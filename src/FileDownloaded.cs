@@ -145,7 +145,7 @@ public class FileDownloaded : MonoBehaviour
     /// means the versions differ. Defect means the versions match but a listed file or scene is
     /// missing. OK means everything matches and the layout scene opens directly.
     /// </summary>
-    System.Collections.IEnumerator ITestingFiles()
+    IEnumerator ITestingFiles()
     {
         string LocalVersion = string.Empty;
         // The local version is the manifest version joined to the personal products version. For
@@ -479,7 +479,7 @@ public class FileDownloaded : MonoBehaviour
     /// 下载数据源，并替换更新本地文件
     /// </summary>
     /// <returns></returns>
-    System.Collections.IEnumerator IDownFile()
+    IEnumerator IDownFile()
     {
         // Update only drives the progress bar and the scene change while this flag is set. It is
         // never cleared, because the scene change ends this object.

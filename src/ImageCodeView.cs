@@ -184,7 +184,7 @@ public class ImageCodeView : MonoBehaviour
 
 
                     string[] Results = WWWResult.text.Split('*');
-                    switch (Results[0].ToString())
+                    switch (Results[0])
                     {
 
                         case "-1":
