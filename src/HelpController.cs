@@ -41,7 +41,6 @@ public class HelpController : MonoBehaviour
                 int top = Mathf.FloorToInt(45f * ScreenHeight / 1024f);
                 var insets = new UniWebViewEdgeInsets(top, left, 0, right);
                 HelpWindows.GetComponent<HelpController>().WebViewObject = WebViewController.LoadNetUrl(URL, insets);
-                return;
             });
 
         }
@@ -70,8 +69,6 @@ public class HelpController : MonoBehaviour
                 var insets = new UniWebViewEdgeInsets(top, left, 0, right);
 
                 HelpWindows.GetComponent<HelpController>().WebViewObject = WebViewController.LoadNetUrl(URL,insets);
-
-                return;
             });
 
         }
@@ -101,8 +98,6 @@ public class HelpController : MonoBehaviour
             {
                 GoTheme.GetComponent<ScrollRect>().enabled = true;
             }
-
-                return;
         });
     }
     public void Close()

@@ -203,8 +203,6 @@ public class ImageCodeView : MonoBehaviour
                                     StartCoroutine(IGetPhoneImage());
                                 }
 
-                                return;
-
                             }));
 
                             break;
@@ -220,7 +218,6 @@ public class ImageCodeView : MonoBehaviour
                 {
                     UguiMessageBox.Show("Message", "Network error, please try again");
                 }
-                return;
             }));
 
 
