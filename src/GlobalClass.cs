@@ -69,9 +69,9 @@ public class GlobalClass
                     UserXDT.Load(GetUserProduct_Path() + "/products_content.xml");
 
                     XmlNodeList UserProductNodes = UserXDT.SelectSingleNode("note").ChildNodes;
-                    for (int N = UserProductNodes.Count - 1; N >= 0; N--)
+                    for (int i = UserProductNodes.Count - 1; i >= 0; i--)
                     {
-                        XmlNode node = XDT.ImportNode(UserProductNodes[N], true);
+                        XmlNode node = XDT.ImportNode(UserProductNodes[i], true);
                         XDT.SelectSingleNode("note").AppendChild(node);
                     }
                 }
@@ -177,15 +177,15 @@ public class GlobalClass
                 XmlDocument XDT = new XmlDocument();
                 XDT.Load(GetXml_Path() + "/layout_move.xml");
                 XmlNodeList nodes = XDT.SelectSingleNode("note").ChildNodes;
-                for (int C = 0; C < nodes.Count; C++)
+                for (int i = 0; i < nodes.Count; i++)
                 {
-                    XmlNode node = nodes[C];
+                    XmlNode node = nodes[i];
                     string Title = node.Attributes["title"].Value;
                     XmlNodeList RoomNodes = node.ChildNodes;
                     List<LMoveData> LDatas = new List<LMoveData>();
-                    for (int C1 = 0; C1 < RoomNodes.Count; C1++)
+                    for (int j = 0; j < RoomNodes.Count; j++)
                     {
-                        XmlNode roomnode = RoomNodes[C1];
+                        XmlNode roomnode = RoomNodes[j];
                         string title = roomnode.Attributes["title"].Value;
                         Vector3 position = StringToVector3(roomnode.Attributes["position"].Value);
                         string movescene = roomnode.Attributes["movescene"].Value;
