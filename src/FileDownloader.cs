@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine.Networking;
 using UnityEngine;
 /// <summary>
-/// Created as its own GameObject so DownloadedState can run downloads through it.
+/// Created as its own GameObject so FileDownloaded can run downloads through it.
 /// SecondDownLoadLength collects the bytes received, which NetSpeed reads and resets each second.
 /// </summary>
 public class FileDownloader : MonoBehaviour
