@@ -145,7 +145,7 @@ public class FileDownloaded : MonoBehaviour
     /// means the versions differ. Defect means the versions match but a listed file or scene is
     /// missing. OK means everything matches and the layout scene opens directly.
     /// </summary>
-    System.Collections.IEnumerator ITestingFiles()
+    IEnumerator ITestingFiles()
     {
         string LocalVersion = string.Empty;
         // The local version is the manifest version joined to the personal products version. For
@@ -479,7 +479,7 @@ public class FileDownloaded : MonoBehaviour
     /// 下载数据源，并替换更新本地文件
     /// </summary>
     /// <returns></returns>
-    System.Collections.IEnumerator IDownFile()
+    IEnumerator IDownFile()
     {
         // Update only drives the progress bar and the scene change while this flag is set. It is
         // never cleared, because the scene change ends this object.
@@ -878,20 +878,20 @@ public class FileDownloaded : MonoBehaviour
         // returns false when the personal products file is missing, and either case makes the run
         // a First download.
         bool fileexists = false;
-        string version1 = string.Empty;
-        string version2 = string.Empty;
+        string ManifestVersion = string.Empty;
+        string PersonalVersion = string.Empty;
         if (File.Exists(ZipsPath))
         {
             XmlDocument XDT = new XmlDocument();
             XDT.XmlResolver = null;
             XDT.Load(ZipsPath);
             XmlNode Node = XDT.SelectSingleNode("note");
-            version1 = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
+            ManifestVersion = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
             fileexists = true;
         }
         else
         {
-            version1 = string.Empty;
+            ManifestVersion = string.Empty;
             fileexists = false;
         }
 
@@ -906,15 +906,15 @@ public class FileDownloaded : MonoBehaviour
                 XDT.XmlResolver = null;
                 XDT.Load(PersonFilePath);
                 XmlNode Node = XDT.SelectSingleNode("note");
-                version2 = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value; ;
+                PersonalVersion = Node.Attributes["version"] == null ? string.Empty : Node.Attributes["version"].Value;
             }
             else
             {
-                version2 = string.Empty;
+                PersonalVersion = string.Empty;
                 fileexists = false;
             }
         }
-        version = version1 + version2;
+        version = ManifestVersion + PersonalVersion;
         return fileexists;
     }
     /// <summary>

@@ -69,9 +69,9 @@ public class GlobalClass
                     UserXDT.Load(GetUserProduct_Path() + "/products_content.xml");
 
                     XmlNodeList UserProductNodes = UserXDT.SelectSingleNode("note").ChildNodes;
-                    for (int N = UserProductNodes.Count - 1; N >= 0; N--)
+                    for (int i = UserProductNodes.Count - 1; i >= 0; i--)
                     {
-                        XmlNode node = XDT.ImportNode(UserProductNodes[N], true);
+                        XmlNode node = XDT.ImportNode(UserProductNodes[i], true);
                         XDT.SelectSingleNode("note").AppendChild(node);
                     }
                 }
@@ -177,15 +177,15 @@ public class GlobalClass
                 XmlDocument XDT = new XmlDocument();
                 XDT.Load(GetXml_Path() + "/layout_move.xml");
                 XmlNodeList nodes = XDT.SelectSingleNode("note").ChildNodes;
-                for (int C = 0; C < nodes.Count; C++)
+                for (int i = 0; i < nodes.Count; i++)
                 {
-                    XmlNode node = nodes[C];
+                    XmlNode node = nodes[i];
                     string Title = node.Attributes["title"].Value;
                     XmlNodeList RoomNodes = node.ChildNodes;
                     List<LMoveData> LDatas = new List<LMoveData>();
-                    for (int C1 = 0; C1 < RoomNodes.Count; C1++)
+                    for (int j = 0; j < RoomNodes.Count; j++)
                     {
-                        XmlNode roomnode = RoomNodes[C1];
+                        XmlNode roomnode = RoomNodes[j];
                         string title = roomnode.Attributes["title"].Value;
                         Vector3 position = StringToVector3(roomnode.Attributes["position"].Value);
                         string movescene = roomnode.Attributes["movescene"].Value;
@@ -375,24 +375,18 @@ public class GlobalClass
     public static UniWebViewEdgeInsets GetInsetsByHeight(UniWebViewEdgeInsets insets)
     {
         float S = UniWebViewHelper.screenHeight / 768.0f;
-        UniWebViewEdgeInsets temp = insets;
-        temp = new UniWebViewEdgeInsets(Mathf.FloorToInt(insets.top * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.left * S), Mathf.FloorToInt(insets.bottom * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.right * S));
-        return temp;
+        return new UniWebViewEdgeInsets(Mathf.FloorToInt(insets.top * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.left * S), Mathf.FloorToInt(insets.bottom * S), Mathf.FloorToInt((UniWebViewHelper.screenWidth - 1024.0f * S) / 2.0f + insets.right * S));
     }
     public static UniWebViewEdgeInsets GetInsetByWidth(UniWebViewEdgeInsets insets)
     {
         float S = UniWebViewHelper.screenWidth / 1024.0f;
-        UniWebViewEdgeInsets temp = insets;
-        temp = new UniWebViewEdgeInsets(Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.top * S), Mathf.FloorToInt(insets.left * S), Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.bottom * S), Mathf.FloorToInt(insets.right * S));
-
-        return temp;
+        return new UniWebViewEdgeInsets(Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.top * S), Mathf.FloorToInt(insets.left * S), Mathf.FloorToInt((UniWebViewHelper.screenHeight - 768.0f * S) / 2.0f + insets.bottom * S), Mathf.FloorToInt(insets.right * S));
     }
     ///MD5加密
     public static string MD5Encrypt(string EncryptString)
     {
-        MD5 Temp = new MD5CryptoServiceProvider();
-        string SecurityString = string.Empty;
-        SecurityString = BitConverter.ToString(Temp.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
+        MD5 Md5 = new MD5CryptoServiceProvider();
+        string SecurityString = BitConverter.ToString(Md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(EncryptString))).Replace("-", string.Empty);
         return SecurityString.ToLower();
     }
     public static string GetUrlParameter(string Url, string ParameterName)

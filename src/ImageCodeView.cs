@@ -184,7 +184,7 @@ public class ImageCodeView : MonoBehaviour
 
 
                     string[] Results = WWWResult.text.Split('*');
-                    switch (Results[0].ToString())
+                    switch (Results[0])
                     {
 
                         case "-1":
@@ -203,8 +203,6 @@ public class ImageCodeView : MonoBehaviour
                                     StartCoroutine(IGetPhoneImage());
                                 }
 
-                                return;
-
                             }));
 
                             break;
@@ -220,7 +218,6 @@ public class ImageCodeView : MonoBehaviour
                 {
                     UguiMessageBox.Show("Message", "Network error, please try again");
                 }
-                return;
             }));
 
 
